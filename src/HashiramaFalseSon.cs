@@ -4,7 +4,7 @@ using UnityEngine;
 using RoR2;
 using RoR2.Achievements;
 using HashiramaMod.Modules.Achievements;
-using Log = HashiramaMod.Modules.Log;
+using Log = HashiramaMod.Log;
 using Content = HashiramaMod.Modules.Content;
 using Language = HashiramaMod.Modules.Language;
 using Server = RoR2.Achievements.BaseServerAchievement;

@@ -36,7 +36,7 @@ namespace HashiramaMod.Survivors.Hashirama
             var robe = Parts(hokageParts, children);
 
             // skin 0: the statue.
-            var edo = Skins.CreateSkinDef("DEFAULT_SKIN", defaultIcon, model.baseRendererInfos,
+            var edo = Skins.CreateSkinDef("QUANENIA_HASHIRAMA_DEFAULT_SKIN", defaultIcon, model.baseRendererInfos,
                 model.gameObject, stone, Gather(new GameObject[][] { mortal, robe }));
 
             // skin 1: alive.

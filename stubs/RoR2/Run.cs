@@ -1,0 +1,317 @@
+// Stand-in for the game (Risk of Rain 2): the application's load/fixed-update events, the run (difficulty,
+// game over, end), masters and their bodies, players (NetworkUser, LocalUser) and the AI's plain data.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using RoR2.Skills;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace RoR2
+{
+    public static class RoR2Application
+    {
+        public static Action onLoad;
+
+        // Forwarded to the engine's frame loop.
+        public static event Action onFixedUpdate
+        {
+            add { Frame.onFixedUpdate += value; }
+            remove { Frame.onFixedUpdate -= value; }
+        }
+    }
+
+    public enum DifficultyIndex
+    {
+        Invalid = -1,
+        Easy = 0,
+        Normal = 1,
+        Hard = 2,
+        Count = 3
+    }
+
+    public class DifficultyDef
+    {
+        public float scalingValue;
+        public string nameToken;
+        public bool countsAsHardMode;
+
+        public DifficultyDef(float scalingValue, string nameToken, bool countsAsHardMode)
+        {
+            this.scalingValue = scalingValue;
+            this.nameToken = nameToken;
+            this.countsAsHardMode = countsAsHardMode;
+        }
+    }
+
+    public static class DifficultyCatalog
+    {
+        private static readonly DifficultyDef[] difficultyDefs =
+        {
+            new DifficultyDef(1f, "DIFFICULTY_EASY_NAME", false),
+            new DifficultyDef(2f, "DIFFICULTY_NORMAL_NAME", false),
+            new DifficultyDef(3f, "DIFFICULTY_HARD_NAME", true)
+        };
+
+        public static DifficultyDef GetDifficultyDef(DifficultyIndex difficultyIndex)
+        {
+            int i = (int)difficultyIndex;
+            return i >= 0 && i < difficultyDefs.Length ? difficultyDefs[i] : null;
+        }
+    }
+
+    public class GameEndingDef : ScriptableObject
+    {
+        public string cachedName;
+        public bool isWin;
+        public string endingTextToken;
+    }
+
+    public class RunReport
+    {
+        public GameEndingDef gameEnding;
+        public DifficultyIndex difficultyIndex;
+    }
+
+    public class Run : NetworkBehaviour
+    {
+        public static Run instance { get; private set; }
+
+        public static event Action<Run> onRunStartGlobal;
+        public static event Action<Run> onRunDestroyGlobal;
+        public static event Action<Run, RunReport> onClientGameOverGlobal;
+
+        public DifficultyIndex selectedDifficulty { get; set; }
+        public bool isGameOverServer { get; private set; }
+
+        // Creates the run object; the local user's achievements are installed for it.
+        public static Run Begin(DifficultyIndex difficultyIndex)
+        {
+            if (instance)
+            {
+                DestroyImmediate(instance.gameObject);
+            }
+            var run = new GameObject("Run").AddComponent<Run>();
+            run.selectedDifficulty = difficultyIndex;
+            instance = run;
+            AchievementManager.OnRunStart(run);
+            onRunStartGlobal?.Invoke(run);
+            return run;
+        }
+
+        public void BeginGameOver(GameEndingDef gameEndingDef)
+        {
+            if (isGameOverServer)
+            {
+                return;
+            }
+            isGameOverServer = true;
+            onClientGameOverGlobal?.Invoke(this, new RunReport { gameEnding = gameEndingDef, difficultyIndex = selectedDifficulty });
+            Destroy(gameObject);
+        }
+
+        private void FixedUpdate()
+        {
+            AchievementManager.Update();
+        }
+
+        private void OnDestroy()
+        {
+            if (instance == this)
+            {
+                instance = null;
+            }
+            AchievementManager.OnRunEnd();
+            onRunDestroyGlobal?.Invoke(this);
+        }
+    }
+
+    public class CharacterMaster : NetworkBehaviour
+    {
+        public GameObject bodyPrefab;
+        public TeamIndex teamIndex = TeamIndex.Monster;
+        public bool isBoss;
+
+        private CharacterBody body;
+
+        public bool hasBody => body;
+
+        public CharacterBody GetBody() => body;
+
+        public GameObject GetBodyObject() => body ? body.gameObject : null;
+
+        // The body's feet stand at the given position.
+        public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
+        {
+            if (!bodyPrefab)
+            {
+                return null;
+            }
+            var prefabMotor = bodyPrefab.GetComponent<CharacterMotor>();
+            if (prefabMotor)
+            {
+                position.y += prefabMotor.capsuleHeight * 0.5f;
+            }
+            GameObject bodyObject = Instantiate(bodyPrefab, position, rotation);
+            body = bodyObject.GetComponent<CharacterBody>();
+            if (body)
+            {
+                body.master = this;
+                if (body.teamComponent)
+                {
+                    body.teamComponent.teamIndex = teamIndex;
+                }
+                var direction = bodyObject.GetComponent<CharacterDirection>();
+                if (direction)
+                {
+                    direction.forward = rotation * Vector3.forward;
+                }
+                body.RecalculateStats();
+            }
+            return body;
+        }
+    }
+
+    public class PlayerCharacterMasterController : NetworkBehaviour
+    {
+        public NetworkUser networkUser;
+
+        public CharacterMaster master => GetComponent<CharacterMaster>();
+    }
+
+    public class NetworkUser : NetworkBehaviour
+    {
+        private static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
+        public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = new ReadOnlyCollection<NetworkUser>(instancesList);
+
+        public CharacterMaster master;
+
+        public CharacterBody GetCurrentBody()
+        {
+            CharacterMaster m = master ? master : GetComponent<CharacterMaster>();
+            return m ? m.GetBody() : null;
+        }
+
+        private void OnEnable()
+        {
+            instancesList.Add(this);
+        }
+
+        private void OnDisable()
+        {
+            instancesList.Remove(this);
+        }
+    }
+
+    public class LocalUser
+    {
+        public UserProfile userProfile = new UserProfile();
+
+        // The first local NetworkUser is this user's.
+        public NetworkUser currentNetworkUser
+        {
+            get
+            {
+                foreach (NetworkUser user in NetworkUser.readOnlyInstancesList)
+                {
+                    if (user && user.isLocalPlayer)
+                    {
+                        return user;
+                    }
+                }
+                return null;
+            }
+        }
+
+        public CharacterBody cachedBody
+        {
+            get
+            {
+                NetworkUser user = currentNetworkUser;
+                return user ? user.GetCurrentBody() : null;
+            }
+        }
+    }
+
+    public static class LocalUserManager
+    {
+        private static readonly List<LocalUser> localUsersList = new List<LocalUser> { new LocalUser() };
+        public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = new ReadOnlyCollection<LocalUser>(localUsersList);
+
+        public static LocalUser GetFirstLocalUser() => localUsersList[0];
+    }
+}
+
+namespace RoR2.CharacterAI
+{
+    public class BaseAI : MonoBehaviour
+    {
+        public bool fullVision;
+        public bool neverRetaliateFriendlies;
+        public float aimVectorDampTime;
+        public float aimVectorMaxSpeed;
+        public float enemyAttentionDuration;
+        public EntityStateMachine stateMachine;
+        public EntityStates.SerializableEntityStateType scanState;
+
+        public CharacterMaster master => GetComponent<CharacterMaster>();
+    }
+
+    public class AISkillDriver : MonoBehaviour
+    {
+        public enum TargetType
+        {
+            CurrentEnemy,
+            NearestFriendlyInSkillRange,
+            CurrentLeader,
+            Custom
+        }
+
+        public enum MovementType
+        {
+            Stop,
+            ChaseMoveTarget,
+            StrafeMovetarget,
+            FleeMoveTarget
+        }
+
+        public enum AimType
+        {
+            None,
+            AtMoveTarget,
+            AtCurrentEnemy,
+            AtCurrentLeader,
+            MoveDirection
+        }
+
+        public enum ButtonPressType
+        {
+            Hold,
+            Abstain,
+            TapContinuous
+        }
+
+        public string customName;
+        public SkillSlot skillSlot;
+        public SkillDef requiredSkill;
+        public bool requireSkillReady;
+        public float minDistance;
+        public float maxDistance = float.PositiveInfinity;
+        public float minUserHealthFraction = float.NegativeInfinity;
+        public float maxUserHealthFraction = float.PositiveInfinity;
+        public bool selectionRequiresTargetLoS;
+        public bool selectionRequiresOnGround;
+        public bool activationRequiresTargetLoS;
+        public bool activationRequiresAimConfirmation;
+        public TargetType moveTargetType;
+        public MovementType movementType;
+        public AimType aimType;
+        public ButtonPressType buttonPressType;
+        public float moveInputScale = 1f;
+        public bool shouldSprint;
+        public bool ignoreNodeGraph;
+        public bool noRepeat;
+        public int maxTimesSelected = -1;
+        public float driverUpdateTimerOverride = -1f;
+    }
+}
