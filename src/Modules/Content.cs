@@ -94,7 +94,7 @@ namespace HashiramaMod.Modules
     /// </summary>
     public class ContentPacks : IContentPackProvider
     {
-        internal static ContentPack contentPack = new ContentPack();
+        internal static ContentPack contentPack = new ContentPack { identifier = HashiramaPlugin.GUID };
 
         public string identifier => HashiramaPlugin.GUID;
 

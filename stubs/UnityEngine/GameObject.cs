@@ -183,9 +183,12 @@ namespace UnityEngine
             }
         }
 
+        private bool dying;
+
         internal override void DestroyNow()
         {
-            if (destroyed) return;
+            if (destroyed || dying) return;
+            dying = true;
             var tree = new List<GameObject>();
             Gather(this, tree);
             transform.SetParentQuiet(null);
@@ -193,14 +196,22 @@ namespace UnityEngine
             {
                 foreach (Component c in g.components.ToArray()) Frame.Disable(c);
             }
+            // Every OnDestroy runs while the components can still be found, as in the engine.
+            var dyingComponents = new List<Component>();
             foreach (GameObject g in tree)
             {
                 foreach (Component c in g.components.ToArray())
                 {
-                    if (c.destroyed) continue;
-                    c.destroyed = true;
-                    if (c.awoken) Frame.Call(c, "OnDestroy");
+                    if (!c.destroyed) dyingComponents.Add(c);
                 }
+            }
+            foreach (Component c in dyingComponents)
+            {
+                if (c.awoken) Frame.Call(c, "OnDestroy");
+            }
+            foreach (Component c in dyingComponents) c.destroyed = true;
+            foreach (GameObject g in tree)
+            {
                 g.destroyed = true;
                 Frame.objects.Remove(g);
             }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Object (destroyed-is-null), ScriptableObject, Instantiate and Destroy.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -77,6 +76,7 @@ namespace UnityEngine
             }
             var map = new Dictionary<Object, Object>();
             GameObject copy = Cloner.CloneTree(source, map);
+            Cloner.CopyFields(map);
             copy.name = source.name + "(Clone)";
             Transform t = copy.transform;
             if (worldStays)
@@ -94,7 +94,6 @@ namespace UnityEngine
                 t.position = pose.Value.Item1;
                 t.rotation = pose.Value.Item2;
             }
-            Cloner.CopyFields(map);
             GameObject.RefreshTree(copy);
             return (T)map[original];
         }

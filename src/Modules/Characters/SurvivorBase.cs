@@ -94,8 +94,6 @@ namespace HashiramaMod.Modules.Characters
             Transform modelBase = modelLocator.modelBaseTransform;
             if (!modelBase)
                 modelBase = oldModel ? oldModel.parent : bodyPrefab.transform;
-            if (oldModel && oldModel != modelBase)
-                Object.DestroyImmediate(oldModel.gameObject);
 
             GameObject modelPrefab = assetBundle.LoadAsset<GameObject>(modelPrefabName);
             if (!modelPrefab)
@@ -103,6 +101,16 @@ namespace HashiramaMod.Modules.Characters
 
             characterModelObject = Object.Instantiate(modelPrefab, modelBase);
             characterModelObject.name = modelPrefabName;
+
+            if (oldModel && oldModel != modelBase)
+            {
+                // A model without hurtboxes of its own keeps the base body's, so the body can
+                // still be hit.
+                if (characterModelObject.GetComponentsInChildren<HurtBox>(true).Length == 0)
+                    foreach (HurtBox hurtBox in oldModel.GetComponentsInChildren<HurtBox>(true))
+                        hurtBox.transform.SetParent(characterModelObject.transform, false);
+                Object.DestroyImmediate(oldModel.gameObject);
+            }
             modelLocator.modelTransform = characterModelObject.transform;
             modelLocator.modelBaseTransform = modelBase;
 

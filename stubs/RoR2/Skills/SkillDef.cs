@@ -53,11 +53,12 @@ namespace RoR2.Skills
             return skillSlot.stock >= requiredStock;
         }
 
-        // Ready, and the machine's running (or pending) state yields to this skill's priority.
+        // Ready, no state waiting to enter on the machine, and its running state yields to this
+        // skill's priority.
         public virtual bool CanExecute(GenericSkill skillSlot)
         {
             EntityStateMachine machine = skillSlot.stateMachine;
-            return IsReady(skillSlot) && machine && machine.CanInterruptState(interruptPriority);
+            return IsReady(skillSlot) && machine && !machine.HasPendingState() && machine.CanInterruptState(interruptPriority);
         }
 
         protected virtual EntityState InstantiateNextState(GenericSkill skillSlot)
