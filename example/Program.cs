@@ -4,6 +4,8 @@
 //   enemy=x,z | titan=x,z        a Lemurian (or a Titan) with its feet at (x, 0, z)
 //   skill1=A-B ... skill4, jump, sprint, form    that input held from frame A to frame B
 //   aim=x,y,z                   the aim direction
+//   move=x,z                    the movement stick, held all run
+//   wall=z                      a wall of world geometry 5 m high, 10 m wide and deep, its face z ahead
 //   frames=N                    how long to run (default 600)
 using System;
 using System.Collections.Generic;
@@ -24,10 +26,17 @@ public static class Program
         foreach (var arg in args)
         {
             var (key, value) = (arg.Split('=')[0], arg.Split('=')[1]);
-            float[] n = value.Split(',', '-').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            float[] n = System.Text.RegularExpressions.Regex.Split(value, @",|(?<=\d)-").Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             if (key == "enemy" || key == "titan") bodies.Add(Host.SpawnEnemy(key == "enemy" ? "LemurianMaster" : "TitanMaster", new Vector3(n[0], 0f, n[1])));
             else if (key == "aim") player.inputBank.aimDirection = new Vector3(n[0], n[1], n[2]);
             else if (key == "frames") frames = (int)n[0];
+            else if (key == "move") player.inputBank.moveVector = new Vector3(n[0], 0f, n[1]);
+            else if (key == "wall")
+            {
+                var wall = new GameObject("Wall") { layer = LayerIndex.world.intVal };
+                wall.transform.position = new Vector3(0f, 2.5f, n[0] + 5f);
+                wall.AddComponent<BoxCollider>().size = new Vector3(10f, 5f, 10f);
+            }
             else held.Add((key, (int)n[0], (int)n[1]));
         }
 
@@ -47,7 +56,7 @@ public static class Program
         {
             var buffs = Enumerable.Range(0, BuffCatalog.buffCount).Select(i => BuffCatalog.GetBuffDef((BuffIndex)i)).Where(b => body && body.GetBuffCount(b) > 0).Select(b => $"{b.name}×{body.GetBuffCount(b)}");
             var states = body ? body.GetComponents<EntityStateMachine>().Select(m => $"{m.customName}={m.state?.GetType().Name}") : new string[0];
-            Console.WriteLine($"{(body ? body.name : "(gone)")}: health {(body ? body.healthComponent.health : 0f):0.0}/{(body ? body.healthComponent.fullHealth : 0f):0.0}" +
+            Console.WriteLine($"{(body ? body.name : "(gone)")}{(body ? $" feet {body.footPosition}" : "")}: health {(body ? body.healthComponent.health : 0f):0.0}/{(body ? body.healthComponent.fullHealth : 0f):0.0}" +
                 $", buffs [{string.Join(", ", buffs)}], states [{string.Join(", ", states)}]");
         }
     }

@@ -246,8 +246,8 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
             if (count.window != frame) count = (frame, 0f);
             // The check comes before the add, so the budget can reach the cap but not start past
             // it. At 0.005 per strike against 0.03, that is about six heals per second (6 × 0.005
-            // = 0.03).
-            if (count.amount >= 0.03f) return;
+            // = 0.03; six float adds fall just short of 0.03, hence the small margin).
+            if (count.amount >= 0.03f - 1e-4f) return;
             asura[nagato] = (frame, count.amount + 0.005f);
             nagato.healthComponent.Heal(nagato.healthComponent.fullHealth * 0.005f, default, true);
             Kizuna.Thread(hash, nagato);

@@ -135,6 +135,13 @@ namespace HashiramaMod.Forms
                     gauge.Set(gauge.value - definition.drainPerSecond * Time.fixedDeltaTime);
             }
 
+            // A dead body runs no exit state, so the server ends its form where it fell.
+            if (NetworkServer.active && shown && !(body.healthComponent && body.healthComponent.alive))
+            {
+                ShowNow(gameObject, false);
+                ServerExit(body);
+            }
+
             if (!LocalPlayer() || !body.healthComponent || !body.healthComponent.alive)
             {
                 pressed = false;

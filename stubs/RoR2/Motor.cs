@@ -63,10 +63,6 @@ namespace RoR2
             {
                 velocity.y += gravity * dt;
             }
-            if (rooted)
-            {
-                velocity = new Vector3(0f, Mathf.Min(0f, velocity.y), 0f);
-            }
 
             Vector3 move = velocity * dt + (rooted ? Vector3.zero : rootMotion);
             rootMotion = Vector3.zero;
@@ -101,15 +97,16 @@ namespace RoR2
             bool ungrounding = Motor && Motor.MustUnground();
             bool wasGrounded = isGrounded;
             isGrounded = false;
-            if (move.y <= 0f && velocity.y <= 0f && !ungrounding)
+            if (move.y <= 0f && velocity.y <= 0f)
             {
-                // Cast from the top of the capsule, so a body that sank a little is put back on top.
+                // Cast from the top of the capsule, so a body that sank a little is put back on top. The ground stays
+                // solid while the motor is forced off it; the body just does not count as standing on it.
                 float reach = capsuleHeight + Mathf.Max(0.05f, -move.y);
                 if (Physics.Raycast(position + Vector3.up * half, Vector3.down, out RaycastHit ground, reach, mask, QueryTriggerInteraction.Ignore))
                 {
                     position.y = ground.point.y + half;
                     velocity.y = 0f;
-                    isGrounded = true;
+                    isGrounded = !ungrounding;
                 }
                 else
                 {

@@ -1,0 +1,140 @@
+using System.Linq;
+using HashiramaMod.Survivors.Hashirama;
+using R2API;
+using RoR2;
+using RoR2.CharacterAI;
+using UnityEngine;
+using Xunit;
+
+namespace HashiramaMod.Tests
+{
+    // J2, J26-J28, J31: skins and achievements, tokens, voice lines and the AI master.
+    public class ProfileTests
+    {
+        // A run on `difficulty` for a fresh profile, with him spawned for the local player or not.
+        private static UserProfile Fresh(DifficultyIndex difficulty, bool him)
+        {
+            Host.StartRun();
+            var profile = LocalUserManager.readOnlyLocalUsersList[0].userProfile = new UserProfile();
+            if (him) Play.Ready(difficulty);
+            else Host.StartRun(difficulty);
+            return profile;
+        }
+
+        [Fact]
+        public void WinningOnMonsoonAsHimGrantsTheFirstHokageSkin()
+        {
+            var profile = Fresh(DifficultyIndex.Hard, true);
+            Run.instance.BeginGameOver(RoR2Content.GameEndings.MainEnding);
+            Assert.True(profile.HasUnlockable(HashiramaMastery.unlockableIdentifier));
+        }
+
+        [Fact]
+        public void TheMasteryNeedsMonsoonHimAndAWinOrObliteration()
+        {
+            var cases = new[]
+            {
+                (DifficultyIndex.Hard, true, RoR2Content.GameEndings.ObliterationEnding, true),
+                (DifficultyIndex.Normal, true, RoR2Content.GameEndings.MainEnding, false),
+                (DifficultyIndex.Hard, false, RoR2Content.GameEndings.MainEnding, false),
+                (DifficultyIndex.Hard, true, RoR2Content.GameEndings.StandardLoss, false),
+            };
+            foreach (var (difficulty, him, ending, granted) in cases)
+            {
+                var profile = Fresh(difficulty, him);
+                Run.instance.BeginGameOver(ending);
+                Assert.Equal(granted, profile.HasUnlockable(HashiramaMastery.unlockableIdentifier));
+            }
+        }
+
+        [Fact]
+        public void AFalseSonDeathWhileHeIsPlayedGrantsTheHokageSkinAndOtherwiseNot()
+        {
+            foreach (var him in new[] { true, false })
+            {
+                var profile = Fresh(DifficultyIndex.Normal, him);
+                var falseSon = Host.SpawnEnemy("LemurianMaster", new Vector3(0f, 0f, 10f));
+                EntityStateMachine.FindByCustomName(falseSon.gameObject, "Body")
+                    .SetState(new EntityStates.FalseSonBoss.SkyJumpDeathState());
+                Assert.Equal(him, profile.HasUnlockable(HashiramaFalseSon.unlockableIdentifier));
+            }
+        }
+
+        [Fact]
+        public void EachSkinShowsItsOwnPartsAndHidesTheOthers()
+        {
+            Host.StartRun();
+            var model = new GameObject("mdlTest").AddComponent<CharacterModel>();
+            model.baseRendererInfos = new CharacterModel.RendererInfo[0];
+            var names = HashiramaSkins.aliveParts.Concat(HashiramaSkins.edoParts).Concat(HashiramaSkins.hokageParts).ToArray();
+            model.gameObject.AddComponent<ChildLocator>().transformPairs = names
+                .Select(n => new ChildLocator.NameTransformPair { name = n, transform = new GameObject(n).transform }).ToArray();
+            var his = HashiramaSkins.skins;
+            try
+            {
+                HashiramaSkins.Init(model, null, null);
+                var own = new[] { HashiramaSkins.edoParts, HashiramaSkins.aliveParts, HashiramaSkins.hokageParts };
+                for (int i = 0; i < 3; i++)
+                {
+                    var shown = HashiramaSkins.skins[i].gameObjectActivations.Where(a => a.shouldActivate).Select(a => a.gameObject.name);
+                    Assert.Equal(own[i], shown);
+                    Assert.Equal(names.Length, HashiramaSkins.skins[i].gameObjectActivations.Length);
+                }
+            }
+            finally { HashiramaSkins.skins = his; }
+        }
+
+        [Fact]
+        public void HisTokensReadInEnglishAndBothSpanishesWithTheirFigures()
+        {
+            var body = Play.Ready();
+            Assert.Equal("Hashirama", LanguageAPI.GetString(body.baseNameToken));
+            Assert.Contains("(<style=cIsDamage>100%</style>)", LanguageAPI.GetString("QUANENIA_HASHIRAMA_PRIMARY_DESCRIPTION"));
+            Assert.Contains("<style=cIsDamage>600%</style>, <style=cIsDamage>600%</style>, <style=cIsDamage>700%</style> y <style=cIsDamage>1000%</style>",
+                LanguageAPI.GetString("QUANENIA_HASHIRAMA_GOLEM_PRIMARY_DESCRIPTION", "es-419"));
+            var skills = body.skillLocator;
+            foreach (var skill in new[] { skills.primary, skills.secondary, skills.utility, skills.special })
+                foreach (var lang in new[] { "en", "es-419", "es-ES" })
+                    Assert.NotEqual(skill.skillDef.skillNameToken, LanguageAPI.GetString(skill.skillDef.skillNameToken, lang));
+        }
+
+        [Fact]
+        public void ABigBlowDrawsAHurtLineAtMostEveryFourSecondsAndDeathOneLine()
+        {
+            var body = Play.Ready();
+            var foe = Host.SpawnEnemy("LemurianMaster", new Vector3(0f, 0f, 10f));
+            Util.playedSounds.Clear();
+            int Said(string line) => Util.playedSounds.Count(s => s.StartsWith("Play_Hashirama_" + line));
+            void Blow(float afterArmor)
+            {
+                body.healthComponent.TakeDamage(new DamageInfo { attacker = foe.gameObject, damage = afterArmor * 1.2f, procCoefficient = 1f });
+                Play.Frames(body, 1);
+            }
+
+            Blow(23f);
+            Assert.Equal(0, Said("Hurt"));
+            Blow(24.5f);
+            Assert.Equal(1, Said("Hurt"));
+            Play.Frames(body, 180);
+            Blow(24.5f);
+            Assert.Equal(1, Said("Hurt"));
+            Play.Frames(body, 60);
+            Blow(24.5f);
+            Assert.Equal(2, Said("Hurt"));
+            Blow(200f);
+            Play.Frames(body, 5);
+            Assert.Equal((2, 1), (Said("Hurt"), Said("Death")));
+        }
+
+        [Fact]
+        public void HisAiMasterBringsHimUpUnderTheAiWithItsSkillDrivers()
+        {
+            Play.Ready();
+            var body = Host.SpawnEnemy("QuaneniaHashiramaMonsterMaster", new Vector3(0f, 0f, 20f));
+            Assert.True(HashiramaSurvivor.IsHashirama(body));
+            Assert.True(body.master.GetComponent<BaseAI>());
+            Assert.Equal(new[] { SkillSlot.Special, SkillSlot.Secondary, SkillSlot.Utility, SkillSlot.Primary, SkillSlot.None },
+                body.master.GetComponents<AISkillDriver>().Select(d => d.skillSlot));
+        }
+    }
+}
