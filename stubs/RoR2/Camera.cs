@@ -125,10 +125,25 @@ namespace RoR2
 
     public class Indicator
     {
+        // The indicators being shown (the game draws each one's visualizer at its target); a read-back.
+        public static readonly List<Indicator> shown = new List<Indicator>();
+
         public GameObject owner;
         public GameObject visualizerPrefab;
         public Transform targetTransform;
-        public bool active;
+        private bool isActive;
+
+        public bool active
+        {
+            get => isActive;
+            set
+            {
+                if (isActive == value) return;
+                isActive = value;
+                if (value) shown.Add(this);
+                else shown.Remove(this);
+            }
+        }
 
         public Indicator(GameObject owner, GameObject visualizerPrefab)
         {

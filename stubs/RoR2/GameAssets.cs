@@ -85,18 +85,22 @@ namespace RoR2
             GameObject commando = Body("CommandoBody", "COMMANDO_BODY_NAME", 110f, 33f, 12f, 2.4f, 7f, 0f, 0.5f, 1.82f, 0.5f, false);
             GameObject lemurian = Body("LemurianBody", "LEMURIAN_BODY_NAME", 480f, 144f, 11f, 2.2f, 6f, 0f, 0.9f, 2.4f, 0.9f, false);
             GameObject titan = Body("TitanBody", "TITAN_BODY_NAME", 2100f, 630f, 40f, 8f, 5f, 20f, 3f, 12f, 3f, true);
+            GameObject beetle = Body("BeetleBody", "BEETLE_BODY_NAME", 80f, 24f, 12f, 2.4f, 6f, 0f, 0.8f, 1.6f, 0.8f, false);
             Add(commando, "Prefabs/CharacterBodies/CommandoBody", "RoR2/Base/Commando/CommandoBody.prefab");
             Add(lemurian, "Prefabs/CharacterBodies/LemurianBody", "RoR2/Base/Lemurian/LemurianBody.prefab");
             Add(titan, "Prefabs/CharacterBodies/TitanBody", "RoR2/Base/Titan/TitanBody.prefab");
-            baseContent.bodyPrefabs.AddRange(new[] { commando, lemurian, titan });
+            Add(beetle, "Prefabs/CharacterBodies/BeetleBody", "RoR2/Base/Beetle/BeetleBody.prefab");
+            baseContent.bodyPrefabs.AddRange(new[] { commando, lemurian, titan, beetle });
 
             GameObject commandoMaster = Master("CommandoMonsterMaster", commando);
             GameObject lemurianMaster = Master("LemurianMaster", lemurian);
             GameObject titanMaster = Master("TitanMaster", titan);
+            GameObject beetleMaster = Master("BeetleMaster", beetle);
             Add(commandoMaster, "Prefabs/CharacterMasters/CommandoMonsterMaster", "RoR2/Base/Commando/CommandoMonsterMaster.prefab");
             Add(lemurianMaster, "Prefabs/CharacterMasters/LemurianMaster", "RoR2/Base/Lemurian/LemurianMaster.prefab");
             Add(titanMaster, "Prefabs/CharacterMasters/TitanMaster", "RoR2/Base/Titan/TitanMaster.prefab");
-            baseContent.masterPrefabs.AddRange(new[] { commandoMaster, lemurianMaster, titanMaster });
+            Add(beetleMaster, "Prefabs/CharacterMasters/BeetleMaster", "RoR2/Base/Beetle/BeetleMaster.prefab");
+            baseContent.masterPrefabs.AddRange(new[] { commandoMaster, lemurianMaster, titanMaster, beetleMaster });
 
             GameObject segment = GameObject.MakePrefab(new GameObject("FireTrailSegment"));
             GameObject fireTrail = GameObject.MakePrefab(new GameObject("FireTrail"));

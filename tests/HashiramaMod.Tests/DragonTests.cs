@@ -14,24 +14,7 @@ namespace HashiramaMod.Tests
     // Issue 10: the secondary "Wood Dragon" (3x damage 12 = 36 a bite), binding, and the dragon haul (slam 2x = 24).
     public class DragonTests
     {
-        // The bundle stand-in gives blank art, so the dragon's shape (what the rush and haul ride on) is a small test
-        // prop: a readable mesh between the head and tail bones that DragonShape reads. Set before his first cast.
-        private static CharacterBody Ready()
-        {
-            var body = Play.Ready();
-            if (!HashiramaAssets.dragonPrefab.transform.Find("head bone01"))
-            {
-                var art = new GameObject("HashiramaDragonShape");
-                foreach (var (bone, z) in new[] { ("head bone01", 0f), ("spine bone12", -6f), ("part", 0f) })
-                    new GameObject(bone).transform.SetParent(art.transform, false);
-                art.transform.Find("spine bone12").localPosition = new Vector3(0f, 0f, -6f);
-                var part = art.transform.Find("part").gameObject;
-                part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0f, 1f, -6f), new Vector3(1f, 0f, -6f) }, triangles = new[] { 0, 1, 2 } };
-                part.AddComponent<MeshRenderer>();
-                HashiramaAssets.dragonPrefab = GameObject.MakePrefab(art);
-            }
-            return body;
-        }
+        private static CharacterBody Ready() => Play.Ready();
 
         private static CharacterBody Lemurian(float x, float z) => Host.SpawnEnemy("LemurianMaster", new Vector3(x, 0f, z));
 

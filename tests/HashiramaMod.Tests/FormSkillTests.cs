@@ -84,6 +84,26 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
+        public void WhileTheGatesAreReadyAMarkerSitsOnEachFoeTheyWouldStrike()
+        {
+            him = Play.Ready();
+            var foes = new[] { Enemy("LemurianMaster", 0f, 20f), Enemy("LemurianMaster", -6f, 20f) };
+            // Beyond the gates' 45 m reach.
+            Enemy("LemurianMaster", 0f, 50f);
+            Transform[] Marked() => Indicator.shown.Where(i => i.owner == him.gameObject).Select(i => i.targetTransform).ToArray();
+            Play.Frames(him, 10);
+            Assert.Empty(Marked());
+            FormTests.Kills(him, 40);
+            Play.Frames(him, 3, "form");
+            Play.Frames(him, 60);
+            Assert.Equal(foes.Select(f => f.mainHurtBox.transform), Marked());
+            Cast("skill2", 10);
+            Assert.Empty(Marked());
+            Play.Frames(him, 8 * 60);
+            Assert.Equal(2, Marked().Length);
+        }
+
+        [Fact]
         public void TheDomeHoldsInvincibleThenBursts()
         {
             InForm(golem: false);
@@ -160,6 +180,19 @@ namespace HashiramaMod.Tests
             Assert.InRange(him.footPosition.z, 26f, 28f);
             Assert.All(foes, f => Assert.Equal(new[] { 6f }, Hits(HashiramaDamage.golem, f)));
             Assert.Equal(7f - 70f / 60f, him.skillLocator.utility.cooldownRemaining, 2);
+        }
+
+        [Fact]
+        public void TheChargeStopsWithASlamFiveMetresAhead()
+        {
+            InForm(golem: true);
+            // Off the trample's 9 m wide line: 8 m from the slam, and 14 m past it.
+            var near = Enemy("LemurianMaster", 8f, 31f);
+            var far = Enemy("LemurianMaster", 0f, 46f);
+            Cast("skill3", 70);
+            Assert.Equal(new[] { 4f }, Hits(HashiramaDamage.slam, near));
+            Assert.Equal(new[] { 4f }, Hits(HashiramaDamage.slam));
+            Assert.Empty(Hits(HashiramaDamage.golem));
         }
 
         [Fact]

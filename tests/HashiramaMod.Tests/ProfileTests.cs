@@ -127,6 +127,68 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
+        public void TheLobbyLinePlaysForTheLocalSlotOnlyAndIsHushedWhenHeLeaves()
+        {
+            Host.StartRun();
+            var display = SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab("QuaneniaHashiramaBody")).displayPrefab;
+            foreach (var local in new[] { true, false })
+            {
+                Util.playedSounds.Clear();
+                var slot = new GameObject("Slot").AddComponent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
+                slot.networkUser = new GameObject("User").AddComponent<NetworkUser>();
+                slot.networkUser.isLocalPlayer = local;
+                var shown = Object.Instantiate(display, slot.transform);
+                Frame.Step(10);
+                Assert.Empty(Util.playedSounds);
+                Frame.Step(10);
+                shown.SetActive(false);
+                if (!local) Assert.Empty(Util.playedSounds);
+                else
+                {
+                    var line = Util.playedSounds[0];
+                    Assert.Contains(line, HashiramaVoiceLines.Lobby);
+                    Assert.Equal(new[] { line, "Stop_" + line.Substring(5) }, Util.playedSounds);
+                }
+            }
+        }
+
+        [Fact]
+        public void WithoutHisSoundBankTheKitPlaysTheGamesEvents()
+        {
+            var body = Play.Ready();
+            Host.SpawnEnemy("LemurianMaster", new Vector3(0f, 0f, 3f));
+            Util.playedSounds.Clear();
+            Play.Frames(body, 1, "skill1");
+            Play.Frames(body, 20);
+            Play.Frames(body, 1, "skill2");
+            Play.Frames(body, 40);
+            foreach (var vanilla in new[] { "Play_loader_m1_swing", "Play_loader_m1_impact", "Play_item_proc_feather", "Play_treeBot_R_variant_shoot" })
+                Assert.Contains(vanilla, Util.playedSounds);
+            Assert.DoesNotContain(Util.playedSounds, s => s.StartsWith("Play_HashiramaSfx_"));
+        }
+
+        [Fact]
+        public void TheDragonSaysItsLineOnEveryCastCuttingInOverARunningLine()
+        {
+            var body = Play.Ready();
+            Util.playedSounds.Clear();
+            void Cast()
+            {
+                Play.Frames(body, 1, "skill2");
+                Play.Frames(body, 30);
+            }
+            string[] Said() => Util.playedSounds.Where(s => s.Contains("_Hashirama_")).ToArray();
+
+            // The intro's line still runs right after the intro.
+            Cast();
+            Assert.Equal(new[] { "Stop_Hashirama_Lobby_1", "Play_Hashirama_Dragon_0" }, Said());
+            Play.Frames(body, 400);
+            Util.playedSounds.Clear();
+            Cast();
+            Assert.Equal(new[] { "Play_Hashirama_Dragon_0" }, Said());
+        }
+
+        [Fact]
         public void HisAiMasterBringsHimUpUnderTheAiWithItsSkillDrivers()
         {
             Play.Ready();
