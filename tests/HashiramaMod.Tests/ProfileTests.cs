@@ -1,5 +1,6 @@
 using System.Linq;
 using HashiramaMod.Survivors.Hashirama;
+using HashiramaMod.Survivors.Hashirama.Components;
 using R2API;
 using RoR2;
 using RoR2.CharacterAI;
@@ -8,7 +9,7 @@ using Xunit;
 
 namespace HashiramaMod.Tests
 {
-    // J2, J26-J28, J31: skins and achievements, tokens, voice lines and the AI master.
+    // J2, J26-J28, J31, J32: skins and achievements, tokens, voice lines, the AI master and the dimming of others' wood.
     public class ProfileTests
     {
         // A run on `difficulty` for a fresh profile, with him spawned for the local player or not.
@@ -197,6 +198,31 @@ namespace HashiramaMod.Tests
             Assert.True(body.master.GetComponent<BaseAI>());
             Assert.Equal(new[] { SkillSlot.Special, SkillSlot.Secondary, SkillSlot.Utility, SkillSlot.Primary, SkillSlot.None },
                 body.master.GetComponents<AISkillDriver>().Select(d => d.skillSlot));
+        }
+        // Test art: a light in an effect, each copy listed when it wakes.
+        private class Glow : MonoBehaviour
+        {
+            public static readonly System.Collections.Generic.List<Light> copies = new System.Collections.Generic.List<Light>();
+            private void Awake() => copies.Add(GetComponent<Light>());
+        }
+
+        [Fact]
+        public void HisWoodCastByAnotherHashiramaIsDimmedAndHisOwnIsNot()
+        {
+            var him = Play.Ready();
+            var other = Host.SpawnEnemy("QuaneniaHashiramaMonsterMaster", new Vector3(0f, 0f, 20f));
+            if (!HashiramaAssets.hitEffect.transform.Find("glow"))
+            {
+                var glow = new GameObject("glow");
+                glow.transform.SetParent(HashiramaAssets.hitEffect.transform, false);
+                glow.AddComponent<Light>().intensity = 2f;
+                glow.AddComponent<Glow>();
+            }
+            Glow.copies.Clear();
+            foreach (var caster in new[] { him, other })
+                EffectManager.SpawnEffect(HashiramaAssets.hitEffect, new EffectData { origin = caster.corePosition, rootObject = caster.gameObject }, true);
+            Play.Frames(him, 1);
+            Assert.Equal(new[] { 2f, 2f * OthersDim.lightLeft }, Glow.copies.Select(l => l.intensity));
         }
     }
 }
