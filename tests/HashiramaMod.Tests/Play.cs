@@ -2,6 +2,10 @@ using System.Collections.Generic;
 using HashiramaMod.Survivors.Hashirama;
 using RoR2;
 using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace HashiramaMod.Tests
 {
