@@ -96,50 +96,10 @@ namespace EntityStates
             }
             return null;
         }
-
-        // Camera recoil: no camera here, so nothing happens.
-        public void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax)
-        {
-        }
-
-        public void SmallHop(CharacterMotor motor, float smallHopVelocity)
-        {
-            if (!motor)
-            {
-                return;
-            }
-            motor.Motor.ForceUnground(0.1f);
-            Vector3 velocity = motor.velocity;
-            velocity.y = System.Math.Max(velocity.y, smallHopVelocity);
-            motor.velocity = velocity;
-        }
     }
 
     public class BaseSkillState : BaseState, ISkillState
     {
         public GenericSkill activatorSkillSlot { get; set; }
-
-        public bool IsKeyDownAuthority()
-        {
-            SkillLocator locator = skillLocator;
-            InputBankTest bank = inputBank;
-            if (!locator || !bank || !activatorSkillSlot)
-            {
-                return false;
-            }
-            switch (locator.FindSkillSlot(activatorSkillSlot))
-            {
-                case SkillSlot.Primary:
-                    return bank.skill1.down;
-                case SkillSlot.Secondary:
-                    return bank.skill2.down;
-                case SkillSlot.Utility:
-                    return bank.skill3.down;
-                case SkillSlot.Special:
-                    return bank.skill4.down;
-                default:
-                    return false;
-            }
-        }
     }
 }

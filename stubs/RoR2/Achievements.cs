@@ -69,8 +69,6 @@ namespace RoR2
         private static readonly List<AchievementDef> achievementDefs = new List<AchievementDef>();
         private static readonly List<BaseAchievement> installed = new List<BaseAchievement>();
 
-        public static IReadOnlyList<AchievementDef> allAchievementDefs => achievementDefs;
-
         // Every loaded class that carries RegisterAchievement.
         public static void CollectAchievementDefs()
         {

@@ -15,7 +15,6 @@ namespace RoR2
         public Color buffColor = Color.white;
         public bool canStack;
         public bool isDebuff;
-        public bool isCooldown;
         public bool isHidden;
         public Sprite iconSprite;
 

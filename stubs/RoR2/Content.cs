@@ -142,8 +142,6 @@ namespace RoR2
         {
             this.prefab = prefab;
         }
-
-        public string prefabName => prefab ? prefab.name : null;
     }
 
     public class NetworkSoundEventDef : ScriptableObject
@@ -156,8 +154,6 @@ namespace RoR2
     public static class BodyCatalog
     {
         private static readonly List<GameObject> bodyPrefabs = new List<GameObject>();
-
-        public static int bodyCount => bodyPrefabs.Count;
 
         public static void SetBodyPrefabs(IEnumerable<GameObject> prefabs)
         {
@@ -195,19 +191,11 @@ namespace RoR2
         {
             return GetBodyPrefab(FindBodyIndex(bodyName));
         }
-
-        public static string GetBodyName(BodyIndex bodyIndex)
-        {
-            var prefab = GetBodyPrefab(bodyIndex);
-            return prefab ? prefab.name : null;
-        }
     }
 
     public static class MasterCatalog
     {
         private static readonly List<GameObject> masterPrefabs = new List<GameObject>();
-
-        public static IReadOnlyList<GameObject> allMasters => masterPrefabs;
 
         public static void SetMasterPrefabs(IEnumerable<GameObject> prefabs)
         {
@@ -225,8 +213,6 @@ namespace RoR2
     {
         private static readonly List<SurvivorDef> survivorDefs = new List<SurvivorDef>();
 
-        public static IEnumerable<SurvivorDef> allSurvivorDefs => survivorDefs;
-
         public static void SetSurvivorDefs(IEnumerable<SurvivorDef> defs)
         {
             survivorDefs.Clear();
@@ -235,12 +221,6 @@ namespace RoR2
             {
                 survivorDefs[i].survivorIndex = (SurvivorIndex)i;
             }
-        }
-
-        public static SurvivorDef GetSurvivorDef(SurvivorIndex survivorIndex)
-        {
-            int i = (int)survivorIndex;
-            return i >= 0 && i < survivorDefs.Count ? survivorDefs[i] : null;
         }
 
         public static SurvivorDef FindSurvivorDefFromBody(GameObject bodyPrefab)
@@ -279,8 +259,6 @@ namespace RoR2
     {
         private static readonly List<EffectDef> effectDefs = new List<EffectDef>();
 
-        public static int effectCount => effectDefs.Count;
-
         public static void SetEntries(IEnumerable<EffectDef> defs)
         {
             effectDefs.Clear();
@@ -301,12 +279,6 @@ namespace RoR2
             int i = (int)index;
             return i >= 0 && i < effectDefs.Count ? effectDefs[i] : null;
         }
-
-        public static EffectIndex FindEffectIndexFromPrefab(GameObject prefab)
-        {
-            int i = effectDefs.FindIndex(d => d.prefab == prefab);
-            return i < 0 ? EffectIndex.Invalid : (EffectIndex)i;
-        }
     }
 
     public static class NetworkSoundEventCatalog
@@ -321,12 +293,6 @@ namespace RoR2
             {
                 defs[i].index = (NetworkSoundEventIndex)i;
             }
-        }
-
-        public static NetworkSoundEventIndex FindNetworkSoundEventIndex(string eventName)
-        {
-            int i = defs.FindIndex(d => d.eventName == eventName);
-            return i < 0 ? NetworkSoundEventIndex.Invalid : (NetworkSoundEventIndex)i;
         }
 
         public static NetworkSoundEventDef GetNetworkSoundEventDef(NetworkSoundEventIndex index)

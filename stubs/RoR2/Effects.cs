@@ -16,9 +16,7 @@ namespace RoR2
         public Vector3 start;
         public uint genericUInt;
         public float genericFloat;
-        public bool genericBool;
         public GameObject rootObject;
-        public short modelChildIndex = -1;
 
         public EffectData Clone()
         {
@@ -56,11 +54,6 @@ namespace RoR2
         {
             var def = EffectCatalog.GetEffectDef(effectIndex);
             SpawnEffect(def?.prefab, effectData, transmit);
-        }
-
-        public static void SimpleEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation, bool transmit)
-        {
-            SpawnEffect(effectPrefab, new EffectData { origin = position, rotation = rotation }, transmit);
         }
 
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)
@@ -122,22 +115,6 @@ namespace RoR2
 
     public class VFXAttributes : MonoBehaviour
     {
-        public enum VFXPriority
-        {
-            Low,
-            Medium,
-            Always
-        }
-
-        public enum VFXIntensity
-        {
-            Low,
-            Medium,
-            High
-        }
-
-        public VFXPriority vfxPriority;
-        public VFXIntensity vfxIntensity;
         public bool DoNotPool;
     }
 

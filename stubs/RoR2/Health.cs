@@ -123,7 +123,6 @@ namespace RoR2
         public float fullShield => 0f;
         public float combinedHealth => health + shield;
         public float fullCombinedHealth => fullHealth + fullShield;
-        public float combinedHealthFraction => fullCombinedHealth > 0f ? combinedHealth / fullCombinedHealth : 0f;
 
         private void Awake()
         {

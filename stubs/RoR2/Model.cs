@@ -11,9 +11,6 @@ namespace RoR2
     {
         public Transform modelTransform;
         public Transform modelBaseTransform;
-        public bool autoUpdateModelTransform = true;
-        public bool dontDetatchFromParent;
-        public bool noCorpse;
     }
 
     public class CharacterModel : MonoBehaviour
@@ -23,8 +20,6 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays;
         }
 
         public enum VisibilityLevel
@@ -92,16 +87,6 @@ namespace RoR2
     public class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public int currentSkinIndex = -1;
-
-        public void ApplySkin(int skinIndex)
-        {
-            if (skins != null && skinIndex >= 0 && skinIndex < skins.Length && skins[skinIndex])
-            {
-                skins[skinIndex].Apply(gameObject);
-                currentSkinIndex = skinIndex;
-            }
-        }
     }
 }
 
@@ -132,11 +117,5 @@ public class ChildLocator : MonoBehaviour
     {
         int i = FindChildIndex(childName);
         return i < 0 ? null : transformPairs[i].transform;
-    }
-
-    public GameObject FindChildGameObject(string childName)
-    {
-        Transform child = FindChild(childName);
-        return child ? child.gameObject : null;
     }
 }

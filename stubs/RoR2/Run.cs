@@ -64,7 +64,6 @@ namespace RoR2
     {
         public string cachedName;
         public bool isWin;
-        public string endingTextToken;
     }
 
     public class RunReport
@@ -134,11 +133,7 @@ namespace RoR2
 
         private CharacterBody body;
 
-        public bool hasBody => body;
-
         public CharacterBody GetBody() => body;
-
-        public GameObject GetBodyObject() => body ? body.gameObject : null;
 
         // The body's feet stand at the given position.
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
@@ -246,13 +241,7 @@ namespace RoR2.CharacterAI
 {
     public class BaseAI : MonoBehaviour
     {
-        public bool fullVision;
-        public bool neverRetaliateFriendlies;
-        public float aimVectorDampTime;
-        public float aimVectorMaxSpeed;
-        public float enemyAttentionDuration;
         public EntityStateMachine stateMachine;
-        public EntityStates.SerializableEntityStateType scanState;
 
         public CharacterMaster master => GetComponent<CharacterMaster>();
     }
@@ -284,34 +273,13 @@ namespace RoR2.CharacterAI
             MoveDirection
         }
 
-        public enum ButtonPressType
-        {
-            Hold,
-            Abstain,
-            TapContinuous
-        }
-
         public string customName;
         public SkillSlot skillSlot;
-        public SkillDef requiredSkill;
         public bool requireSkillReady;
         public float minDistance;
         public float maxDistance = float.PositiveInfinity;
-        public float minUserHealthFraction = float.NegativeInfinity;
-        public float maxUserHealthFraction = float.PositiveInfinity;
-        public bool selectionRequiresTargetLoS;
-        public bool selectionRequiresOnGround;
-        public bool activationRequiresTargetLoS;
-        public bool activationRequiresAimConfirmation;
         public TargetType moveTargetType;
         public MovementType movementType;
         public AimType aimType;
-        public ButtonPressType buttonPressType;
-        public float moveInputScale = 1f;
-        public bool shouldSprint;
-        public bool ignoreNodeGraph;
-        public bool noRepeat;
-        public int maxTimesSelected = -1;
-        public float driverUpdateTimerOverride = -1f;
     }
 }

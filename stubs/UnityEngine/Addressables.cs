@@ -23,8 +23,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public T Result { get; }
 
-        public bool IsDone => true;
-
         public T WaitForCompletion() => Result;
     }
 }

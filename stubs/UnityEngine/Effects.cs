@@ -44,8 +44,7 @@ namespace UnityEngine
     {
         Float = 1,
         Int = 3,
-        Bool = 4,
-        Trigger = 9
+        Bool = 4
     }
 
     public class ParticleSystem : Component
@@ -228,16 +227,6 @@ namespace UnityEngine
 
         public float GetFloat(int id) => GetFloat(NameOf(id));
 
-        public void SetBool(string name, bool value) => Set(name, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
-
-        public bool GetBool(string name) => values.TryGetValue(name, out var v) && v.value != 0f;
-
-        public void SetInteger(string name, int value) => Set(name, AnimatorControllerParameterType.Int, value);
-
-        public int GetInteger(string name) => values.TryGetValue(name, out var v) ? (int)v.value : 0;
-
-        public void SetTrigger(string name) => Set(name, AnimatorControllerParameterType.Trigger, 1f);
-
         private void Set(string name, AnimatorControllerParameterType type, float value) => values[name] = (type, value);
 
         // Ids from StringToHash map back to the names seen; unknown ids keep their number as a name.
@@ -255,7 +244,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
     }
 
     public static class Screen

@@ -162,16 +162,11 @@ namespace UnityEngine
         public static float fixedTime => (float)(fixedFrames / 60.0);
 
         public static float unscaledTime => time;
-
-        public static float unscaledDeltaTime => deltaTime;
-
-        public static int frameCount => (int)frames;
     }
 
     public static class Input
     {
         private static readonly Dictionary<KeyCode, long> heldSince = new Dictionary<KeyCode, long>();
-        private static readonly Dictionary<KeyCode, long> releasedAt = new Dictionary<KeyCode, long>();
 
         // Hosts and tests hold keys through this; GetKeyDown is true in the first frame a key is held.
         public static void SetKey(KeyCode key, bool held)
@@ -180,9 +175,9 @@ namespace UnityEngine
             {
                 heldSince[key] = Time.frames;
             }
-            else if (!held && heldSince.Remove(key))
+            else if (!held)
             {
-                releasedAt[key] = Time.frames;
+                heldSince.Remove(key);
             }
         }
 
@@ -190,12 +185,9 @@ namespace UnityEngine
 
         public static bool GetKeyDown(KeyCode key) => heldSince.TryGetValue(key, out long f) && f == Time.frames;
 
-        public static bool GetKeyUp(KeyCode key) => releasedAt.TryGetValue(key, out long f) && f == Time.frames;
-
         internal static void Clear()
         {
             heldSince.Clear();
-            releasedAt.Clear();
         }
     }
 

@@ -292,8 +292,6 @@ namespace UnityEngine
         internal override bool IsEnabled => m_Enabled;
 
         internal void SetEnabledQuiet(bool value) => m_Enabled = value;
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

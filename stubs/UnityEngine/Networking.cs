@@ -24,8 +24,6 @@ namespace UnityEngine.Networking
 
         public static NetworkInstanceId Invalid => new NetworkInstanceId(uint.MaxValue);
 
-        public bool IsEmpty() => Value == 0;
-
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.Value == b.Value;
 
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.Value != b.Value;
@@ -75,12 +73,6 @@ namespace UnityEngine.Networking
 
     public class NetworkBehaviour : MonoBehaviour
     {
-        public bool isServer => true;
-
-        public bool isClient => true;
-
-        public bool hasAuthority => true;
-
         // The host marks its local player's objects.
         public bool isLocalPlayer { get; set; }
 
@@ -157,10 +149,6 @@ namespace UnityEngine.Networking
         {
         }
 
-        public byte ReadByte() => bytes[position++];
-
-        public bool ReadBoolean() => ReadByte() != 0;
-
         public int ReadInt32()
         {
             int v = System.BitConverter.ToInt32(bytes, position);
@@ -182,19 +170,7 @@ namespace UnityEngine.Networking
             return v;
         }
 
-        public string ReadString()
-        {
-            int length = ReadInt32();
-            string s = System.Text.Encoding.UTF8.GetString(bytes, position, length);
-            position += length;
-            return s;
-        }
-
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
-
-        public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-
-        public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadUInt32());
 
         public GameObject ReadGameObject() => NetworkIdentity.Find(ReadUInt32());
     }

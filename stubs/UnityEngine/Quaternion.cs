@@ -59,33 +59,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                // Inverse of Euler (Y * X * Z).
-                Vector3 f = this * Vector3.forward;
-                Vector3 u = this * Vector3.up;
-                float ex = (float)System.Math.Asin(Mathf.Clamp(-f.y, -1f, 1f)) * Mathf.Rad2Deg;
-                float ey;
-                float ez;
-                if (System.Math.Abs(f.y) < 0.9999f)
-                {
-                    ey = Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-                    Vector3 r = this * Vector3.right;
-                    ez = Mathf.Atan2(r.y, u.y) * Mathf.Rad2Deg;
-                }
-                else
-                {
-                    Vector3 r = this * Vector3.right;
-                    ey = Mathf.Atan2(-r.z, r.x) * Mathf.Rad2Deg;
-                    ez = 0f;
-                }
-                return new Vector3(Mathf.Repeat(ex, 360f), Mathf.Repeat(ey, 360f), Mathf.Repeat(ez, 360f));
-            }
-            set => this = Euler(value);
-        }
-
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -274,13 +247,6 @@ namespace UnityEngine
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 v = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w != 0f ? v / w : v;
-        }
-
         public Vector3 MultiplyVector(Vector3 v)
         {
             return new Vector3(
@@ -312,11 +278,7 @@ namespace UnityEngine
         public static Color white => new Color(1f, 1f, 1f, 1f);
         public static Color black => new Color(0f, 0f, 0f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
-        public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
         public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -437,11 +399,6 @@ namespace UnityEngine
     {
         private static System.Random random = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            random = new System.Random(seed);
-        }
-
         public static int Range(int minInclusive, int maxExclusive)
         {
             return maxExclusive > minInclusive ? random.Next(minInclusive, maxExclusive) : minInclusive;
@@ -453,21 +410,5 @@ namespace UnityEngine
         }
 
         public static float value => (float)random.NextDouble();
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do
-                {
-                    v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                }
-                while (v.sqrMagnitude > 1f || v.sqrMagnitude < 1e-6f);
-                return v.normalized;
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)System.Math.Pow(random.NextDouble(), 1.0 / 3.0);
     }
 }

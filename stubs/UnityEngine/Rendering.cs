@@ -107,7 +107,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh;
-        public Transform rootBone;
         public Transform[] bones = new Transform[0];
 
         internal override Mesh BoundsMesh() => sharedMesh;
@@ -343,8 +342,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => properties[name] = value;
 
-        public int GetInt(string name) => (int)Get(name, 0f);
-
         public void SetInt(string name, int value) => properties[name] = (float)value;
 
         public Texture GetTexture(string name) => Get<Texture>(name, null);
@@ -366,10 +363,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
 
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
-
         private T Get<T>(string name, T fallback) => properties.TryGetValue(name, out object v) && v is T t ? t : fallback;
 
         internal override Object CopyPlain() => new Material(this) { name = name + "(Clone)" };
@@ -378,8 +371,6 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
-
-        public bool isEmpty => values.Count == 0;
 
         public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
 
@@ -445,12 +436,6 @@ namespace UnityEngine
         {
             if (pixels == null) throw new System.InvalidOperationException($"Texture '{name}' is not readable.");
             System.Array.Copy(colors, pixels, System.Math.Min(colors.Length, pixels.Length));
-        }
-
-        public Color[] GetPixels()
-        {
-            if (pixels == null) throw new System.InvalidOperationException($"Texture '{name}' is not readable.");
-            return (Color[])pixels.Clone();
         }
 
         public void Apply() => Apply(true, false);

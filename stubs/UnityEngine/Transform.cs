@@ -20,10 +20,6 @@ namespace UnityEngine
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 
-        public int childCount => children.Count;
-
-        public Transform GetChild(int index) => children[index];
-
         public Vector3 position
         {
             get => parentTransform == null ? localPosition : parentTransform.TransformPoint(localPosition);
@@ -121,10 +117,6 @@ namespace UnityEngine
             p = Quaternion.Inverse(localRotation) * (p - localPosition);
             return new Vector3(Div(p.x, localScale.x), Div(p.y, localScale.y), Div(p.z, localScale.z));
         }
-
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
         public Matrix4x4 localToWorldMatrix
         {

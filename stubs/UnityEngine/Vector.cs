@@ -109,13 +109,6 @@ namespace UnityEngine
             return v / (float)System.Math.Sqrt(sq) * maxLength;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sq = Dot(onNormal, onNormal);
-            if (sq < Mathf.Epsilon) return zero;
-            return onNormal * (Dot(vector, onNormal) / sq);
-        }
-
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
         {
             float sq = Dot(planeNormal, planeNormal);
@@ -257,15 +250,9 @@ namespace UnityEngine
         public static float Pow(float f, float p) => (float)System.Math.Pow(f, p);
         public static float Log(float f) => (float)System.Math.Log(f);
         public static float Floor(float f) => (float)System.Math.Floor(f);
-        public static float Ceil(float f) => (float)System.Math.Ceiling(f);
         public static float Round(float f) => (float)System.Math.Round(f);
         public static int FloorToInt(float f) => (int)System.Math.Floor(f);
         public static int CeilToInt(float f) => (int)System.Math.Ceiling(f);
         public static int RoundToInt(float f) => (int)System.Math.Round(f);
-
-        public static bool Approximately(float a, float b)
-        {
-            return Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-        }
     }
 }

@@ -127,8 +127,6 @@ namespace RoR2
     {
         private static readonly List<Type> stateTypes = new List<Type>();
 
-        public static IReadOnlyList<Type> allStateTypes => stateTypes;
-
         // Filled when content loads; a state's index is its place in this list.
         public static void SetStateTypes(IEnumerable<Type> types)
         {
@@ -139,11 +137,6 @@ namespace RoR2
         public static int GetStateIndex(Type stateType)
         {
             return stateTypes.IndexOf(stateType);
-        }
-
-        public static Type GetStateType(int index)
-        {
-            return index >= 0 && index < stateTypes.Count ? stateTypes[index] : null;
         }
 
         public static EntityState InstantiateState(Type stateType)

@@ -42,7 +42,6 @@ namespace RoR2
         private readonly List<SkillOverride> overrides = new List<SkillOverride>();
 
         public SkillFamily skillFamily => _skillFamily;
-        public SkillDef baseSkill => _baseSkill;
         public SkillDef skillDef => _skillDef;
         public SkillDef.BaseSkillInstanceData skillInstanceData { get; set; }
 
@@ -95,12 +94,6 @@ namespace RoR2
             }
         }
 
-        public void SetBaseSkill(SkillDef newBaseSkill)
-        {
-            _baseSkill = newBaseSkill;
-            PickCurrent();
-        }
-
         public void SetSkillOverride(object source, SkillDef skillDef, SkillOverridePriority priority)
         {
             foreach (SkillOverride o in overrides)
@@ -121,11 +114,6 @@ namespace RoR2
             {
                 PickCurrent();
             }
-        }
-
-        public bool HasSkillOverrideOfPriority(SkillOverridePriority priority)
-        {
-            return overrides.Exists(o => o.priority == priority);
         }
 
         // The override of highest priority wins (the latest among equals); without one, the base skill.
@@ -213,22 +201,6 @@ namespace RoR2
                     rechargeStopwatch = 0f;
                 }
             }
-        }
-
-        public void AddOneStock()
-        {
-            stock++;
-        }
-
-        public void DeductStock(int count)
-        {
-            stock = System.Math.Max(0, stock - count);
-        }
-
-        public void RemoveAllStocks()
-        {
-            stock = 0;
-            rechargeStopwatch = 0f;
         }
 
         public void Reset()

@@ -13,7 +13,6 @@ namespace RoR2
             public bool hasPressBeenClaimed;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {
@@ -29,9 +28,6 @@ namespace RoR2
         public ButtonState skill4;
         public ButtonState jump;
         public ButtonState sprint;
-        public ButtonState interact;
-        public ButtonState activateEquipment;
-        public ButtonState ping;
 
         public Vector3 moveVector;
 

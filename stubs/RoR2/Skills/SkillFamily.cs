@@ -28,7 +28,6 @@ namespace RoR2.Skills
         private static readonly List<SkillDef> skillDefs = new List<SkillDef>();
         private static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
 
-        public static IReadOnlyList<SkillDef> allSkillDefs => skillDefs;
         public static IReadOnlyList<SkillFamily> allSkillFamilies => skillFamilies;
 
         // Filled when content loads; each def's skillIndex is its place in the catalog.
@@ -50,21 +49,6 @@ namespace RoR2.Skills
             {
                 skillFamilies[i].catalogIndex = i;
             }
-        }
-
-        public static SkillDef GetSkillDef(int skillIndex)
-        {
-            return skillIndex >= 0 && skillIndex < skillDefs.Count ? skillDefs[skillIndex] : null;
-        }
-
-        public static SkillFamily GetSkillFamily(int familyIndex)
-        {
-            return familyIndex >= 0 && familyIndex < skillFamilies.Count ? skillFamilies[familyIndex] : null;
-        }
-
-        public static int FindSkillIndexByName(string skillName)
-        {
-            return skillDefs.FindIndex(d => d.skillName == skillName);
         }
     }
 }
