@@ -17,6 +17,8 @@ namespace HashiramaMod.Tests
             Host.StartRun(difficulty);
             DragonArt();
             var body = Host.SpawnPlayer(Vector3.zero);
+            body.baseCrit = 0f; // his 1% would double a hit at random
+            body.RecalculateStats();
             var machine = EntityStateMachine.FindByCustomName(body.gameObject, "Body");
             for (int i = 0; i < 600 && !machine.IsInMainState(); i++) Host.Step(body, new string[0]);
             return body;

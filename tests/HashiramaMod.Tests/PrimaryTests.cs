@@ -16,12 +16,10 @@ namespace HashiramaMod.Tests
     // Damage 12; Lemurians take it unarmoured. Numbers from HashiramaStaticValues, WoodSwing, WoodAirSwing, WoodDive.
     public class PrimaryTests
     {
-        // Him past the intro with crits off (his 1% would double a hit at random), a Lemurian z m ahead, his aim.
+        // Him past the intro (crits off), a Lemurian z m ahead, his aim.
         private static CharacterBody Him(float z, out CharacterBody lemurian, Vector3? aim = null)
         {
             var him = Play.Ready();
-            him.baseCrit = 0f;
-            him.RecalculateStats();
             lemurian = Host.SpawnEnemy("LemurianMaster", new Vector3(0f, 0f, z));
             if (aim.HasValue) him.inputBank.aimDirection = aim.Value;
             return him;
