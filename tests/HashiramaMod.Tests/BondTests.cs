@@ -80,7 +80,7 @@ namespace HashiramaMod.Tests
             Play.Frames(hash, 31);
             Assert.True(sage.HasBuff(roots));
             sage.healthComponent.health = 100f;
-            Play.Frames(hash, 31);
+            Play.Frames(hash, 30); // one half-second pass, whatever the tick's phase
             Assert.Equal(100f + 0.01f * sage.healthComponent.fullHealth, sage.healthComponent.health, 2);
             Assert.Equal(6f, Lost(sage, () => sage.healthComponent.TakeDamage(Hit(foe, 10f))), 3);
 
