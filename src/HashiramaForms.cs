@@ -192,7 +192,7 @@ namespace HashiramaMod.Survivors.Hashirama
         private static void OnServerLeftover(CharacterBody body, float left)
         {
             // Converts leftover gauge into Savia at half of one hundred times the amount, rounded
-            // down. For example, 13.37 left gives 668.
+            // down. For example, 0.1337 of the gauge left gives 6.
             Savia.Give(body, Mathf.FloorToInt(left * 100f / 2f));
         }
 

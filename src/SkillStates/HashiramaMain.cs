@@ -207,6 +207,16 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			}
 		}
 
+		public override void PerformInputs() {
+			EntityStateMachine weapon = EntityStateMachine.FindByCustomName(gameObject, "Weapon");
+			if (weapon && weapon.state is Modules.BaseStates.BaseMeleeAttack
+					&& weapon.state.GetMinimumInterruptPriority() == InterruptPriority.Any
+					&& SkillCancel.Requested(skillLocator, inputBank, true)) {
+				SkillCancel.CancelCombo(gameObject);
+			}
+			base.PerformInputs();
+		}
+
 		public override void ProcessJump() {
 			//the cast sweeps the pose supports it, so jump again
 			//mid-cast launches with one; a climb ends by toppling

@@ -75,13 +75,29 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
-        public void InTheAirThePrimarySwingsTwiceWithStakesAt2_1()
+        public void InTheAirThePrimarySwingsTwiceWithStakesAt2_1AndAHitHopsHimUp()
         {
             var him = Him(5f, out var a, new Vector3(0f, -0.7f, 1f));
-            var (hits, entered) = Run(him, 75, i => i < 2 ? new[] { "jump" } : i > 10 && i < 50 ? new[] { "skill1" } : new string[0]);
+            float rise = 0f; // his upward speed once the first hit's pause (frames 20-21) is over
+            var (hits, entered) = Run(him, 75, i => i < 2 ? new[] { "jump" } : i > 10 && i < 50 ? new[] { "skill1" } : new string[0],
+                before: (i, s) => rise = i > 22 ? Mathf.Max(rise, him.characterMotor.velocity.y) : 0f);
 
             Assert.Equal(new[] { 0, 1 }, entered.OfType<WoodAirSwing>().Select(s => s.swingIndex));
             Assert.Equal(new[] { 12f, 25.2f, 12f, 25.2f }, Of(hits, a));
+            Assert.Equal(7f, rise); // the hop; his jump had slowed to 6 m/s
+        }
+
+        [Fact]
+        public void ASkillPressPastTheSwingsEarlyExitCutsItOneBeforeDoesNot()
+        {
+            // The first swing lasts 27 frames and may be left from 0.6 of them; the utility fires either way.
+            foreach (var (at, cut) in new[] { (8, false), (20, true) })
+            {
+                var him = Him(100f, out _);
+                Run(him, at, i => Tap(i, 0));
+                Play.Frames(him, 1, "skill3");
+                Assert.Equal(cut, EntityStateMachine.FindByCustomName(him.gameObject, "Weapon").IsInMainState());
+            }
         }
 
         [Fact]

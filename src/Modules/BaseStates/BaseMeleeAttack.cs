@@ -1,5 +1,4 @@
 using EntityStates;
-using HashiramaMod.Survivors.Hashirama.SkillStates;
 using RoR2;
 using RoR2.Audio;
 using RoR2.Skills;
@@ -12,7 +11,7 @@ namespace HashiramaMod.Modules.BaseStates
     /// A timed melee swing: one OverlapAttack on hitboxGroupName, fired every tick between
     /// attackStartPercentTime and attackEndPercentTime of the duration. A hit freezes the swing
     /// for hitStopDuration and hops the body in the air. Past earlyExitPercentTime the combo
-    /// yields to any skill input, which also starts the next step.
+    /// yields to any skill input (HashiramaMain cuts it), which also starts the next step.
     /// </summary>
     public abstract class BaseMeleeAttack : BaseSkillState, SteppedSkillDef.IStepSetter
     {
@@ -166,11 +165,6 @@ namespace HashiramaMod.Modules.BaseStates
             }
 
             if (!isAuthority) return;
-            if (stopwatch >= duration * earlyExitPercentTime && SkillCancel.Requested(characterBody ? characterBody.skillLocator : null, inputBank, true))
-            {
-                SkillCancel.CancelCombo(gameObject);
-                return;
-            }
             if (stopwatch >= duration) outer.SetNextStateToMain();
         }
 
