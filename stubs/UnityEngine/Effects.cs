@@ -272,9 +272,24 @@ namespace UnityEngine
             if (!assets.TryGetValue((name, typeof(T)), out Object asset) || !asset)
             {
                 asset = MakeBlank(typeof(T), name);
+                if (asset is GameObject shape && name == "HashiramaDragonShape") DragonArt(shape.transform);
                 assets[(name, typeof(T))] = asset;
             }
             return (T)asset;
+        }
+
+        // The wood dragon's placeholder keeps what the mod reads of its art (what the rush and haul ride on): the head
+        // and tail bones and one readable mesh between them.
+        private static void DragonArt(Transform art)
+        {
+            foreach (var (bone, z) in new[] { ("head bone01", 0f), ("spine bone12", -6f), ("part", 0f) })
+            {
+                new GameObject(bone).transform.SetParent(art, false);
+                art.Find(bone).localPosition = new Vector3(0f, 0f, z);
+            }
+            var part = art.Find("part").gameObject;
+            part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0f, 1f, -6f), new Vector3(1f, 0f, -6f) }, triangles = new[] { 0, 1, 2 } };
+            part.AddComponent<MeshRenderer>();
         }
     }
 }
