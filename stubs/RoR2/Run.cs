@@ -1,5 +1,5 @@
 // Stand-in for the game (Risk of Rain 2): the application's load/fixed-update events, the run (difficulty,
-// game over, end), masters and their bodies, players (NetworkUser, LocalUser) and the AI's plain data.
+// game over, end), masters and their bodies, players (NetworkUser, LocalUser) and the AI as far as its skill drivers go.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -239,11 +239,66 @@ namespace RoR2
 
 namespace RoR2.CharacterAI
 {
+    // The game's AI, only as far as a master's skill drivers go: each fixed step on the server, for a master with a
+    // living body, the nearest living body of another team is the enemy, and the first driver (in component order)
+    // whose range holds the distance and whose skill is ready (when it must be) aims at it, chases it and holds its
+    // skill's input.
     public class BaseAI : MonoBehaviour
     {
         public EntityStateMachine stateMachine;
 
         public CharacterMaster master => GetComponent<CharacterMaster>();
+
+        private void FixedUpdate()
+        {
+            CharacterBody body = master.GetBody();
+            AISkillDriver[] drivers = GetComponents<AISkillDriver>();
+            if (!NetworkServer.active || drivers.Length == 0 || !body || !body.healthComponent.alive)
+            {
+                return;
+            }
+            CharacterBody enemy = null;
+            foreach (CharacterBody other in CharacterBody.readOnlyInstancesList)
+            {
+                if (other.healthComponent.alive && other.teamComponent.teamIndex != body.teamComponent.teamIndex
+                    && (!enemy || (other.corePosition - body.corePosition).sqrMagnitude < (enemy.corePosition - body.corePosition).sqrMagnitude))
+                {
+                    enemy = other;
+                }
+            }
+            AISkillDriver chosen = null;
+            if (enemy)
+            {
+                float distance = Vector3.Distance(enemy.corePosition, body.corePosition);
+                foreach (AISkillDriver driver in drivers)
+                {
+                    GenericSkill skill = Skill(body.skillLocator, driver.skillSlot);
+                    if (distance >= driver.minDistance && distance <= driver.maxDistance && (!driver.requireSkillReady || (skill && skill.IsReady())))
+                    {
+                        chosen = driver;
+                        break;
+                    }
+                }
+            }
+            InputBankTest input = body.inputBank;
+            if (chosen && chosen.aimType == AISkillDriver.AimType.AtCurrentEnemy)
+            {
+                input.aimDirection = enemy.corePosition - input.aimOrigin;
+            }
+            Vector3 toEnemy = enemy ? enemy.corePosition - body.corePosition : Vector3.zero;
+            input.moveVector = chosen && chosen.movementType == AISkillDriver.MovementType.ChaseMoveTarget ? new Vector3(toEnemy.x, 0f, toEnemy.z).normalized : Vector3.zero;
+            SkillSlot slot = chosen ? chosen.skillSlot : SkillSlot.None;
+            input.skill1.PushState(slot == SkillSlot.Primary);
+            input.skill2.PushState(slot == SkillSlot.Secondary);
+            input.skill3.PushState(slot == SkillSlot.Utility);
+            input.skill4.PushState(slot == SkillSlot.Special);
+        }
+
+        private static GenericSkill Skill(SkillLocator skills, SkillSlot slot)
+        {
+            return slot == SkillSlot.Primary ? skills.primary : slot == SkillSlot.Secondary ? skills.secondary
+                : slot == SkillSlot.Utility ? skills.utility : slot == SkillSlot.Special ? skills.special : null;
+        }
     }
 
     public class AISkillDriver : MonoBehaviour

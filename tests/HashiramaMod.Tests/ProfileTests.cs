@@ -3,7 +3,6 @@ using HashiramaMod.Survivors.Hashirama;
 using HashiramaMod.Survivors.Hashirama.Components;
 using R2API;
 using RoR2;
-using RoR2.CharacterAI;
 using UnityEngine;
 using Xunit;
 
@@ -190,15 +189,17 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
-        public void HisAiMasterBringsHimUpUnderTheAiWithItsSkillDrivers()
+        public void HisAiMasterCastsHisSkillsAtTheNearestEnemyAndLeavesItsOwnTeamAlone()
         {
-            Play.Ready();
-            var body = Host.SpawnEnemy("QuaneniaHashiramaMonsterMaster", new Vector3(0f, 0f, 20f));
+            var player = Play.Ready();
+            var body = Host.SpawnEnemy("QuaneniaHashiramaMonsterMaster", new Vector3(0f, 0f, 10f));
+            var beside = Host.SpawnEnemy("LemurianMaster", new Vector3(3f, 0f, 8f));
             Assert.True(HashiramaSurvivor.IsHashirama(body));
-            Assert.True(body.master.GetComponent<BaseAI>());
-            Assert.Equal(new[] { SkillSlot.Special, SkillSlot.Secondary, SkillSlot.Utility, SkillSlot.Primary, SkillSlot.None },
-                body.master.GetComponents<AISkillDriver>().Select(d => d.skillSlot));
+            Play.Frames(player, 600);
+            Assert.True(player.healthComponent.health < player.healthComponent.fullHealth);
+            Assert.Equal(beside.healthComponent.fullHealth, beside.healthComponent.health);
         }
+
         // Test art: a light in an effect, each copy listed when it wakes.
         private class Glow : MonoBehaviour
         {
