@@ -1,7 +1,8 @@
 // The host example: loads the mod as the loader and the game would, spawns the survivor for the local player and
 // the enemies that the arguments name, holds the named inputs for the named frames (60 a second), and prints the
-// mod's log, each state as it starts, and at the end each body's health, buffs and states, then his armour, sprint and
-// skills (with their cooldowns), the local profile's unlockables and the sounds played.
+// mod's log, his survivor's name and subtitle (en, es-419, es-ES), each state as it starts, and at the end each body's
+// health, buffs and states, then his armour, sprint, facing and skills (with their cooldowns), the local profile's
+// unlockables and the sounds played.
 //   enemy=x,z | titan=x,z | beetle=x,z    a Lemurian (a Titan, a Beetle) with its feet at (x, 0, z)
 //   ai=x,z                      his own AI master, spawned as an enemy there
 //   ally=Name,x,z | bond=Name,x,z    one of the game's bodies named as a sibling mod's character, on his team
@@ -12,8 +13,11 @@
 //   wall=z                      a wall of world geometry 5 m high, 10 m wide and deep, its face z ahead
 //   level=N | level=N@F         his level from the start, or from frame F (the golem's mastery is level 20)
 //   difficulty=Easy|Normal|Hard the run's difficulty (Hard is Monsoon)
+//   falseson=x,z                a Lemurian there whose death state is the False Son's (SkyJumpDeathState)
+//   lobby=F                     his display prefab in the local player's character-select slot, hidden at frame F
 // One-shots at frame F:
 //   hit=D@F | hit=D,i@F         the nearest enemy of body i (0 = him, then in argument order) hits it for D
+//                               (with no living enemy left, no attacker)
 //   signal=Name@F               the last ally raises the sibling signal Name about its nearest enemy (Kizuna.Raise)
 //   fire=x,z@F                  the last ally raises its fire on his forest at (x, 0, z) (KizunaReactions.Raise)
 //   end=Ending@F                the run ends (Run.BeginGameOver) with RoR2Content.GameEndings.Ending
@@ -32,6 +36,9 @@ public static class Program
     {
         Host.StartRun(args.Where(a => a.StartsWith("difficulty=")).Select(a => Enum.Parse<DifficultyIndex>(a.Substring(11))).DefaultIfEmpty(DifficultyIndex.Normal).Last());
         var player = Host.SpawnPlayer(Vector3.zero);
+        var survivor = SurvivorCatalog.FindSurvivorDefFromBody(BodyCatalog.FindBodyPrefab("QuaneniaHashiramaBody"));
+        Console.WriteLine("his survivor: " + string.Join(" | ", new[] { "en", "es-419", "es-ES" }.Select(l =>
+            $"{l} {R2API.LanguageAPI.GetString(survivor.displayNameToken, l)}, {R2API.LanguageAPI.GetString(player.subtitleNameToken, l)}")));
         var bodies = new List<CharacterBody> { player };
         var held = new List<(string input, int from, int to)>();
         var once = new List<(int frame, Action act)>();
@@ -56,12 +63,24 @@ public static class Program
                 ally.teamComponent.teamIndex = TeamIndex.Player;
                 if (key == "bond") KizunaGifts.Bond(player, ally);
             }
+            else if (key == "falseson")
+            {
+                bodies.Add(Host.SpawnEnemy("LemurianMaster", new Vector3(n[0], 0f, n[1])));
+                bodies.Last().GetComponent<CharacterDeathBehavior>().deathState = new EntityStates.SerializableEntityStateType(typeof(EntityStates.FalseSonBoss.SkyJumpDeathState));
+            }
+            else if (key == "lobby")
+            {
+                var slot = new GameObject("Slot").AddComponent<RoR2.SurvivorMannequins.SurvivorMannequinSlotController>();
+                slot.networkUser = player.master.GetComponent<NetworkUser>();
+                var display = UnityEngine.Object.Instantiate(survivor.displayPrefab, slot.transform);
+                once.Add(((int)n[0], () => display.SetActive(false)));
+            }
             else if (key == "level") once.Add((at, () => player.level = n[0]));
             else if (key == "difficulty") { } // read above, before the run begins
             else if (key == "hit")
             {
                 var victim = bodies[n.Length > 1 ? (int)n[1] : 0];
-                once.Add((at, () => { var by = Nearest(victim).gameObject; victim.healthComponent.TakeDamage(new DamageInfo { attacker = by, inflictor = by,
+                once.Add((at, () => { var by = Nearest(victim)?.gameObject; victim.healthComponent.TakeDamage(new DamageInfo { attacker = by, inflictor = by,
                     damage = n[0], procCoefficient = 1f, position = victim.corePosition }); }));
             }
             else if (key == "signal")
@@ -108,7 +127,7 @@ public static class Program
             Console.WriteLine($"{(body ? body.name : "(gone)")}{(body ? $" feet {body.footPosition}" : "")}: health {(body ? body.healthComponent.health : 0f):0.0}/{(body ? body.healthComponent.fullHealth : 0f):0.0}" +
                 $", buffs [{string.Join(", ", buffs)}], states [{string.Join(", ", states)}]");
         }
-        Console.WriteLine($"his armor {(player ? player.armor : 0f)}, sprinting {(player && player.isSprinting)}, skills [{(player ? string.Join(", ", player.skillLocator.allSkills.Select(k => $"{k.skillDef.skillName} {k.cooldownRemaining:0.0}s")) : "")}]" +
+        Console.WriteLine($"his armor {(player ? player.armor : 0f)}, sprinting {(player && player.isSprinting)}, facing {(player ? player.GetComponent<CharacterDirection>().forward : Vector3.zero)}, skills [{(player ? string.Join(", ", player.skillLocator.allSkills.Select(k => $"{k.skillDef.skillName} {k.cooldownRemaining:0.0}s")) : "")}]" +
             $", profile unlockables [{string.Join(", ", LocalUserManager.readOnlyLocalUsersList[0].userProfile.unlockables.Select(u => u.cachedName))}]" +
             $", sounds [{string.Join(", ", Util.playedSounds.GroupBy(s => s).Select(g => $"{g.Key}×{g.Count()}"))}]");
     }
