@@ -1,4 +1,6 @@
 using System;
+using HashiramaMod.Survivors.Hashirama;
+using HashiramaMod.Survivors.Hashirama.Components;
 using KizunaMod;
 using RoR2;
 using UnityEngine;
@@ -36,6 +38,8 @@ namespace HashiramaMod.Tests
         private static float Entangled(CharacterBody body)
             => body.timedBuffs.Find(t => t.buffIndex == RoR2Content.Buffs.Entangle.buffIndex)?.timer ?? 0f;
 
+        private static bool Stunned(CharacterBody body) => !EntityStateMachine.FindByCustomName(body.gameObject, "Body").IsInMainState();
+
         private static DamageInfo Hit(CharacterBody by, float damage, DamageType type = DamageType.Generic)
             => new DamageInfo { attacker = by.gameObject, inflictor = by.gameObject, damage = damage, procCoefficient = 1f,
                 damageType = new DamageTypeCombo(type, DamageTypeExtended.Generic, DamageSource.Primary) };
@@ -57,6 +61,47 @@ namespace HashiramaMod.Tests
             hash.healthComponent.health = 100f;
             Kizuna.Raise("NarutoShippuden.CloneGone", new Kizuna.Signal { source = naruto, point = hash.corePosition });
             Assert.Equal(100f + 0.03f * 160f, hash.healthComponent.health, 3);
+        }
+
+        [Fact]
+        public void SasukesFinisherRechargesHisSpecialAndTheOgiAndMadarasDancesGiveHimSap()
+        {
+            var hash = Play.Ready();
+            var sasuke = Ally("SasukeShippudenBody", 3f, 0f);
+            var naruto = Ally("NarutoSixPathsBody", -3f, 0f);
+            var madara = Ally("MadaraBody", 0f, -3f);
+            Play.Frames(hash, 1, "skill4");
+            var left = hash.skillLocator.special.cooldownRemaining;
+            Kizuna.Raise("SasukeShippuden.Finisher", new Kizuna.Signal { source = sasuke });
+            Assert.Equal(left - 2f, hash.skillLocator.special.cooldownRemaining, 3);
+
+            Kizuna.Raise("NarutoSixPaths.Ogi", new Kizuna.Signal { source = naruto });
+            Kizuna.Raise("Madara.DanceSpent", new Kizuna.Signal { source = madara, value = 2.6f });
+            Assert.Equal(15 + 3, Savia.Count(hash)); // 2.6 dances round to 3
+            Kizuna.threads.Clear();
+            Kizuna.Raise("Madara.DanceSpent", new Kizuna.Signal { source = madara }); // no dances: no sap, no thread
+            Assert.Equal((18, 0), (Savia.Count(hash), Kizuna.threads.Count));
+        }
+
+        [Fact]
+        public void MinatoArrivingAtARootedEnemyRaisesAToriiThenStrikesAndStunsElseHisTreeBinds()
+        {
+            var hash = Play.Ready();
+            var minato = Ally("MinatoBody", 3f, 0f);
+            var rooted = Foe(0f, 10f);
+            var free = Foe(-15f, 10f);
+            rooted.AddTimedBuff(RoR2Content.Buffs.Entangle, 5f);
+            Util.playedSounds.Clear();
+            Assert.Equal(3f * minato.damage, Lost(rooted, () =>
+            {
+                Kizuna.Raise("Minato.Arrived", new Kizuna.Signal { source = minato, other = rooted });
+                Play.Frames(hash, 24); // the gate's 0.35 s beat, then the strike
+            }), 3);
+            Assert.Contains(HashiramaSounds.torii, Util.playedSounds);
+            Assert.True(Stunned(rooted));
+
+            Assert.Equal(2f * hash.damage, Lost(free, () => Kizuna.Raise("Minato.Arrived", new Kizuna.Signal { source = minato, other = free })), 3);
+            Assert.Equal(2f, Entangled(free));
         }
 
         [Fact]
@@ -142,11 +187,16 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
-        public void AnAllysFireBurnsHisStandingTreesAndThoseAmongThem()
+        public void AnAllysFireBurnsHisStandingTreesNearestFirstAndFreezesThoseAmongThem()
         {
             var (hash, ally, foe) = Forest();
-            var burn = Lost(foe, () => Play.Frames(hash, 18));
-            Assert.Equal(0.6f * ally.damage, burn, 3);
+            var far = Foe(0f, 17f);
+            var untouched = far.healthComponent.health;
+            Assert.Equal(0.6f * ally.damage, Lost(foe, () => Play.Frames(hash, 18)), 3);
+            Assert.True(Stunned(foe)); // the burn freezes
+            // The wave reached the trees by the foe on the first tick, those by the farther one only on the next.
+            Assert.Equal(untouched, far.healthComponent.health);
+            Assert.Equal(0.6f * ally.damage, Lost(far, () => Play.Frames(hash, 30)), 3);
         }
 
         [Fact]

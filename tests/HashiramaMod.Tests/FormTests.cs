@@ -1,9 +1,11 @@
 using System.Linq;
+using System.Reflection;
 using HashiramaMod.Forms;
 using HashiramaMod.Survivors.Hashirama;
 using HashiramaMod.Survivors.Hashirama.SkillStates;
 using RoR2;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace HashiramaMod.Tests
@@ -21,6 +23,17 @@ namespace HashiramaMod.Tests
         }
 
         private static EntityStateMachine BodyMachine(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body");
+
+        // The HUD a frame after the gauge gains `gain`: the fill's share of the bar's width, and its alpha. The engine
+        // stand-in has no scene search, so the HUD's root is read from its field.
+        private static (float, float) Hud(CharacterBody him, float gain)
+        {
+            FormGauge.Add(him, gain);
+            Play.Frames(him, 1);
+            var hud = (GameObject)typeof(FormHud).GetField("hud", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var fill = (RectTransform)hud.transform.Find("Gauge/Fill");
+            return (fill.anchorMax.x, fill.GetComponent<Image>().color.a);
+        }
 
         [Fact]
         public void TheKeyEntersSageModeAtAQuarterGaugeAndLeavingEarlyGivesSap()
@@ -87,7 +100,21 @@ namespace HashiramaMod.Tests
             Assert.False(HashiramaForms.IsIn(him));
             Assert.Equal(0, him.GetBuffCount(HashiramaBuffs.cellsSpentBuff));
         }
-    
+
+        [Fact]
+        public void TheHudBarFollowsTheGaugeFaintUntilAQuarterAndFullInForm()
+        {
+            var him = Play.Ready();
+            Assert.Equal((0f, 0.4f), Hud(him, 0f));
+            Assert.Equal((0.1f, 0.4f), Hud(him, 10f));
+            Assert.Equal((0.25f, 1f), Hud(him, 15f));
+            Assert.Equal((0.3f, 1f), Hud(him, 5f));
+            Play.Frames(him, 3, "form");
+            Play.Frames(him, 150);
+            Assert.InRange(FormGauge.Read(him), 1f, 24f);
+            Assert.Equal(1f, Hud(him, 0f).Item2);
+        }
+
         [Fact]
         public void TheSageLookWearsTheAuraUntilTheFormEnds()
         {
