@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -257,15 +258,10 @@ namespace RoR2.CharacterAI
             {
                 return;
             }
-            CharacterBody enemy = null;
-            foreach (CharacterBody other in CharacterBody.readOnlyInstancesList)
-            {
-                if (other.healthComponent.alive && other.teamComponent.teamIndex != body.teamComponent.teamIndex
-                    && (!enemy || (other.corePosition - body.corePosition).sqrMagnitude < (enemy.corePosition - body.corePosition).sqrMagnitude))
-                {
-                    enemy = other;
-                }
-            }
+            var search = new BullseyeSearch { viewer = body, teamMaskFilter = TeamMask.GetEnemyTeams(body.teamComponent.teamIndex), filterByLoS = false, searchOrigin = body.corePosition };
+            search.RefreshCandidates();
+            HurtBox target = search.GetResults().FirstOrDefault();
+            CharacterBody enemy = target ? target.healthComponent.body : null;
             AISkillDriver chosen = null;
             if (enemy)
             {

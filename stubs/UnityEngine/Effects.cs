@@ -284,8 +284,9 @@ namespace UnityEngine
         {
             foreach (var (bone, z) in new[] { ("head bone01", 0f), ("spine bone12", -6f), ("part", 0f) })
             {
-                new GameObject(bone).transform.SetParent(art, false);
-                art.Find(bone).localPosition = new Vector3(0f, 0f, z);
+                Transform child = new GameObject(bone).transform;
+                child.SetParent(art, false);
+                child.localPosition = new Vector3(0f, 0f, z);
             }
             var part = art.Find("part").gameObject;
             part.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0f, 1f, -6f), new Vector3(1f, 0f, -6f) }, triangles = new[] { 0, 1, 2 } };
