@@ -192,7 +192,7 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
                         position = body.corePosition,
                         force = Vector3.zero,
                         damageColorIndex = DamageColorIndex.Default,
-                        damageType = new DamageTypeCombo(DamageType.Freeze2s, DamageTypeExtended.Generic, DamageSource.Secondary),
+                        damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary),
                         inflictedHurtbox = body.mainHurtBox,
                     };
                     body.healthComponent.TakeDamage(info);

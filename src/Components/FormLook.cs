@@ -240,6 +240,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
         private void OnDestroy()
         {
+            // Puts the plain eyes back and destroys the sage copies.
+            if (sage)
+                SageEyes(false);
             if (aura)
                 Destroy(aura);
 

@@ -8,7 +8,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         public float duration = 0.3f;
 
         private Light lightSource;
-        private float intensity;
+        internal float intensity;
         private float age;
 
         private void Awake()

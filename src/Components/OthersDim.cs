@@ -96,7 +96,12 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
 						break;
 				}
 			}
-            foreach (var l in effect.GetComponentsInChildren<Light>(true)) l.intensity *= lightLeft;
+            foreach (var l in effect.GetComponentsInChildren<Light>(true)) {
+                l.intensity *= lightLeft;
+                // A fade rewrites the intensity from its saved full value, so that value is lowered too.
+                var lightFade = l.GetComponent<LightFade>();
+                if (lightFade) lightFade.intensity *= lightLeft;
+            }
             foreach (var t in effect.GetComponentsInChildren<TrailRenderer>(true)) {
                 t.startColor = Faded(t.startColor);
                 t.endColor = Faded(t.endColor);

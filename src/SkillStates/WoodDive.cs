@@ -46,7 +46,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             // Remote copies only play the landing visuals. Movement, landing checks and damage run
             // on the authority.
             if (!isAuthority) {
-                if (diving && grounded) LandVisuals();
+                if (diving && grounded && fixedAge > 0.25f) LandVisuals();
                 return;
             }
             if (!characterMotor) return;

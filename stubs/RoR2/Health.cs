@@ -13,7 +13,6 @@ namespace RoR2
     {
         Generic = 0,
         Stun1s = 0x20,
-        Freeze2s = 0x100,
         DoT = 0x4000000
     }
 
@@ -193,11 +192,7 @@ namespace RoR2
             DamageType type = damageInfo.damageType.damageType;
             if (self.alive)
             {
-                if ((type & DamageType.Freeze2s) != 0)
-                {
-                    SetStateOnHurt.SetStunOnObject(self.gameObject, 2f);
-                }
-                else if ((type & DamageType.Stun1s) != 0)
+                if ((type & DamageType.Stun1s) != 0)
                 {
                     SetStateOnHurt.SetStunOnObject(self.gameObject, 1f);
                 }

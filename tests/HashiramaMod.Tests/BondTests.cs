@@ -187,13 +187,13 @@ namespace HashiramaMod.Tests
         }
 
         [Fact]
-        public void AnAllysFireBurnsHisStandingTreesNearestFirstAndFreezesThoseAmongThem()
+        public void AnAllysFireBurnsHisStandingTreesNearestFirstAndLeavesThoseAmongThemFreeToMove()
         {
             var (hash, ally, foe) = Forest();
             var far = Foe(0f, 17f);
             var untouched = far.healthComponent.health;
             Assert.Equal(0.6f * ally.damage, Lost(foe, () => Play.Frames(hash, 18)), 3);
-            Assert.True(Stunned(foe)); // the burn freezes
+            Assert.False(Stunned(foe)); // the burn does not freeze
             // The wave reached the trees by the foe on the first tick, those by the farther one only on the next.
             Assert.Equal(untouched, far.healthComponent.health);
             Assert.Equal(0.6f * ally.damage, Lost(far, () => Play.Frames(hash, 30)), 3);
