@@ -32,8 +32,8 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 
         private Quaternion DragonTurn(Quaternion facing) {
             if (!Aimed || dragonAim.sqrMagnitude < 0.01f) return facing;
-            Vector3[] forms = HashiramaStaticValues.golemDragonPoints[step];
-            Vector3 designed = forms[forms.Length - 1];
+            Vector3[] points = HashiramaStaticValues.golemDragonPoints[step];
+            Vector3 designed = points[points.Length - 1];
             designed.y = 0f;
             if (designed.sqrMagnitude < 0.01f) return facing;
             // Turns the flat direction of the lance's last designed point onto dragonAim, so the
@@ -45,15 +45,15 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
         // picks the target under the crosshair, or the nearest enemy by angle, and aims the lances at it
         private void AimDragon() {
             Ray aim = GetAimRay();
-            HurtBox result = Targets.UnderCrosshair(gameObject, GetTeam(), aim, 45f, 12f, true);
+            HurtBox result = Targets.UnderCrosshair(gameObject, GetTeam(), aim, HashiramaStaticValues.golemDragonTrackRange, 12f, true);
             if (!result) {
                 BullseyeSearch search = new BullseyeSearch();
                 search.teamMaskFilter = TeamMask.GetEnemyTeams(GetTeam());
                 search.filterByLoS = true;
                 search.searchOrigin = aim.origin;
                 search.searchDirection = aim.direction;
-                search.maxDistanceFilter = 45f;
-                search.maxAngleFilter = 25f;
+                search.maxDistanceFilter = HashiramaStaticValues.golemDragonTrackRange;
+                search.maxAngleFilter = HashiramaStaticValues.golemDragonTrackAngle;
                 search.sortMode = BullseyeSearch.SortMode.Angle;
                 search.RefreshCandidates();
                 search.FilterOutGameObject(gameObject);
@@ -83,21 +83,21 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
         private void DragonStrikes(Quaternion facing, Vector3 feet, float speed) {
             CharacterBody self = characterBody;
             bool crit = RollCrit();
-            int[] landed = HashiramaStaticValues.golemDragonFrames[step];
+            int[] frames = HashiramaStaticValues.golemDragonFrames[step];
             // The step's total damage is shared evenly over its strikes, e.g. a total of 6 over 3
             // frames gives 2 times damageStat each.
-            float damage = HashiramaStaticValues.golemDragonHit[step] / landed.Length * damageStat;
+            float damage = HashiramaStaticValues.golemDragonHit[step] / frames.Length * damageStat;
             float radius = HashiramaStaticValues.golemDragonRadius[step];
             Vector3 push = facing * Vector3.forward * 1200f + Vector3.up * 1400f;
             CharacterBody target = Aimed && dragonTarget ? dragonTarget.GetComponent<CharacterBody>() : null;
-            for (int i = 0; i < landed.Length; i++) {
-                Vector3 point = feet + facing * (HashiramaStaticValues.golemDragonPoints[step][i] * 1.17f);
+            for (int i = 0; i < frames.Length; i++) {
+                Vector3 point = feet + facing * (HashiramaStaticValues.golemDragonPoints[step][i] * HashiramaStaticValues.modelScale);
                 // Only the last two strikes of an aimed step can follow the target; the earlier
                 // ones always land on their designed points.
-                bool tracked = target && i >= landed.Length - 2;
+                bool tracked = target && i >= frames.Length - 2;
                 // Frames count at 30 per second and shrink with the prop speed, e.g. frame 15 at
                 // speed 1.5 lands after 0.33 seconds.
-                Later.Do(landed[i] / 30f / speed, delegate {
+                Later.Do(frames[i] / 30f / speed, delegate {
                     if (!self) return;
                     Vector3 strike = point;
                     if (tracked && target && target.healthComponent && target.healthComponent.alive) {
@@ -170,7 +170,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 
         public override void OnEnter() {
             base.OnEnter();
-            duration = 0.75f / attackSpeedStat;
+            duration = HashiramaStaticValues.spearDuration / attackSpeedStat;
             // Without a motor the body counts as grounded.
             bool grounded = !characterMotor || characterMotor.isGrounded;
             PlayCrossfade("FullBody, Override", grounded ? "GolThrow" : "GolThrowAir", "Roll.playbackRate", duration, 0.05f);
@@ -182,7 +182,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             base.FixedUpdate();
             // The spears leave 42 percent into the throw, e.g. at 0.21 seconds when attack speed
             // 1.5 cuts it to 0.5 seconds.
-            if (!thrown && fixedAge >= duration * 0.42f) {
+            if (!thrown && fixedAge >= duration * HashiramaStaticValues.spearShare) {
                 thrown = true;
                 Util.PlaySound(HashiramaSounds.golemSwing, gameObject);
                 if (isAuthority) Throw();
@@ -206,14 +206,14 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             search.RefreshCandidates();
             search.FilterOutGameObject(gameObject);
             foreach (HurtBox box in search.GetResults()) {
-                if (aims.Count >= 3) break;
+                if (aims.Count >= HashiramaStaticValues.spearCount) break;
                 // The crosshair target is never taken twice, and at most three aims are kept.
                 if (box && box.healthComponent && !(centre && box.healthComponent == centre.healthComponent)) aims.Add(box.healthComponent.body.corePosition);
             }
             Vector3 anchor = Targets.AimedGround(characterBody, aim, 80f);
             // spears without a target land spread around the aimed ground
             int miss = 0;
-            while (aims.Count < 3) {
+            while (aims.Count < HashiramaStaticValues.spearCount) {
                 // Unfilled spears land 4 metres from the aimed ground at 30, 150 and 270 degrees
                 // in that order. One miss lands at 30; three misses form a triangle.
                 aims.Add(anchor + Quaternion.AngleAxis(miss * 120f + 30f, Vector3.up) * Vector3.forward * 4f);
@@ -224,7 +224,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             ahead = ahead.sqrMagnitude > 0.0001f ? ahead.normalized : transform.forward;
             Vector3 across = Vector3.Cross(Vector3.up, ahead);
             bool crit = RollCrit();
-            float damage = 5.5f * damageStat;
+            float damage = HashiramaStaticValues.spearDamage * damageStat;
             CharacterBody self = characterBody;
             for (int i = 0; i < aims.Count; i++) {
                 // Launch points are centred and fanned 2.5 metres apart, so three spears start at
@@ -233,12 +233,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 Vector3 from = characterBody.footPosition + Vector3.up * 6.5f + across * spread + ahead * 2f;
                 Vector3 to = aims[i];
                 // flight time at 70 metres per second, so each one detonates when its effect arrives
-                float reach = Mathf.Max(0.12f, Vector3.Distance(from, to) / 70f);
-                if (HashiramaAssets.spearFlight) EffectManager.SpawnEffect(HashiramaAssets.spearFlight, new EffectData { origin = to, start = from, genericFloat = reach, scale = 2.2f }, true);
-                Later.Do(reach, delegate {
+                float flightTime = Mathf.Max(0.12f, Vector3.Distance(from, to) / HashiramaStaticValues.spearSpeed);
+                if (HashiramaAssets.spearFlight) EffectManager.SpawnEffect(HashiramaAssets.spearFlight, new EffectData { origin = to, start = from, genericFloat = flightTime, scale = 2.2f }, true);
+                Later.Do(flightTime, delegate {
                     if (!self) return;
                     // only what is where it was aimed at the moment it lands is hit, so stepping aside counts
-                    Targets.Blast(self, to, 6f, damage, crit, Vector3.up * 800f, DamageSource.Secondary, HashiramaDamage.spear);
+                    Targets.Blast(self, to, HashiramaStaticValues.spearRadius, damage, crit, Vector3.up * 800f, DamageSource.Secondary, HashiramaDamage.spear);
                     if (HashiramaAssets.dust) EffectManager.SpawnEffect(HashiramaAssets.dust, new EffectData { origin = Targets.Ground(to, 8f), scale = 2.6f }, true);
                 });
             }
@@ -280,7 +280,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 GameObject box = new GameObject("HashiramaChargeBox");
                 box.transform.SetParent(model, false);
                 box.transform.localPosition = new Vector3(0f, 2.5f, 3f);
-                box.transform.localScale = new Vector3(9f, 6f, 8f);
+                box.transform.localScale = new Vector3(HashiramaStaticValues.chargeWidth, 6f, 8f);
                 HitBox hit = box.AddComponent<HitBox>();
                 group = box.AddComponent<HitBoxGroup>();
                 group.groupName = "HashiramaCharge";
@@ -292,7 +292,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 attacker = gameObject,
                 inflictor = gameObject,
                 teamIndex = GetTeam(),
-                damage = 6f * damageStat,
+                damage = HashiramaStaticValues.chargeDamage * damageStat,
                 procCoefficient = 1f,
                 hitEffectPrefab = HashiramaAssets.hitEffect,
                 forceVector = direction * 1800f + Vector3.up * 1600f,
@@ -324,7 +324,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                     dustAt = fixedAge + 0.25f;
                     EffectManager.SpawnEffect(HashiramaAssets.dust, new EffectData { origin = characterBody.footPosition - direction * 4f, scale = 1.8f }, true);
                 }
-                if (fixedAge >= 0.75f) Stop();
+                if (fixedAge >= HashiramaStaticValues.chargeTime) Stop();
                 return;
             }
             // After stopping, the slam pose holds 0.3 seconds before returning to main.
@@ -338,7 +338,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             PlayCrossfade("FullBody, Override", "GolSlam", "Roll.playbackRate", 0.4f, 0.05f);
             // The slam lands 5 metres ahead, snapped to ground within 8 metres.
             Vector3 impactPoint = Targets.Ground(characterBody.footPosition + direction * 5f, 8f);
-            Targets.Blast(characterBody, impactPoint + Vector3.up, 10f, 4f * damageStat, RollCrit(),
+            Targets.Blast(characterBody, impactPoint + Vector3.up, HashiramaStaticValues.stopRadius, HashiramaStaticValues.stopDamage * damageStat, RollCrit(),
                 Vector3.up * 1600f, DamageSource.Utility, HashiramaDamage.slam);
             if (HashiramaAssets.slamEffect) EffectManager.SpawnEffect(HashiramaAssets.slamEffect, new EffectData {
                 origin = impactPoint, scale = 4.5f
@@ -347,10 +347,10 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             if (HashiramaAssets.spikesEffect) for (int i = 0; i < 5; i++) {
                 // Five spikes from -60 to 60 degrees in 30 degree steps, 5.5 metres out from the
                 // impact.
-                Vector3 strip = Quaternion.AngleAxis(-60f + i * 30f, Vector3.up) * direction;
-                Vector3 rootAt = Targets.Ground(impactPoint + strip * 5.5f, 8f);
+                Vector3 outward = Quaternion.AngleAxis(-60f + i * 30f, Vector3.up) * direction;
+                Vector3 rootAt = Targets.Ground(impactPoint + outward * 5.5f, 8f);
                 EffectManager.SpawnEffect(HashiramaAssets.spikesEffect, new EffectData {
-                    origin = rootAt, rotation = Util.QuaternionSafeLookRotation(strip), scale = 1.5f
+                    origin = rootAt, rotation = Util.QuaternionSafeLookRotation(outward), scale = 1.5f
                 }, true);
             }
             ShakeEmitter.CreateSimpleShakeEmitter(impactPoint, new Wave { amplitude = 2f, frequency = 18f, cycleOffset = 0f }, 0.35f, 40f, true);
@@ -375,7 +375,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 
         public override void OnEnter() {
             base.OnEnter();
-            duration = 0.6f;
+            duration = HashiramaStaticValues.buddhaCastTime;
             PlayCrossfade("FullBody, Override", "GolSkill", "Roll.playbackRate", duration / 0.48f, 0.05f);
             StartAimMode(duration + 1f, false);
             StormVoice.Say(gameObject, HashiramaVoiceLines.Buddha, 1f, true);
@@ -396,37 +396,37 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 
         private void Summon() {
             // the statue rises off to one side and faces the aimed ground, where the hands come down
-            Vector3 focus = Targets.AimedGround(characterBody, GetAimRay(), 70f);
+            Vector3 focus = Targets.AimedGround(characterBody, GetAimRay(), HashiramaStaticValues.buddhaRange);
             Vector3 ahead = focus - characterBody.footPosition;
             ahead.y = 0f;
             ahead = ahead.sqrMagnitude > 0.0001f ? ahead.normalized : transform.forward;
             Vector3 across = Vector3.Cross(Vector3.up, ahead);
             // 30 metres ahead and 24 to the side, then dropped to ground within 60 metres.
-            Vector3 synthesisPoint = Targets.Ground(characterBody.footPosition + ahead * 30f + across * 24f, 60f);
-            Vector3 inward = focus - synthesisPoint;
+            Vector3 statuePoint = Targets.Ground(characterBody.footPosition + ahead * HashiramaStaticValues.buddhaAhead + across * HashiramaStaticValues.buddhaSide, 60f);
+            Vector3 inward = focus - statuePoint;
             inward.y = 0f;
             if (HashiramaAssets.buddhaEffect) EffectManager.SpawnEffect(HashiramaAssets.buddhaEffect, new EffectData {
-                origin = synthesisPoint,
+                origin = statuePoint,
                 rotation = Util.QuaternionSafeLookRotation(inward.sqrMagnitude > 0.01f ? inward : ahead),
                 genericFloat = 3.6f
             }, true);
             // One crit roll is shared by every hand and the final strike.
             bool crit = RollCrit();
-            float handDamage = 2.8f * damageStat;
-            float finalDamage = 25f * damageStat;
+            float handDamage = HashiramaStaticValues.buddhaHandDamage * damageStat;
+            float finalDamage = HashiramaStaticValues.buddhaFinalDamage * damageStat;
             CharacterBody self = characterBody;
-            Vector3 crestPoint = synthesisPoint + Vector3.up * 26.6f;
+            Vector3 crestPoint = statuePoint + Vector3.up * 26.6f;
             // twenty-four hands on a golden-angle spiral around the focus, each thrown from above the statue
-            const int handCount = 24;
-            const float spreadRadius = 18f;
+            const int handCount = HashiramaStaticValues.buddhaHands;
+            const float spreadRadius = HashiramaStaticValues.buddhaSpread;
             const float strikeTime = 1.4000001f;
             for (int i = 0; i < handCount; i++) {
                 // The square root spreads the hands evenly over the disc instead of bunching them
                 // at the centre, e.g. the first lands about 2.6 metres out and the last about
                 // 17.8.
                 float radius = spreadRadius * Mathf.Sqrt((i + 0.5f) / handCount);
-                Vector3 aim = Quaternion.AngleAxis(i * 137.5f, Vector3.up) * Vector3.forward * radius;
-                Vector3 point = Targets.Ground(focus + aim, 30f);
+                Vector3 offset = Quaternion.AngleAxis(i * 137.5f, Vector3.up) * Vector3.forward * radius;
+                Vector3 point = Targets.Ground(focus + offset, 30f);
                 // Throw points alternate sides of the statue, 5 to 15 metres across and 0, 4 or 8
                 // metres up, so the hands do not all leave from one spot.
                 Vector3 from = crestPoint + across * ((i % 2 == 0 ? 1f : -1f) * (5f + (i % 5) * 2.5f)) + Vector3.up * ((i % 3) * 4f);
@@ -439,7 +439,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 });
                 Later.Do(strikeAt + 0.22f, delegate {
                     if (!self) return;
-                    Targets.Blast(self, point + Vector3.up, 6f, handDamage, crit, Vector3.down * 900f, DamageSource.Special, HashiramaDamage.buddha);
+                    Targets.Blast(self, point + Vector3.up, HashiramaStaticValues.buddhaHandRadius, handDamage, crit, Vector3.down * 900f, DamageSource.Special, HashiramaDamage.buddha);
                     if (HashiramaAssets.dust) EffectManager.SpawnEffect(HashiramaAssets.dust, new EffectData { origin = point, scale = 2.2f }, true);
                 });
             }
@@ -454,7 +454,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             // the arm arrives, after the last hand at about 2.36 seconds.
             Later.Do(finalStrike + 0.35f, delegate {
                 if (!self) return;
-                Targets.Blast(self, focus + Vector3.up, 14f, finalDamage, crit, Vector3.up * 3000f, DamageSource.Special, HashiramaDamage.buddha);
+                Targets.Blast(self, focus + Vector3.up, HashiramaStaticValues.buddhaFinalRadius, finalDamage, crit, Vector3.up * 3000f, DamageSource.Special, HashiramaDamage.buddha);
                 if (HashiramaAssets.slamEffect) EffectManager.SpawnEffect(HashiramaAssets.slamEffect, new EffectData { origin = focus, scale = 8.400001f }, true);
                 ShakeEmitter.CreateSimpleShakeEmitter(focus, new Wave { amplitude = 3f, frequency = 16f, cycleOffset = 0f }, 0.8f, 120f, true);
             });
@@ -484,12 +484,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             if (isGrounded) {
                 // The ground chain has four swings and the air chain two, so the stepped index
                 // wraps to each.
-                outer.SetNextState((EntityState)new WoodSwing { swingIndex = step % 4 });
+                outer.SetNextState(new WoodSwing { swingIndex = step % 4 });
                 return;
             }
             // in the air, looking down turns the press into a dive once until the chain is reset
             AirChain chain = AirChain.Get(gameObject);
-            if (!chain.spent && AirChain.LookingDown(GetAimRay().direction, 40f)) {
+            if (!chain.spent && AirChain.LookingDown(GetAimRay().direction, HashiramaStaticValues.diveAimAngle)) {
                 chain.spent = true;
                 EntityStateMachine body = EntityStateMachine.FindByCustomName(gameObject, "Body");
                 // The dive runs on the Body machine while this one returns to main, freeing the
@@ -498,7 +498,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 outer.SetNextStateToMain();
                 return;
             }
-            outer.SetNextState((EntityState)new WoodAirSwing { swingIndex = step % 2 });
+            outer.SetNextState(new WoodAirSwing { swingIndex = step % 2 });
         }
 
         public override InterruptPriority GetMinimumInterruptPriority() {

@@ -261,7 +261,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 				if (jumping && rising
 						&& FindWall(shinHeight, lastInto,
 							out wall)) {
-					float speed = Mathf.Max(9f, ClimbSpeed());
+					float speed = Mathf.Max(HashiramaStaticValues.climbLedgeBoost, ClimbSpeed());
 					characterMotor.velocity = Vector3.up * speed
 						+ lastInto * characterBody.moveSpeed
 							* ledgeForwardCoefficient;
@@ -308,7 +308,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			//sprinting lifts the cap from its own multiplier, so the
 			//dash is the climb holding while walking briskly
 			if (!characterBody) {
-				return moveSpeedStat * 1.25f;
+				return moveSpeedStat * HashiramaStaticValues.climbSpeedCoefficient;
 			}
 			float top = characterBody.moveSpeed;
 			if (!characterBody.isSprinting) {
@@ -316,7 +316,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 				// top is sprint speed times 1.25 either way
 				top *= characterBody.sprintingSpeedMultiplier;
 			}
-			return top * 1.25f;
+			return top * HashiramaStaticValues.climbSpeedCoefficient;
 		}
 
 		private void StopClimbing() {
@@ -455,7 +455,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			}
 			Vector3 origin = characterBody.footPosition
 				+ Vector3.up * height;
-			float reach = characterMotor.capsuleRadius + maxWallNormalUp;
+			float reach = characterMotor.capsuleRadius + HashiramaStaticValues.climbWallDistance;
 			return Physics.Raycast(origin, direction.normalized, out hit,
 					reach, LayerIndex.world.mask,
 					QueryTriggerInteraction.Ignore)

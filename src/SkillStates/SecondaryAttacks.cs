@@ -240,11 +240,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             // share 0.4 gives 0.32 to 0.52.
             windowStarts = new[] { share - 0.08f };
             windowEnds = new[] { share + 0.12f };
-            windowDamage = new[] { 2.6f };
+            windowDamage = new[] { HashiramaStaticValues.sageAirDamage };
             procCoefficient = 1f;
             pushForce = 200f;
             bonusForce = Vector3.zero;
-            baseDuration = 0.5f;
+            baseDuration = HashiramaStaticValues.sageAirDuration;
             earlyExitPercentTime = 0.8f;
             hitStopDuration = 0.04f;
             attackRecoil = 0.4f;

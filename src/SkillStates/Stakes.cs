@@ -19,7 +19,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             bool cluster = kind == Kind.Cluster;
             if (!body) return false;
             TeamIndex team = Targets.TeamOf(body);
-            HurtBox target = Targets.UnderCrosshair(body.gameObject, team, aim, 22f, 18f, true);
+            HurtBox target = Targets.UnderCrosshair(body.gameObject, team, aim, HashiramaStaticValues.stakeRange, HashiramaStaticValues.stakeAngle, true);
             CharacterBody enemy = target && target.healthComponent ? target.healthComponent.body : null;
             Vector3 strike;
             Vector3 ground;
@@ -31,10 +31,10 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             else {
                 // With no enemy, uses the aimed ground, pulled back to at most 22 horizontally
                 // from the caster. The strike point is 1.2 above it.
-                ground = Targets.AimedGround(body, aim, 22f);
+                ground = Targets.AimedGround(body, aim, HashiramaStaticValues.stakeRange);
                 Vector3 span = ground - body.footPosition;
                 span.y = 0f;
-                if (span.magnitude > 22f) ground = Targets.Ground(body.footPosition + span.normalized * 22f, 30f);
+                if (span.magnitude > HashiramaStaticValues.stakeRange) ground = Targets.Ground(body.footPosition + span.normalized * HashiramaStaticValues.stakeRange, 30f);
                 groundHit = Targets.GroundUnder(ground, 2f, out _);
                 strike = ground + Vector3.up * 1.2f;
             }
@@ -63,34 +63,34 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 Vector3 foot = Targets.Ground(body.footPosition, 4f);
                 // Shockwave around the caster's feet, using body damage rather than the passed
                 // damage. Its hits do not count toward the return value.
-                Targets.Blast(body, foot + Vector3.up, 5f, 1.1f * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
-                return Targets.Blast(body, strike, 5f, damage, crit, Vector3.up * 2200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
+                Targets.Blast(body, foot + Vector3.up, HashiramaStaticValues.ringRadius, HashiramaStaticValues.ringDamage * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
+                return Targets.Blast(body, strike, HashiramaStaticValues.clusterRadius, damage, crit, Vector3.up * 2200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
             }
             if (kind == Kind.Stake && high) {
                 Lash(Targets.RootToward(body, strike, out _), strike, enemy);
-                return Targets.Blast(body, strike, 2.6f, damage, crit, Vector3.up * 600f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
+                return Targets.Blast(body, strike, HashiramaStaticValues.stakeRadius, damage, crit, Vector3.up * 600f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
             }
             if (cluster) {
                 Spawn(HashiramaAssets.spikesEffect, ground, Vector3.up, toward, 1.3f);
                 // Four stakes at 45°, 135°, 225° and 315° around the target, 2.2 out, each leaning
                 // toward a point 1 above the strike.
                 for (int i = 0; i < 4; i++) {
-                    Vector3 m = Quaternion.AngleAxis(i * 90f + 45f, Vector3.up) * toward;
-                    Vector3 f = Targets.Ground(ground + m * 2.2f, 8f);
-                    Spawn(HashiramaAssets.stakeEffect, f, ((strike + Vector3.up) - f).normalized, m, reach / 3.2f);
+                    Vector3 outward = Quaternion.AngleAxis(i * 90f + 45f, Vector3.up) * toward;
+                    Vector3 spot = Targets.Ground(ground + outward * 2.2f, 8f);
+                    Spawn(HashiramaAssets.stakeEffect, spot, ((strike + Vector3.up) - spot).normalized, outward, reach / 3.2f);
                 }
                 Vector3 foot = Targets.Ground(body.footPosition, 4f);
                 Vector3 away = -toward;
                 // Five spikes fanned from -70° to +70° in 35° steps around the caster-to-target
                 // direction, 3.5 from the caster.
                 for (int i = 0; i < 5; i++) {
-                    Vector3 m = Quaternion.AngleAxis(-70f + i * 35f, Vector3.up) * away;
-                    Vector3 f = Targets.Ground(foot + m * 3.5f, 6f);
-                    Spawn(HashiramaAssets.spikeEffect, f, (Vector3.up * 2f + m).normalized, m, 0.55f);
+                    Vector3 outward = Quaternion.AngleAxis(-70f + i * 35f, Vector3.up) * away;
+                    Vector3 spot = Targets.Ground(foot + outward * 3.5f, 6f);
+                    Spawn(HashiramaAssets.spikeEffect, spot, (Vector3.up * 2f + outward).normalized, outward, 0.55f);
                 }
-                Targets.Blast(body, foot + Vector3.up, 5f, 1.1f * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
+                Targets.Blast(body, foot + Vector3.up, HashiramaStaticValues.ringRadius, HashiramaStaticValues.ringDamage * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
                 Util.PlaySound(HashiramaSounds.woodHeavy, body.gameObject);
-                return Targets.Blast(body, strike, 5f, damage, crit, Vector3.up * 2200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
+                return Targets.Blast(body, strike, HashiramaStaticValues.clusterRadius, damage, crit, Vector3.up * 2200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
             }
             if (kind == Kind.Branch || (kind == Kind.Tree && high)) {
                 // Root sits 2.5 from the caster toward the target if there is ground below it.
@@ -100,20 +100,20 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                     : Targets.RootToward(body, strike, out _);
                 Lash(root, strike, enemy);
                 // Knocks the target away from the caster and slightly upward.
-                return Targets.Blast(body, strike, 2.6f, damage, crit, -toward * 1400f + Vector3.up * 500f,
+                return Targets.Blast(body, strike, HashiramaStaticValues.stakeRadius, damage, crit, -toward * 1400f + Vector3.up * 500f,
                     DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
             }
             if (kind == Kind.Tree) {
                 Spawn(HashiramaAssets.treeEffect, ground, Vector3.up, toward, 0.45f);
                 Util.PlaySound(HashiramaSounds.woodHeavy, body.gameObject);
-                return Targets.Blast(body, ground + Vector3.up * 1.5f, 3.5f, damage, crit, Vector3.up * 2600f,
+                return Targets.Blast(body, ground + Vector3.up * 1.5f, HashiramaStaticValues.treeRadius, damage, crit, Vector3.up * 2600f,
                     DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
             }
             // The stake base moves toward the caster by half the reach, at most 1.8. For a reach
             // of 2.6, the base is 1.3 away and the scale is 1.
             Vector3 origin = Targets.Ground(ground + toward * Mathf.Min(1.8f, reach * 0.5f), 8f);
             Spawn(HashiramaAssets.stakeEffect, origin, (strike - origin).normalized, toward, Mathf.Clamp(reach / 2.6f, 0.8f, 4f));
-            return Targets.Blast(body, strike, 2.6f, damage, crit, Vector3.up * 600f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
+            return Targets.Blast(body, strike, HashiramaStaticValues.stakeRadius, damage, crit, Vector3.up * 600f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic).hitCount > 0;
         }
 
         /// <summary>
@@ -123,12 +123,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             Vector3 foot = body.footPosition;
             // An enemy standing within 2.5 above ground is treated as grounded, even when the
             // caller passed high.
-            if (enemy && Targets.GroundUnder(enemy.footPosition, 6f, out Vector3 step) && enemy.footPosition.y - step.y < 2.5f) high = false;
+            if (enemy && Targets.GroundUnder(enemy.footPosition, 6f, out Vector3 enemyGround) && enemy.footPosition.y - enemyGround.y < 2.5f) high = false;
             // Lashes per kind: Stake 1, Branch 2, Tree 2 only when high, Cluster 3 when high or 2
             // when grounded.
             int count = kind == Kind.Stake ? 1 : kind == Kind.Branch ? 2 : kind == Kind.Tree ? (high ? 2 : 0) : (high ? 3 : 2);
             if (count > 0) {
-                List<WoodSurfaces.Surface> picked = WoodSurfaces.Pick(strike, foot, count, 7f, 22f);
+                List<WoodSurfaces.Surface> picked = WoodSurfaces.Pick(strike, foot, count, HashiramaStaticValues.lashMinimum, HashiramaStaticValues.lashReach);
                 // If no surface is found, tries a root 6 to the side of the strike. If that root
                 // is not reached, only a tendril is drawn.
                 if (picked.Count == 0) {
@@ -144,38 +144,38 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             if (!high) {
                 if (kind == Kind.Tree || kind == Kind.Cluster) {
                     Quaternion facing = Util.QuaternionSafeLookRotation(-toward);
-                    float scale = kind == Kind.Cluster ? 2.835f : 2.1f;
+                    float scale = kind == Kind.Cluster ? 2.835f : HashiramaStaticValues.treeScale;
                     // Shifts the tree toward the caster by 0.585 of its scale: about 1.23 for a
                     // tree and 1.66 for a cluster.
-                    Vector3 at = ground - facing * (Vector3.forward * 0.5f * 1.17f * scale);
-                    foreach (GameObject part in new[] { HashiramaAssets.treeGrow, HashiramaAssets.treeRoots, HashiramaAssets.treeLeaves }) Piece(part, at, facing, 0u, 1.6f, scale);
+                    Vector3 at = ground - facing * (Vector3.forward * HashiramaStaticValues.treeAhead * HashiramaStaticValues.modelScale * scale);
+                    foreach (GameObject part in new[] { HashiramaAssets.treeGrow, HashiramaAssets.treeRoots, HashiramaAssets.treeLeaves }) Piece(part, at, facing, 0u, HashiramaStaticValues.treeSpeed, scale);
                     Util.PlaySound(HashiramaSounds.woodHeavy, body.gameObject);
                 }
             }
             if (!high && kind == Kind.Branch) {
                 Quaternion facing = Util.QuaternionSafeLookRotation(-toward);
-                Piece(HashiramaAssets.thorns, ground - facing * (Vector3.forward * 0.8f * 1.17f * 1.6f), facing, 0u, 1.6f, 1.6f);
+                Piece(HashiramaAssets.thorns, ground - facing * (Vector3.forward * 0.8f * HashiramaStaticValues.modelScale * 1.6f), facing, 0u, 1.6f, 1.6f);
             }
             if (HashiramaAssets.dust && !high) EffectManager.SpawnEffect(HashiramaAssets.dust,
                 new EffectData { origin = ground, scale = kind == Kind.Cluster ? 2.6f : 1.6f }, true);
             Util.PlaySound(HashiramaSounds.woodBurst, body.gameObject);
-            float radius = kind == Kind.Cluster ? 5f : kind == Kind.Tree ? 3.5f : 2.6f;
+            float radius = kind == Kind.Cluster ? HashiramaStaticValues.clusterRadius : kind == Kind.Tree ? HashiramaStaticValues.treeRadius : HashiramaStaticValues.stakeRadius;
             Vector3 force = kind == Kind.Tree || kind == Kind.Cluster ? Vector3.up * (kind == Kind.Cluster ? 2200f : 2600f)
                 : kind == Kind.Branch ? -toward * 1400f + Vector3.up * 500f : Vector3.up * 600f;
             if (kind == Kind.Cluster) {
                 Vector3 at = Targets.Ground(foot, 4f);
                 Vector3 away = -toward;
                 for (int i = 0; i < 5; i++) {
-                    Vector3 m = Quaternion.AngleAxis(-70f + i * 35f, Vector3.up) * away;
-                    Vector3 f = Targets.Ground(at + m * 3.5f, 6f);
-                    Spawn(HashiramaAssets.spikeEffect, f, (Vector3.up * 2f + m).normalized, m, 0.55f);
+                    Vector3 outward = Quaternion.AngleAxis(-70f + i * 35f, Vector3.up) * away;
+                    Vector3 spot = Targets.Ground(at + outward * 3.5f, 6f);
+                    Spawn(HashiramaAssets.spikeEffect, spot, (Vector3.up * 2f + outward).normalized, outward, 0.55f);
                 }
-                Targets.Blast(body, at + Vector3.up, 5f, 1.1f * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
+                Targets.Blast(body, at + Vector3.up, HashiramaStaticValues.ringRadius, HashiramaStaticValues.ringDamage * body.damage, crit, Vector3.up * 1200f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
             }
             Vector3 fallback = high || kind == Kind.Stake || kind == Kind.Branch ? strike : ground + Vector3.up * 1.5f;
             // The delayed hit moves to the enemy core only if the enemy is alive and still within
             // 4 of the strike. Grounded trees and clusters always use the fallback point.
-            Later.Do(0.22f, () => {
+            Later.Do(HashiramaStaticValues.lashDelay, () => {
                 if (!body) return;
                 Vector3 point = enemy && enemy.healthComponent && enemy.healthComponent.alive
                     && Vector3.Distance(enemy.corePosition, strike) < 4f
@@ -199,7 +199,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             if (normal.sqrMagnitude < 0.01f) normal = Vector3.ProjectOnPlane(Vector3.up, span);
             // Length divided by 24.57, clamped to 0.9–1.5. A lash 30 long scales to about 1.22.
             float scale = Mathf.Clamp(length / 24.57f, 0.9f, 1.5f);
-            Piece(effect, surface.point, Quaternion.LookRotation(span, normal.normalized), take, 2.2f, scale);
+            Piece(effect, surface.point, Quaternion.LookRotation(span, normal.normalized), take, HashiramaStaticValues.lashSpeed, scale);
         }
 
         static void Piece(GameObject effect, Vector3 origin, Quaternion rotation, uint take, float speed, float scale) {

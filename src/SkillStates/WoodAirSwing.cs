@@ -18,11 +18,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             // first swing, 60%–82% for the second.
             windowStarts = new[] { shares[step] - 0.1f };
             windowEnds = new[] { shares[step] + 0.12f };
-            windowDamage = new[] { 1f };
+            windowDamage = new[] { HashiramaStaticValues.airMeleeDamage };
             procCoefficient = 1f;
             pushForce = 0f;
             bonusForce = Vector3.zero;
-            baseDuration = 0.45f;
+            baseDuration = HashiramaStaticValues.airSwingDuration;
             earlyExitPercentTime = 0.75f;
             hitStopDuration = 0.03f;
             attackRecoil = 0.4f;
@@ -35,7 +35,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
         /// The first swing summons a stake and the second a branch, both at 2.1× damage.
         /// </summary>
         protected override void OnBurst() {
-            if (Stakes.Call(this, characterBody, GetAimRay(), 2.1f * damageStat, RollCrit(),
+            if (Stakes.Call(this, characterBody, GetAimRay(), HashiramaStaticValues.airStakeDamage * damageStat, RollCrit(),
                     step == 0 ? Stakes.Kind.Stake : Stakes.Kind.Branch))
                 OnHitEnemyAuthority();
         }

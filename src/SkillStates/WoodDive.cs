@@ -54,20 +54,20 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
                 characterMotor.velocity = Vector3.up * 1.5f;
                 return;
             }
-            characterMotor.velocity = direction * 46f;
+            characterMotor.velocity = direction * HashiramaStaticValues.diveSpeed;
             // Lands on ground contact, on an enemy within 1.8 of the feet, or after 1.6 s. Ground
             // contact is ignored for the first 0.25 s so that a dive started on the ground still
             // leaves it.
             if ((grounded && fixedAge > 0.25f) ||
                     HashiramaMod.Survivors.Hashirama.Components.Targets.EnemyNear(gameObject, GetTeam(), characterBody.footPosition, contactRadius) ||
-                    fixedAge > 1.6f) Land();
+                    fixedAge > HashiramaStaticValues.diveMaxDuration) Land();
         }
 
         void Land() {
             Vector3 foot = characterBody.footPosition;
             characterMotor.velocity = Vector3.zero;
             Vector3 ground = HashiramaMod.Survivors.Hashirama.Components.Targets.Ground(foot, 3f);
-            HashiramaMod.Survivors.Hashirama.Components.Targets.Blast(characterBody, ground + Vector3.up, 7f, 5f * damageStat,
+            HashiramaMod.Survivors.Hashirama.Components.Targets.Blast(characterBody, ground + Vector3.up, HashiramaStaticValues.diveRadius, HashiramaStaticValues.diveDamage * damageStat,
                 RollCrit(), Vector3.up * 1800f, DamageSource.Primary, HashiramaDamage.wood, DamageType.Generic);
             Vector3 forward = characterDirection ? characterDirection.forward : transform.forward;
             forward.y = 0f;
@@ -75,10 +75,10 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
             // Eight stakes 45° apart and 3.85 from the impact. The 22.5° offset keeps any stake
             // from sitting straight ahead.
             for (int i = 0; i < 8; i++) {
-                Vector3 m = Quaternion.AngleAxis(i * 45f + 22.5f, Vector3.up) * forward;
-                Vector3 where = HashiramaMod.Survivors.Hashirama.Components.Targets.Ground(ground + m * 3.85f, 6f);
+                Vector3 outward = Quaternion.AngleAxis(i * 45f + 22.5f, Vector3.up) * forward;
+                Vector3 where = HashiramaMod.Survivors.Hashirama.Components.Targets.Ground(ground + outward * 3.85f, 6f);
                 if (HashiramaAssets.stakeEffect) EffectManager.SpawnEffect(HashiramaAssets.stakeEffect,
-                    new EffectData { origin = where, rotation = Quaternion.FromToRotation(Vector3.up, (Vector3.up * 2f + m).normalized) * Util.QuaternionSafeLookRotation(m), scale = 1.1f }, true);
+                    new EffectData { origin = where, rotation = Quaternion.FromToRotation(Vector3.up, (Vector3.up * 2f + outward).normalized) * Util.QuaternionSafeLookRotation(outward), scale = 1.1f }, true);
             }
             if (HashiramaAssets.spikesEffect) EffectManager.SpawnEffect(HashiramaAssets.spikesEffect,
                 new EffectData { origin = ground, rotation = Util.QuaternionSafeLookRotation(forward), scale = 1.1f }, true);

@@ -16,7 +16,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         {
             base.OnEnter();
             // Cast time shrinks with attack speed: 0.30 s at speed 1, 0.15 s at speed 2.
-            castTime = 0.30f / attackSpeedStat;
+            castTime = HashiramaStaticValues.dragonCastTime / attackSpeedStat;
             PlayCrossfade("Gesture, Override", "DragonCast", "ThrowBomb.playbackRate", castTime / 0.40f, 0.08f);
             StartAimMode(castTime + 0.6f, false);
             Util.PlaySound(HashiramaSounds.seal, gameObject);
@@ -54,41 +54,41 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             if (characterDirection) characterDirection.forward = flat;
             // The dragon starts 3 m behind the feet, snapped to the ground.
             Vector3 start = Targets.Ground(characterBody.footPosition - flat * 3f, 20f);
-            HurtBox aimed = Targets.UnderCrosshair(gameObject, GetTeam(), GetAimRay(), 46f, 20f, true);
+            HurtBox aimed = Targets.UnderCrosshair(gameObject, GetTeam(), GetAimRay(), 46f, HashiramaStaticValues.dragonLockAngle, true);
             CharacterBody target = aimed && aimed.healthComponent ? aimed.healthComponent.body : null;
             if (target)
             {
-                const float speed = 45f;
-                Vector3 aimed2 = target.corePosition;
+                const float speed = HashiramaStaticValues.dragonSpeed;
+                Vector3 aimPoint = target.corePosition;
                 Vector3 velocity = target.characterMotor ? target.characterMotor.velocity : target.GetComponent<Rigidbody>() ? target.GetComponent<Rigidbody>().velocity : Vector3.zero;
                 // Two passes refine the lead from the travel time at 45 m/s. A target 45 m away
                 // moving at 10 m/s gives 1 s and a 10 m lead, capped to 8 m.
                 for (int i = 0; i < 2; i++)
                 {
-                    float time = Vector3.Distance(start, aimed2) / speed;
-                    aimed2 = target.corePosition + Vector3.ClampMagnitude(velocity * time, 8f);
+                    float time = Vector3.Distance(start, aimPoint) / speed;
+                    aimPoint = target.corePosition + Vector3.ClampMagnitude(velocity * time, 8f);
                 }
                 // For a grounded target the aim point is kept at least 0.8 m above the ground
                 // under it.
-                if (target.characterMotor && target.characterMotor.isGrounded) aimed2.y = Mathf.Max(aimed2.y, Targets.Ground(aimed2, 4f).y + 0.8f);
-                Vector3 dir = aimed2 - start;
+                if (target.characterMotor && target.characterMotor.isGrounded) aimPoint.y = Mathf.Max(aimPoint.y, Targets.Ground(aimPoint, 4f).y + 0.8f);
+                Vector3 dir = aimPoint - start;
                 dir.y = 0f;
                 if (dir.sqrMagnitude > 0.01f) flat = dir.normalized;
                 if (characterDirection) characterDirection.forward = flat;
-                List<Vector3> line = DragonLine.AtTarget(start, flat, aimed2, out _);
+                List<Vector3> line = DragonLine.AtTarget(start, flat, aimPoint, out _);
                 float length = DragonLine.Length(line) + 3f;
                 // The effect's genericFloat is the travel time, so the visual and the hitbox
                 // arrive together.
-                if (HashiramaAssets.dragonEffect) EffectManager.SpawnEffect(HashiramaAssets.dragonEffect, new EffectData { origin = start, rotation = Util.QuaternionSafeLookRotation(flat), start = aimed2, genericUInt = 1u, genericFloat = length / speed, scale = 1.3f }, true);
+                if (HashiramaAssets.dragonEffect) EffectManager.SpawnEffect(HashiramaAssets.dragonEffect, new EffectData { origin = start, rotation = Util.QuaternionSafeLookRotation(flat), start = aimPoint, genericUInt = 1u, genericFloat = length / speed, scale = 1.3f }, true);
                 line.Insert(0, start + Vector3.up);
-                WoodSweep.Along(gameObject, line, 3f * damageStat, RollCrit(), GetTeam(), speed, 4.5f, 4f, DamageSource.Secondary, HashiramaDamage.dragon);
+                WoodSweep.Along(gameObject, line, HashiramaStaticValues.dragonDamage * damageStat, RollCrit(), GetTeam(), speed, HashiramaStaticValues.dragonWidth, HashiramaStaticValues.dragonHeight, DamageSource.Secondary, HashiramaDamage.dragon);
                 return;
             }
             // With no target the dragon flies straight for 40 m at 45 m/s, which takes about 0.89
             // s.
-            float at = 40f / 45f;
-            if (HashiramaAssets.dragonEffect) EffectManager.SpawnEffect(HashiramaAssets.dragonEffect, new EffectData { origin = start, rotation = Util.QuaternionSafeLookRotation(launchDir), genericFloat = at, scale = 1.3f }, true);
-            WoodSweep.Launch(gameObject, characterBody.footPosition + flat * 1.5f, launchDir, 3f * damageStat, RollCrit(), GetTeam(), 40f, 45f, 4.5f, 4f, DamageSource.Secondary, HashiramaDamage.dragon);
+            float travelTime = HashiramaStaticValues.dragonRange / HashiramaStaticValues.dragonSpeed;
+            if (HashiramaAssets.dragonEffect) EffectManager.SpawnEffect(HashiramaAssets.dragonEffect, new EffectData { origin = start, rotation = Util.QuaternionSafeLookRotation(launchDir), genericFloat = travelTime, scale = 1.3f }, true);
+            WoodSweep.Launch(gameObject, characterBody.footPosition + flat * 1.5f, launchDir, HashiramaStaticValues.dragonDamage * damageStat, RollCrit(), GetTeam(), HashiramaStaticValues.dragonRange, HashiramaStaticValues.dragonSpeed, HashiramaStaticValues.dragonWidth, HashiramaStaticValues.dragonHeight, DamageSource.Secondary, HashiramaDamage.dragon);
         }
 
         public override void OnExit()

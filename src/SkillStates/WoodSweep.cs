@@ -36,11 +36,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             // Range is the line's length, so the lifetime is length / speed. Following a line, the
             // box is 1.35 times wider and 1.2 times taller.
             Launch(owner, line[0], way, damage, crit, team, DragonLine.Length(line), speed, width * 1.35f, height * 1.2f, source, type);
-            WoodSweep inst = lastLaunched;
-            if (!inst) return;
-            inst.line = line;
+            WoodSweep sweep = lastLaunched;
+            if (!sweep) return;
+            sweep.line = line;
             // The hitbox travels on the line; only its depth stays, as a thin wall.
-            Transform box = inst.transform.Find("Hitbox");
+            Transform box = sweep.transform.Find("Hitbox");
             if (box) box.localPosition = Vector3.zero;
         }
 
