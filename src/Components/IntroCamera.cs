@@ -81,8 +81,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
             this.forward = forward.sqrMagnitude > 0.001f ? forward.normalized : Vector3.forward;
             this.shots = shots;
 
-            var model = (bool)body ? body.GetComponent<ModelLocator>() : null;
-            scale = (bool)model && model.modelTransform ? model.modelTransform.lossyScale.y : 1f;
+            var locator = body ? body.GetComponent<ModelLocator>() : null;
+            scale = locator && locator.modelTransform ? locator.modelTransform.lossyScale.y : 1f;
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
         // Whether the rig's viewer is the one playing the body.
         private bool Own(CameraRigController candidate) {
             var watching = candidate.viewer ? candidate.viewer.GetCurrentBody() : null;
-            return (bool)watching && watching.gameObject == body;
+            return watching && watching.gameObject == body;
         }
 
         // `blend` is how long, in seconds, the camera takes to return.
@@ -157,16 +157,16 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
             var shot = Sample(time);
             // SmoothStep clamps, so with a model scale of 2, shots at 4 or closer use 2, shots at
             // 10 or farther use 1, and a shot at 7 uses 1.5.
-            var k = unscaled ? 1f : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
+            var shotScale = unscaled ? 1f : Mathf.Lerp(scale, 1f, Mathf.SmoothStep(0f, 1f, (shot.distance - scaledUpTo) / (framedScale - scaledUpTo)));
 
             // The frame, from the feet out: forward ahead of the subject, to the right of it
             // on screen (`up x forward`).
-            var at = feet + (forward * shot.ahead + Vector3.Cross(Vector3.up, forward) * shot.aside) * k;
+            var at = feet + (forward * shot.ahead + Vector3.Cross(Vector3.up, forward) * shot.aside) * shotScale;
 
-            var look = at + Vector3.up * shot.look * k;
+            var look = at + Vector3.up * shot.look * shotScale;
             // A yaw of 0 puts the camera out along the facing, looking back at the subject; 180
             // puts it behind.
-            var point = at + (Quaternion.AngleAxis(shot.yaw, Vector3.up) * forward * shot.distance + Vector3.up * shot.height) * k;
+            var point = at + (Quaternion.AngleAxis(shot.yaw, Vector3.up) * forward * shot.distance + Vector3.up * shot.height) * shotScale;
 
             // Nothing between the viewer and the subject: the camera is pulled in in front
             // of any wall, and a ball cast keeps it off the surface.
@@ -231,9 +231,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
 
             private RectTransform top, bottom;
             /// <summary>
-            /// A `closing` below 0 means the bars are not closing.
+            /// A `closingAt` below 0 means the bars are not closing.
             /// </summary>
-            private float opened, closeTime = .5f, closing = -1f;
+            private float openedAt, closeTime = .5f, closingAt = -1f;
 
             public static Letterbox Create() {
                 var gameObject = new GameObject("HashiramaIntroLetterbox");
@@ -245,7 +245,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
                 var letterbox = gameObject.AddComponent<Letterbox>();
                 letterbox.top = Band(gameObject.transform, 1f);
                 letterbox.bottom = Band(gameObject.transform, 0f);
-                letterbox.opened = Time.unscaledTime;
+                letterbox.openedAt = Time.unscaledTime;
                 // The bars start at zero height.
                 letterbox.Apply(0f);
                 return letterbox;
@@ -268,7 +268,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
             }
 
             public void Close(float time) {
-                closing = Time.unscaledTime;
+                closingAt = Time.unscaledTime;
                 // At least .1 seconds, so a blend of 0 still slides the bars out and `closeTime`
                 // is never zero.
                 closeTime = Mathf.Max(0.1f, time);
@@ -276,12 +276,12 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
 
             private void Update() {
                 // Close on their own if nobody did, so they are never left up for good.
-                if (closing < 0f && Time.unscaledTime - opened > 15f) Close(0.5f);
+                if (closingAt < 0f && Time.unscaledTime - openedAt > 15f) Close(0.5f);
 
                 // Slide in on opening, out on closing, then go away.
-                var k = Mathf.SmoothStep(0f, 1f, (Time.unscaledTime - opened) / openTime);
-                if (closing >= 0f) {
-                    var z = (Time.unscaledTime - closing) / closeTime;
+                var k = Mathf.SmoothStep(0f, 1f, (Time.unscaledTime - openedAt) / openTime);
+                if (closingAt >= 0f) {
+                    var z = (Time.unscaledTime - closingAt) / closeTime;
                     // Closing scales the opening height, so bars closed mid-slide shrink from
                     // where they are.
                     k *= 1f - Mathf.SmoothStep(0f, 1f, z);

@@ -25,16 +25,16 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // Measured once even if it fails, so the intro is not measured again every time the scene is entered.
             done = true;
 
-            var mesh = pillar ? pillar.GetComponentInChildren<MeshFilter>() : null;
-            Mesh shape = mesh ? mesh.sharedMesh : null;
+            var meshFilter = pillar ? pillar.GetComponentInChildren<MeshFilter>() : null;
+            Mesh mesh = meshFilter ? meshFilter.sharedMesh : null;
             // Vertices can only be read from a readable mesh.
-            if (!shape || !shape.isReadable)
+            if (!mesh || !mesh.isReadable)
             {
                 return null;
             }
             // In the pillar's own space: points move between objects without caring where either one sits.
             Transform owner = pillar.transform;
-            Vector3[] vertices = shape.vertices;
+            Vector3[] vertices = mesh.vertices;
             var points = new Vector3[vertices.Length];
             float top = float.MinValue;
             float bottom = float.MaxValue;
@@ -42,7 +42,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             {
                 // Each vertex goes from the mesh's transform into the pillar root's space, so a
                 // mesh on an offset child still lines up.
-                points[i] = owner.InverseTransformPoint(mesh.transform.TransformPoint(vertices[i]));
+                points[i] = owner.InverseTransformPoint(meshFilter.transform.TransformPoint(vertices[i]));
                 top = Mathf.Max(top, points[i].y);
                 bottom = Mathf.Min(bottom, points[i].y);
             }
@@ -64,7 +64,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             }
             float centreX = (minX + maxX) * 0.5f;
             float centreZ = (minZ + maxZ) * 0.5f;
-            int[] triangles = shape.triangles;
+            int[] triangles = mesh.triangles;
             float SurfaceAt(float px, float pz)
             {
                 float best = float.MinValue;

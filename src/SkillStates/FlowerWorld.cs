@@ -20,7 +20,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            duration = 0.45f;
+            duration = HashiramaStaticValues.flowerCastTime;
             PlayCrossfade("FullBody, Override", "ArmsCall", "Roll.playbackRate", duration / 0.53333336f, 0.05f);
             StartAimMode(duration + 1f);
             StormVoice.Say(gameObject, HashiramaVoiceLines.Arms, 1f, true);
@@ -47,7 +47,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
 
         private void Bloom()
         {
-            Vector3 center = AimedGround(characterBody, GetAimRay(), 60f);
+            Vector3 center = AimedGround(characterBody, GetAimRay(), HashiramaStaticValues.flowerRange);
             Vector3 awayFrom = characterBody.footPosition - center;
             awayFrom.y = 0f;
             // If the center lands on his feet, fall back to the direction behind him.
@@ -56,12 +56,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             offHim.y = 0f;
             // An aimed spot closer than 12 is pushed out to 12 along the flat aim, so the
             // 13-radius ring does not form on top of him.
-            if (offHim.magnitude < 12f)
+            if (offHim.magnitude < HashiramaStaticValues.flowerMinDistance)
             {
                 Vector3 aimed = GetAimRay().direction;
                 aimed = new Vector3(aimed.x, 0f, aimed.z);
                 aimed = aimed.sqrMagnitude > 0.0001f ? aimed.normalized : transform.forward;
-                center = Ground(characterBody.footPosition + aimed * 12f, 20f);
+                center = Ground(characterBody.footPosition + aimed * HashiramaStaticValues.flowerMinDistance, 20f);
                 awayFrom = -aimed;
             }
             Vector3 myPoint = characterBody.footPosition;
@@ -69,24 +69,24 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             // time.
             bool crit = RollCrit();
             CharacterBody self = characterBody;
-            float burst = 4f * damageStat, tick = 0.6f * damageStat;
-            float radius = 13f;
+            float burst = HashiramaStaticValues.flowerBurstDamage * damageStat, tick = HashiramaStaticValues.flowerTickDamage * damageStat;
+            float radius = HashiramaStaticValues.flowerRadius;
 
             // Six trees around the center, skipping any that would rise right under the caster.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < HashiramaStaticValues.flowerTrees; i++)
             {
                 // Angles are 30, 90 ... 330, measured from the far side.
-                float at = i * 360f / 6 + 30;
-                Vector3 way = Quaternion.AngleAxis(at, Vector3.up) * -awayFrom;
+                float angle = i * 360f / HashiramaStaticValues.flowerTrees + 30;
+                Vector3 way = Quaternion.AngleAxis(angle, Vector3.up) * -awayFrom;
                 // Only the trees at 150 and 210 face him (dot 0.87 > 0.3); they sit at 11.05 out
                 // and use size 0.65, while the rest sit at 9.1 and alternate 1.05 and 1.25.
-                bool he = Vector3.Dot(way, awayFrom) > 0.3f;
-                Vector3 point = Ground(center + way * radius * (he ? 0.85f : 0.7f), 20f);
-                Vector3 down = point - myPoint;
-                down.y = 0f;
+                bool facesHim = Vector3.Dot(way, awayFrom) > 0.3f;
+                Vector3 point = Ground(center + way * radius * (facesHim ? 0.85f : 0.7f), 20f);
+                Vector3 fromHim = point - myPoint;
+                fromHim.y = 0f;
                 // Trees within 7 flat units of him are dropped.
-                if (down.magnitude < 7f) continue;
-                float size = he ? 0.65f : 1.05f + (i % 2) * 0.2f;
+                if (fromHim.magnitude < 7f) continue;
+                float size = facesHim ? 0.65f : 1.05f + (i % 2) * 0.2f;
                 // Each tree appears 0.05 s after the last; the callbacks stop if he is gone.
                 Later.Do(0.05f * i, () =>
                 {
@@ -95,7 +95,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                         EffectManager.SpawnEffect(HashiramaAssets.bigTreeEffect, new EffectData
                         {
                             origin = point, rotation = Util.QuaternionSafeLookRotation(-way), scale = size,
-                            genericFloat = 5f
+                            genericFloat = HashiramaStaticValues.flowerStand
                         }, true);
                     if (HashiramaAssets.branchEffect)
                     {
@@ -108,31 +108,29 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 });
             }
             // Flowers: one at the center, the rest between the trees.
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < HashiramaStaticValues.flowerCount; i++)
             {
                 Vector3 spot = center;
-                float by = 3.6f;
+                float bloom = 3.6f;
                 if (i > 0)
                 {
                     Vector3 way = Quaternion.AngleAxis(i * 360f / 6 + 15, Vector3.up) * -awayFrom;
                     // Flowers at 75, 135 ... 375 degrees, 5.46 or 7.02 out, with sizes cycling
                     // 2.4, 2.9, 3.4.
                     spot = Ground(center + way * radius * (0.42f + 0.12f * (i % 2)), 20f);
-                    by = 2.4f + 0.5f * (i % 3);
+                    bloom = 2.4f + 0.5f * (i % 3);
                 }
                 Vector3 off = spot - myPoint;
                 off.y = 0f;
                 if (off.magnitude < 6f) continue;
-                float later = 0.25f + 0.06f * i;
-                Vector3 where = spot;
-                float bloom = by;
-                Later.Do(later, () =>
+                float delay = 0.25f + 0.06f * i;
+                Later.Do(delay, () =>
                 {
                     if (!self || !HashiramaAssets.flowerEffect) return;
                     // Yaw comes from the position, so the same spot always gets the same turn.
                     EffectManager.SpawnEffect(HashiramaAssets.flowerEffect, new EffectData
                     {
-                        origin = where, rotation = Quaternion.AngleAxis(where.x * 37 + where.z * 11, Vector3.up), scale = bloom
+                        origin = spot, rotation = Quaternion.AngleAxis(spot.x * 37 + spot.z * 11, Vector3.up), scale = bloom
                     }, true);
                 });
             }
@@ -150,7 +148,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             // Rounds 9.63 to 10 pulses, at 0.9 s through 5.4 s, each with a 1 s stun.
             int ticks = Mathf.RoundToInt(26f / 2.7f);
             for (int i = 1; i <= ticks; i++)
-                Later.Do(0.4f + i * 0.5f, () =>
+                Later.Do(0.4f + i * HashiramaStaticValues.flowerTick, () =>
                 {
                     if (self) Blast(self, center + Vector3.up * 2f, radius, tick, crit, Vector3.zero, DamageSource.Special, HashiramaDamage.pollen, DamageType.Stun1s);
                 });

@@ -24,7 +24,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         {
             base.OnEnter();
             stage = HashiramaForms.Stage(characterBody);
-            duration = 0.9f;
+            duration = HashiramaStaticValues.enterDuration;
 
             PlayCrossfade("FullBody, Override", stage == 1 ? "GolEnter" : "SageEnter", "Roll.playbackRate", duration, 0.05f);
             Util.PlaySound(stage == 1 ? HashiramaSounds.golemRise : HashiramaSounds.sage, gameObject);
@@ -93,7 +93,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         {
             base.FixedUpdate();
             // The state always ends at 0.35 s on the authority.
-            if (isAuthority && fixedAge >= 0.35f) outer.SetNextStateToMain();
+            if (isAuthority && fixedAge >= HashiramaStaticValues.exitDuration) outer.SetNextStateToMain();
         }
 
         public override InterruptPriority GetMinimumInterruptPriority()

@@ -85,17 +85,17 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         private void Grow()
         {
             Vector3 way = forestWay;
-            Vector3 ar = Targets.Ground(feet, 6f);   // where he stands right now, on the ground
+            Vector3 ground = Targets.Ground(feet, 6f);   // where he stands right now, on the ground
             RoR2.Util.PlaySound(HashiramaSounds.forest, gameObject);
             RoR2.Util.PlaySound(HashiramaSounds.woodHeavy, gameObject);
 
             for (int i = 0; i < 7; ++i)
             {
                 // Seven spike clusters, 360/7 ≈ 51.4° apart, 1.1 out from his feet.
-                Vector3 way2 = Quaternion.AngleAxis(i * (360f / 7f), Vector3.up) * way;
-                Tree(HashiramaAssets.spikesEffect, ar + way2 * 1.1f, way2, 1.15f, standTime, 0f);
+                Vector3 spikeWay = Quaternion.AngleAxis(i * (360f / 7f), Vector3.up) * way;
+                Tree(HashiramaAssets.spikesEffect, ground + spikeWay * 1.1f, spikeWay, 1.15f, standTime, 0f);
             }
-            Tree(HashiramaAssets.bigTreeEffect, ar + way * 2.6f, way, 0.5f, standTime, 0f);
+            Tree(HashiramaAssets.bigTreeEffect, ground + way * 2.6f, way, 0.5f, standTime, 0f);
 
             int count = 0;
             // Rings sit at d = 5.5, 8.9, 12.3 and 15.7 (19.1 is past 18), with 7, 10, 13 and 16
@@ -104,18 +104,18 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             {
                 // fanning out as it goes: from 60 to 85 degrees either side
                 float spread = Mathf.Lerp(60f, 85f, (d - 5.5f) / 12.5f);
-                int n = Mathf.RoundToInt(d * 0.9f) + 2;
-                for (int s = 0; s < n; ++s)
+                int pieces = Mathf.RoundToInt(d * 0.9f) + 2;
+                for (int s = 0; s < pieces; ++s)
                 {
                     // Pieces are spaced evenly across ±spread and jittered by up to 6° by a fixed
                     // sine, so the layout is the same every time.
-                    float angle = n == 1 ? 0f : -spread + s * (spread * 2f / (n - 1)) + Mathf.Sin(d * 2.3f + s * 1.9f) * 6f;
-                    Vector3 deg = Quaternion.AngleAxis(angle, Vector3.up) * way;
-                    Vector3 point = Targets.Ground(feet + deg * (d + Mathf.Sin(s * 3.1f + d) * 0.8f), 10f);
+                    float angle = pieces == 1 ? 0f : -spread + s * (spread * 2f / (pieces - 1)) + Mathf.Sin(d * 2.3f + s * 1.9f) * 6f;
+                    Vector3 direction = Quaternion.AngleAxis(angle, Vector3.up) * way;
+                    Vector3 point = Targets.Ground(feet + direction * (d + Mathf.Sin(s * 3.1f + d) * 0.8f), 10f);
                     bool spike = (s + count) % 3 != 2;   // every third one is a spike cluster
                     float size = 0.45f + d * 0.03f + Mathf.Abs(Mathf.Sin(d + s * 2.3f)) * 0.2f;
                     // Delays run from 0.066 s on the nearest ring to about 0.19 s on the farthest.
-                    Tree(spike ? HashiramaAssets.bigTreeEffect : HashiramaAssets.spikesEffect, point, deg,
+                    Tree(spike ? HashiramaAssets.bigTreeEffect : HashiramaAssets.spikesEffect, point, direction,
                         spike ? size : size * 1.4f,
                         standTime + d * 0.03f,        // farther ones stand a little longer
                         d * 0.012f);                  // the wave: the near ones first
@@ -124,7 +124,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             }
 
             if (HashiramaAssets.leafBurst)
-                EffectManager.SpawnEffect(HashiramaAssets.leafBurst, new RoR2.EffectData { origin = ar + way * 4f + Vector3.up * 2f, scale = 3.5f }, false);
+                EffectManager.SpawnEffect(HashiramaAssets.leafBurst, new RoR2.EffectData { origin = ground + way * 4f + Vector3.up * 2f, scale = 3.5f }, false);
 
             ShakeEmitter.CreateSimpleShakeEmitter(feet, new Wave { amplitude = 1.6f, frequency = 15f, cycleOffset = 0f }, 0.6f, 40f, true);
         }
@@ -197,9 +197,9 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 Grow();
             }
 
-            float age = ShowTime;
+            float showTime = ShowTime;
             // The revealed flag makes this run once, on every instance and not just the authority.
-            if (!revealed && age >= revealAt)
+            if (!revealed && showTime >= revealAt)
             {
                 revealed = true;
                 Show();
@@ -215,7 +215,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 return;
             // Since && binds tighter than ||, this reads as: the full length has elapsed, or
             // skipping is allowed and there is input.
-            if (age >= duration || age >= skippableAfter && WantsToGo())   // play it all; input cuts it short after a while
+            if (showTime >= duration || showTime >= skippableAfter && WantsToGo())   // play it all; input cuts it short after a while
                 outer.SetNextStateToMain();
         }
 

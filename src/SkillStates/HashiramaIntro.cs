@@ -55,11 +55,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			//plant where the player is standing, or the intro treads
 			//across the stage toward its own door
 			feet = characterBody.footPosition;
-			Vector3 f = characterDirection ? characterDirection.forward : transform.forward;
-			f.y = 0f;
+			Vector3 look = characterDirection ? characterDirection.forward : transform.forward;
+			look.y = 0f;
 			// a vertical or zero heading falls back to world forward so LookRotation never gets a
 			// zero vector
-			forward = f.sqrMagnitude > 0.001f ? f.normalized : Vector3.forward;
+			forward = look.sqrMagnitude > 0.001f ? look.normalized : Vector3.forward;
 			// the character faces back along its spawn heading, and the tree is planted behind it
 			// at feet + forward * treeBehind
 			toward = -forward;
@@ -71,13 +71,13 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			if (aimAnimator) {
 				aimAnimator.enabled = false;
 			}
-			ModelLocator mloc = GetComponent<ModelLocator>();
-			modelBase = mloc ? mloc.modelBaseTransform : null;
+			ModelLocator locator = GetComponent<ModelLocator>();
+			modelBase = locator ? locator.modelBaseTransform : null;
 			if (modelBase) {
 				baseLocal = modelBase.localPosition;
 			}
-			Transform m = GetModelTransform();
-			characterModel = m ? m.GetComponent<CharacterModel>() : null;
+			Transform modelTransform = GetModelTransform();
+			characterModel = modelTransform ? modelTransform.GetComponent<CharacterModel>() : null;
 			if (characterModel) {
 				// invisibilityCount is a shared counter; the hidden flag makes Show give back
 				// exactly the one count taken here
@@ -119,10 +119,10 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			}
 			// scales any mesh to treeHeight, e.g. a 7 tall mesh gives scale 0.6 and treeTall 4.2;
 			// the 0.5 floor keeps a flat mesh from blowing up, and no renderers means 6
-			float depth = any ? Mathf.Max(0.5f, bounds.size.y) : 6f;
-			float scale = treeHeight / depth;
+			float meshHeight = any ? Mathf.Max(0.5f, bounds.size.y) : 6f;
+			float scale = treeHeight / meshHeight;
 			tree.transform.localScale = Vector3.one * scale;
-			treeTall = depth * scale;
+			treeTall = meshHeight * scale;
 			leftHinge = tree.transform.Find("LeftHinge");
 			rightHinge = tree.transform.Find("RightHinge");
 			treeUp = plant - Vector3.up * 0.3f;
@@ -184,12 +184,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates {
 			//the ground), so placement slides the base, not the body
 			float s = Mathf.Clamp01((t - stepAt) / stepTime);
 			float eased = s * s * (3f - 2f * s);
-			Vector3 normal = modelBase.parent
+			Vector3 restPosition = modelBase.parent
 				? modelBase.parent.TransformPoint(baseLocal)
 				: modelBase.position;
 			// the model starts treeBehind inside the trunk and slides out to its rest spot along a
 			// smoothstep
-			modelBase.position = normal - toward * treeBehind
+			modelBase.position = restPosition - toward * treeBehind
 				* (1f - eased);
 			//rotating at the feet keeps the facing in place
 			modelBase.rotation = Quaternion.LookRotation(toward);

@@ -16,11 +16,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            duration = 0.8f;
+            duration = HashiramaStaticValues.forestCastTime;
             // Savia is read once, on entry. Radius and damage use this count, even though the
             // burst spends it later.
             savia = Savia.Count(characterBody);
-            PlayCrossfade("FullBody, Override", "ForestSeal", "Roll.playbackRate", duration * 0.45f, 0.05f);
+            PlayCrossfade("FullBody, Override", "ForestSeal", "Roll.playbackRate", duration * HashiramaStaticValues.forestBurstShare, 0.05f);
             Util.PlaySound(HashiramaSounds.seal, gameObject);
             HashiramaMod.Modules.StormVoice.Say(gameObject, HashiramaVoiceLines.Forest, 1f, true);
             // Buffs are server-side, so the armor boost for the whole cast is only added there.
@@ -34,7 +34,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             if (isAuthority && characterMotor) characterMotor.moveDirection *= 0.2f;
             // The burst comes at 0.36 s. The server heals and spends savia, and the authority
             // spawns the hits and the forest.
-            if (!burst && fixedAge >= duration * 0.45f)
+            if (!burst && fixedAge >= duration * HashiramaStaticValues.forestBurstShare)
             {
                 burst = true;
                 PlayCrossfade("FullBody, Override", "ForestHold", 0.1f);
@@ -52,7 +52,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         /// <summary>
         /// Radius is 30 m plus 0.15 m per savia. It reaches the 50 m cap at about 134 savia.
         /// </summary>
-        float Radius() { return Mathf.Min(50f, 30f + (0.15f * savia)); }
+        float Radius() { return Mathf.Min(HashiramaStaticValues.forestMaxRadius, HashiramaStaticValues.forestRadius + (HashiramaStaticValues.forestRadiusPerSavia * savia)); }
 
         Vector3 Forward()
         {
@@ -74,12 +74,12 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
 
         void Burst()
         {
-            Targets.GroundUnder(characterBody.footPosition, 400f, out Vector3 ground);
+            Targets.GroundUnder(characterBody.footPosition, HashiramaStaticValues.forestGroundSearch, out Vector3 ground);
             Vector3 forward = Forward();
             Vector3 side = Vector3.Cross(Vector3.up, forward);
             float length = Radius();
             // Damage grows 2% per savia: 10 savia gives 9 * 1.2 = 10.8 times base damage.
-            float damage = 9f * (1f + (0.02f * savia)) * damageStat;
+            float damage = HashiramaStaticValues.forestDamage * (1f + (HashiramaStaticValues.forestDamagePerSavia * savia)) * damageStat;
             bool crit = RollCrit();
             CharacterBody self = characterBody;
             ShakeEmitter.CreateSimpleShakeEmitter(ground + (forward * length * 0.5f), new Wave { amplitude = 2.5f, frequency = 16f, cycleOffset = 0f }, 0.8f, length * 2f, true);
@@ -93,7 +93,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 away.y = 0f;
                 // Delay grows from 0 at the centre to 0.6 s at the radius, matching the tree rows
                 // below.
-                Later.Do(Mathf.Clamp01(away.magnitude / length) * 0.6f, () =>
+                Later.Do(Mathf.Clamp01(away.magnitude / length) * HashiramaStaticValues.forestWaveTime, () =>
                 {
                     // Each hit checks that both bodies still exist and the enemy is alive when it
                     // lands.
@@ -102,33 +102,33 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 });
             }
             GameObject body = gameObject;
-            NetworkIdentity real = GetComponent<NetworkIdentity>();
-            uint forestOwner = real ? real.netId.Value : 0u;
+            NetworkIdentity identity = GetComponent<NetworkIdentity>();
+            uint forestOwner = identity ? identity.netId.Value : 0u;
             int placed = 0;
             // Spacing grows past a 30 m radius, so the number of rows stays about the same. At 30
             // m, rows fall every 3.7 m from 4 m out, giving 8 rows. Placement stops at 56 effects.
-            float card = Mathf.Max(1f, length / 30f);
-            float sweep = 3.7f * card;
+            float spacingScale = Mathf.Max(1f, length / HashiramaStaticValues.forestRadius);
+            float rowStep = HashiramaStaticValues.forestRows * spacingScale;
             int line = 0;
-            for (float distance = 4f; distance <= length + 0.1f && placed < 56; distance += sweep)
+            for (float distance = 4f; distance <= length + 0.1f && placed < 56; distance += rowStep)
             {
                 // Row half-width is tan 38° times the distance. At 10 m it is about 7.8 m.
-                float reach = Mathf.Tan(Mathf.Deg2Rad * 38f) * distance;
+                float reach = Mathf.Tan(Mathf.Deg2Rad * HashiramaStaticValues.forestHalfAngle) * distance;
                 // At 10 m: 15.6 / 4.9 rounds to 3, plus one, so 4 trees.
-                int count = Mathf.Max(1, Mathf.RoundToInt((reach * 2f) / (4.9f * card)) + 1);
-                float delay = distance / Mathf.Max(1f, length) * 0.6f;
+                int count = Mathf.Max(1, Mathf.RoundToInt((reach * 2f) / (HashiramaStaticValues.forestSpacing * spacingScale)) + 1);
+                float delay = distance / Mathf.Max(1f, length) * HashiramaStaticValues.forestWaveTime;
                 for (int i = 0; i < count && placed < 56; i++)
                 {
-                    float side2 = count == 1 ? 0f : -reach + (i * ((reach * 2f) / (count - 1)));
+                    float sideOffset = count == 1 ? 0f : -reach + (i * ((reach * 2f) / (count - 1)));
                     // Not a straight line either: the rows wander along the road.
                     float along = distance + (Mathf.Sin((distance * 3.1f) + (i * 1.7f)) * 1.2f);
-                    Vector3 point = Targets.Ground(ground + (forward * along) + (side * side2) + (Vector3.up * 10f), 22f);
-                    Vector3 way = ((forward * 2f) + (side * Mathf.Sign(side2) * Mathf.Abs(side2) / Mathf.Max(1f, reach))).normalized;
+                    Vector3 point = Targets.Ground(ground + (forward * along) + (side * sideOffset) + (Vector3.up * 10f), 22f);
+                    Vector3 way = ((forward * 2f) + (side * Mathf.Sign(sideOffset) * Mathf.Abs(sideOffset) / Mathf.Max(1f, reach))).normalized;
                     float size = 0.40f + (distance * 0.025f) + (Mathf.Abs(Mathf.Sin(distance + (i * 2.3f))) * 0.25f);
                     bool big = (i + line) % 2 == 0;
                     // Close to the caster near the middle, odd rows are left empty and the rest
                     // become small spikes. This keeps the road open.
-                    if (distance < 19f && Mathf.Abs(side2) < 4.2f)
+                    if (distance < HashiramaStaticValues.forestClearing && Mathf.Abs(sideOffset) < HashiramaStaticValues.forestLane)
                     {
                         if (line % 2 == 1) continue;
                         big = false;
@@ -139,7 +139,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                     placed++;
                     Later.Do(delay, () =>
                     {
-                        if (body && effect) EffectManager.SpawnEffect(effect, new EffectData { origin = point, rotation = Util.QuaternionSafeLookRotation(way), scale = big ? size : size * 1.4f, genericFloat = 3.5f, genericUInt = forestOwner }, true);
+                        if (body && effect) EffectManager.SpawnEffect(effect, new EffectData { origin = point, rotation = Util.QuaternionSafeLookRotation(way), scale = big ? size : size * 1.4f, genericFloat = HashiramaStaticValues.forestStand, genericUInt = forestOwner }, true);
                     });
                 }
                 line++;
@@ -157,7 +157,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 if (!body || !body.healthComponent || !body.healthComponent.alive) continue;
                 // The caster is left out. Allies heal 10% of their full health.
                 if (body == characterBody || !Inside(body.footPosition, forward, length)) continue;
-                body.healthComponent.Heal(body.healthComponent.fullHealth * 0.1f, default, true);
+                body.healthComponent.Heal(body.healthComponent.fullHealth * HashiramaStaticValues.forestAllyHeal, default, true);
                 if (HashiramaAssets.healEffect) EffectManager.SpawnEffect(HashiramaAssets.healEffect, new EffectData { origin = body.corePosition, rootObject = body.gameObject }, true);
             }
         }

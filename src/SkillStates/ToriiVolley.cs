@@ -22,7 +22,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             base.OnEnter();
             // Attack speed shortens the throw but never lengthens it. Speed 1 gives 0.3 s, speed 3
             // gives 0.15 s, and anything below 1 stays at 0.3 s.
-            duration = 0.3f / Mathf.Max(1f, attackSpeedStat * 0.5f + 0.5f);
+            duration = HashiramaStaticValues.toriiCastTime / Mathf.Max(1f, attackSpeedStat * 0.5f + 0.5f);
 
             bool grounded = !characterMotor || characterMotor.isGrounded;
             // The clips' own lengths; duration is how long the throw holds the state for.
@@ -61,11 +61,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         /// <summary>The foe under the crosshair first, then up to eight living foes in a cone along the aim, closest in angle first.</summary>
         public static List<CharacterBody> Pick(GameObject self, TeamIndex team, Ray aim)
         {
-            const int count = 8;
+            const int count = HashiramaStaticValues.toriiTargets;
             List<CharacterBody> picked = new List<CharacterBody>();
             HashSet<HealthComponent> taken = new HashSet<HealthComponent>();
 
-            HurtBox aimed = Targets.UnderCrosshair(self, team, aim, 45f, 12f, true);
+            HurtBox aimed = Targets.UnderCrosshair(self, team, aim, HashiramaStaticValues.toriiRange, 12f, true);
             // Registering the crosshair foe in taken keeps the cone search from adding it a second
             // time.
             if (aimed && aimed.healthComponent && aimed.healthComponent.body && taken.Add(aimed.healthComponent))
@@ -77,8 +77,8 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 filterByLoS = true,
                 searchOrigin = aim.origin,
                 searchDirection = aim.direction,
-                maxDistanceFilter = 45f,
-                maxAngleFilter = 26f,
+                maxDistanceFilter = HashiramaStaticValues.toriiRange,
+                maxAngleFilter = HashiramaStaticValues.toriiAngle,
                 sortMode = BullseyeSearch.SortMode.Angle
             };
             search.RefreshCandidates();
@@ -96,7 +96,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
         void Throw()
         {
             List<CharacterBody> targets = Pick(gameObject, GetTeam(), GetAimRay());
-            Vector3 point = Targets.AimedGround(characterBody, GetAimRay(), 45f);
+            Vector3 point = Targets.AimedGround(characterBody, GetAimRay(), HashiramaStaticValues.toriiRange);
             Vector3 forward = point - characterBody.footPosition;
             forward.y = 0f;
             // Falls back to the body's facing when the aim point is at the feet.
@@ -104,11 +104,11 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
 
             // One roll for the whole volley.
             bool crit = RollCrit();
-            float damage = 2.6f * damageStat;
+            float damage = HashiramaStaticValues.toriiDamage * damageStat;
             CharacterBody self = characterBody;
-            const int count = 8;
-            const float delay = 0.11f;
-            const float flight = 0.35f;
+            const int count = HashiramaStaticValues.toriiCount;
+            const float delay = HashiramaStaticValues.toriiInterval;
+            const float flight = HashiramaStaticValues.toriiFallTime;
             for (int i = 0; i < count; i++)
             {
                 // Targets are reused in turn. With three targets, toriis 0 to 7 go to targets
@@ -146,10 +146,10 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                         if (!self) return;
                         // The strike is also re-aimed: the target's core if it is still alive,
                         // otherwise 1 m above the torii.
-                        Vector3 moment = target && target.healthComponent && target.healthComponent.alive
+                        Vector3 strikePoint = target && target.healthComponent && target.healthComponent.alive
                             ? target.corePosition
                             : ground + Vector3.up;
-                        Targets.Blast(self, moment, 3.5f, damage, crit,
+                        Targets.Blast(self, strikePoint, HashiramaStaticValues.toriiRadius, damage, crit,
                             Vector3.down * 1200f,
                             DamageSource.Secondary, HashiramaDamage.torii, DamageType.Stun1s);
                         ShakeEmitter.CreateSimpleShakeEmitter(ground, new Wave { amplitude = 1.2f, frequency = 18f, cycleOffset = 0f }, 0.2f, 30f, true);

@@ -27,7 +27,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
             bool airborne = characterMotor && !characterMotor.isGrounded;
 
             // The cap is 3.2 s from the air and 1.2 s from the ground.
-            maxTime = 1.2f + (airborne ? 2f : 0f);
+            maxTime = HashiramaStaticValues.domeTime + (airborne ? HashiramaStaticValues.domeAirTime : 0f);
 
             PlayCrossfade("FullBody, Override", "DomeHold", 0.1f);
             Util.PlaySound(HashiramaSounds.woodHeavy, gameObject);
@@ -79,7 +79,7 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
 
             // The hold ends no sooner than 1.2 s, and no sooner than 0.15 s after touchdown, but
             // always by maxTime. For example, landing at 2 s ends it at 2.15 s.
-            if ((landedAt >= 0f && fixedAge >= Mathf.Max(1.2f, landedAt + 0.15f)) || fixedAge >= maxTime)
+            if ((landedAt >= 0f && fixedAge >= Mathf.Max(HashiramaStaticValues.domeTime, landedAt + 0.15f)) || fixedAge >= maxTime)
                 outer.SetNextState(new WoodDomeBurst());
         }
 
@@ -123,9 +123,9 @@ namespace HashiramaMod.Survivors.Hashirama.SkillStates
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = pos + Vector3.up,
-                radius = 7.5f,
+                radius = HashiramaStaticValues.domeBurstRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = 4f * damageStat,
+                baseDamage = HashiramaStaticValues.domeDamage * damageStat,
                 baseForce = 2600f,
                 bonusForce = Vector3.up * 900f,
                 crit = RollCrit(),
