@@ -24,11 +24,11 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         /// </summary>
         private void Start()
         {
-            var portal = GetComponent<EffectComponent>();
+            var effect = GetComponent<EffectComponent>();
             // A missing or non-positive genericFloat keeps the default hold of 3 s.
-            if (portal && portal.effectData != null && portal.effectData.genericFloat > 0f)
+            if (effect && effect.effectData != null && effect.effectData.genericFloat > 0f)
             {
-                stand = portal.effectData.genericFloat;
+                stand = effect.effectData.genericFloat;
             }
             
             // The big Buddha, with the mandorla behind it, both posed in the same animation.
@@ -110,7 +110,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 if (bottom < float.MaxValue)
                 {
                     // A little below the ground rather than on it: raw contact leaves clipping on slopes.
-                    float raise = transform.position.y - 1.5f - bottom;
+                    float raise = transform.position.y - HashiramaStaticValues.buddhaSink - bottom;
                     // The statue is only ever raised, never lowered.
                     if (raise > 0f)
                     {
@@ -130,7 +130,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             {
                 timer.duration = riseTime + stand + sinkTime + 0.5f;
             }
-            // At t = 0 the statue is fully buried: risen is 1, so it sits the whole depth below
+            // At t = 0 the statue is fully buried: buried is 1, so it sits the whole depth below
             // rest before the first frame draws.
             Apply(0f);
         }
@@ -143,26 +143,26 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
         private void Apply(float t)
         {
-            float risen;
+            float buried;
             if (t < riseTime)
             {
                 float p = t / riseTime;
-                // Example: at t = 0.4 s, p = 0.5 and risen = 0.25, so the statue is 0.25 × 53.2 ≈
+                // Example: at t = 0.4 s, p = 0.5 and buried = 0.25, so the statue is 0.25 × 53.2 ≈
                 // 13.3 m below rest.
-                risen = (1f - p) * (1f - p);   // rock: hard out of the ground, soft into the pose
+                buried = (1f - p) * (1f - p);   // rock: hard out of the ground, soft into the pose
             }
             else if (t < riseTime + stand)
             {
-                risen = 0f;
+                buried = 0f;
             }
             else
             {
                 // The clamp holds the statue at full depth from the end of the sink until the
                 // timer removes it.
                 float p = Mathf.Clamp01((t - riseTime - stand) / sinkTime);
-                risen = p * p;                       // rock: falls back, then gravity takes hold
+                buried = p * p;                       // rock: falls back, then gravity takes hold
             }
-            transform.position = rest - Vector3.up * depth * risen;   // back where it rose - it just stays there, never faces you
+            transform.position = rest - Vector3.up * depth * buried;   // back where it rose - it just stays there, never faces you
         }
 
         private void OnDestroy()

@@ -31,22 +31,22 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             int samples = Mathf.Max(4, Mathf.CeilToInt(reach / 3f));
             for (int i = 1; i <= samples; i++)
             {
-                float out_ = reach * i / samples;
-                float t = out_ / distance;
+                float covered = reach * i / samples;
+                float t = covered / distance;
                 // t goes beyond 1 past the target and LerpUnclamped carries the line on along the
-                // same slope: with distance 20, the last point at out_ 29 has t 1.45.
+                // same slope: with distance 20, the last point at covered 29 has t 1.45.
                 Vector3 p = Vector3.LerpUnclamped(eyes, target, t);
-                float u = Mathf.Clamp01(out_ / 3f);
+                float u = Mathf.Clamp01(covered / 3f);
                 p.y = Mathf.Lerp(start.y + 1f, p.y, u);
                 // The weave fades in over the first 6 u and out over the last 10 u before the
-                // target, and past the target (distance - out_ below zero) it is 0, so the line
+                // target, and past the target (distance - covered below zero) it is 0, so the line
                 // meets the target with no sideways offset. One full wave is 15 u.
-                float weaveOff = Mathf.Sin(out_ / weaveLength * Mathf.PI * 2f) * weave * Mathf.Clamp01(out_ / 6f) * Mathf.Clamp01((distance - out_) / 10f);
+                float weaveOff = Mathf.Sin(covered / weaveLength * Mathf.PI * 2f) * weave * Mathf.Clamp01(covered / 6f) * Mathf.Clamp01((distance - covered) / 10f);
                 p += wave * weaveOff;
                 float floor = GroundPath.GroundY(p);
                 // The floor is kept only before the target, so the part laid past it may go into
                 // the ground.
-                if (p.y < floor + 0.8f && out_ < distance) p.y = floor + 0.8f;
+                if (p.y < floor + 0.8f && covered < distance) p.y = floor + 0.8f;
                 points.Add(p);
             }
             return points;
@@ -84,7 +84,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 if (effect.effectData.genericFloat > 0f) travel = effect.effectData.genericFloat;
                 if (effect.effectData.scale > 0f) size = effect.effectData.scale;
             }
-            distance = 40f;
+            distance = HashiramaStaticValues.dragonRange;
             if (shape == null) { Destroy(gameObject); return; }
 
             bodyLength = shape.length * size;
@@ -121,17 +121,17 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (effect && effect.effectData != null && effect.effectData.genericUInt == 1u)
             {
                 // Aimed at a target: the line from DragonLine, then the body dives back into the ground past it, or flies on when the target is aloft
-                Vector3 flat0 = forward; flat0.y = 0f;
-                flat0 = flat0.sqrMagnitude > 0.0001f ? flat0.normalized : Vector3.forward;
+                Vector3 flatForward = forward; flatForward.y = 0f;
+                flatForward = flatForward.sqrMagnitude > 0.0001f ? flatForward.normalized : Vector3.forward;
                 bool aloft;
-                List<Vector3> line = DragonLine.AtTarget(origin, flat0, effect.effectData.start, out aloft);
+                List<Vector3> line = DragonLine.AtTarget(origin, flatForward, effect.effectData.start, out aloft);
 
                 List<Vector3> controls = new List<Vector3>();
                 // These three points lie underground below the origin, deep enough for the whole
                 // body, so it starts buried and the head breaks the surface at the origin.
-                controls.Add(origin - Vector3.up * (bodyLength + 2f) - flat0 * 2f);
+                controls.Add(origin - Vector3.up * (bodyLength + 2f) - flatForward * 2f);
                 controls.Add(origin - Vector3.up * (bodyLength * 0.4f));
-                controls.Add(origin - Vector3.up * 1f + flat0 * 0.5f);
+                controls.Add(origin - Vector3.up * 1f + flatForward * 0.5f);
                 controls.AddRange(line);
                 Vector3 mouth = line[line.Count - 1];
                 Vector3 steer = (mouth - line[Mathf.Max(0, line.Count - 2)]).normalized;
@@ -154,7 +154,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 headStart = path.Length > 0f ? FindAlong(origin) : 0f;
                 // Carrying stays true until the head reaches the last point of the aimed line.
                 carryEnd = FindAlong(mouth);
-                headSpeed = 45f;
+                headSpeed = HashiramaStaticValues.dragonSpeed;
                 return;
             }
             // Slope is the climb per unit of level travel, only when looking more than slightly
@@ -176,8 +176,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 for (int i = 1; i <= samples; i++)
                 {
                     float along = distance * i / samples;
-                    Vector3 out_ = origin + forward * along + side * (Mathf.Sin(along / weaveLength * Mathf.PI * 2f) * weave * Mathf.Clamp01(along / 6f));
-                    float ground = GroundPath.GroundY(out_);
+                    Vector3 flatPoint = origin + forward * along + side * (Mathf.Sin(along / weaveLength * Mathf.PI * 2f) * weave * Mathf.Clamp01(along / 6f));
+                    float ground = GroundPath.GroundY(flatPoint);
                     // it rises over the first metres and follows the slope, or the ground coming down near the end, with a small wobble
                     float down = 3f * Mathf.Clamp01(along / 3f) * (slope > 0f ? 1f : Mathf.Clamp01((distance - along) / 5f)) + Mathf.Sin(along * 0.4f) * 0.5f;
                     // Climbing, heights follow the origin and the slope rather than the ground:
@@ -185,7 +185,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                     float height = slope > 0f
                         ? origin.y + down + Mathf.Max(0f, along - 3f) * slope
                         : ground + down;
-                    controlPoints.Add(new Vector3(out_.x, height, out_.z));
+                    controlPoints.Add(new Vector3(flatPoint.x, height, flatPoint.z));
                 }
             }
             Vector3 end = controlPoints[controlPoints.Count - 1];
@@ -286,9 +286,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             float thickness = size * shrink;
             for (int i = 0; i < vertices.Length; i++)
             {
-                float distance = head - shape.along[i] * size;
+                float alongPath = head - shape.along[i] * size;
                 Vector3 center, forward;
-                path.Sample(distance, out center, out forward);
+                path.Sample(alongPath, out center, out forward);
                 // World up laid flat against the path; if the path runs vertically, world forward
                 // is used so the frame never collapses.
                 Vector3 up = Vector3.ProjectOnPlane(Vector3.up, forward);
@@ -423,8 +423,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (prefab == null || body == null) return null;
             // turned the way the caster's model faces
             Transform model = body.modelLocator ? body.modelLocator.modelTransform : body.transform;
-            GameObject instance = UnityEngine.Object.Instantiate<GameObject>(prefab, (Vector3)body.footPosition, model.rotation);
-            instance.transform.localScale = prefab.transform.localScale * 1.17f;
+            GameObject instance = UnityEngine.Object.Instantiate<GameObject>(prefab, body.footPosition, model.rotation);
+            instance.transform.localScale = prefab.transform.localScale * HashiramaStaticValues.modelScale;
             WoodProp prop = instance.AddComponent<WoodProp>();
             prop.speed = Mathf.Max(0.1f, speed);
             prop.length = length;
@@ -576,7 +576,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
     {
         const float sinkTime = 0.3f;
         GameObject clone;
-        float age, stand = 2.5f, height = 2f;
+        float age, stand = HashiramaStaticValues.cloneStand, height = 2f;
         Vector3 rest;
         void Start()
         {
@@ -585,7 +585,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (HashiramaAssets.clone1Prefab)
             {
                 clone = UnityEngine.Object.Instantiate<GameObject>(HashiramaAssets.clone1Prefab, transform.position, transform.rotation);
-                clone.transform.localScale = HashiramaAssets.clone1Prefab.transform.localScale * 1.17f;
+                clone.transform.localScale = HashiramaAssets.clone1Prefab.transform.localScale * HashiramaStaticValues.modelScale;
                 Animator animator = clone.GetComponent<Animator>();
                 if (animator)
                 {
@@ -621,7 +621,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         static readonly Color gold = new Color(1f, 0.72f, 0.3f, 0.85f);
         Mesh mesh;
         GameObject owner;
-        readonly Vector3[] tips = new Vector3[10], bases = new Vector3[10];
+        readonly Vector3[] tips = new Vector3[samples], bases = new Vector3[samples];
         Vector3[] vertices;
         Color[] colors;
         float fade; // how strongly the mark is drawn right now, eased rather than switched
@@ -664,21 +664,21 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         void LateUpdate()
         {
             if (!tip || !blade || !mesh) return;
-            Vector3 a = tip.position, b = blade.position;
-            bool edge = (a - b).sqrMagnitude > 0.04f;
+            Vector3 tipPoint = tip.position, basePoint = blade.position;
+            bool edge = (tipPoint - basePoint).sqrMagnitude > 0.04f;
             // tips[0] still holds last frame's tip here, before the shift. Speed is 0 on the first
             // frame and while time is paused.
-            float speed = count > 0 && Time.deltaTime > 0f ? (a - tips[0]).magnitude / Time.deltaTime : 0f;
+            float speed = count > 0 && Time.deltaTime > 0f ? (tipPoint - tips[0]).magnitude / Time.deltaTime : 0f;
             bool cutting = edge && speed > minSpeed;
             // Eases fully on or off in 0.125 s.
             fade = Mathf.MoveTowards(fade, cutting ? 1f : 0f, Time.deltaTime * 8f);
             for (int i = samples - 1; i > 0; i--) { tips[i] = tips[i - 1]; bases[i] = bases[i - 1]; }
-            tips[0] = a; bases[0] = b;
+            tips[0] = tipPoint; bases[0] = basePoint;
             // Filling every row with the first positions keeps the mark from stretching back to
             // the world origin.
             if (count < samples) // on the first frame the rows are filled with the current positions
             {
-                for (int i = count; i < samples; i++) { tips[i] = a; bases[i] = b; }
+                for (int i = count; i < samples; i++) { tips[i] = tipPoint; bases[i] = basePoint; }
                 count = samples;
             }
             for (int i = 0; i < samples; i++)

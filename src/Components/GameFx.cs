@@ -37,11 +37,11 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
                     foreach (var t in root.GetComponentsInChildren<Transform>(true))
                         if (t.name == particles) { node = t; break; }
                 }
-                var r = node ? node.GetComponent<Renderer>() : null;
-                var m = r ? r.sharedMaterial : null;
+                var renderer = node ? node.GetComponent<Renderer>() : null;
+                var material = renderer ? renderer.sharedMaterial : null;
 
-                if (!m) Log.Error("GameFx: no " + particles + " in " + effect);
-                return m;
+                if (!material) Log.Error("GameFx: no " + particles + " in " + effect);
+                return material;
             }
             catch (Exception e) {
                 Log.Error("GameFx: " + effect + ": " + e.Message);
@@ -76,7 +76,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
         // particle's brightness laid out across a strip, so what is dark stays dark and
         // what is bright turns blue.
         private static Texture2D ChakraRamp() {
-            var c = new[] {
+            var stops = new[] {
                 (0f,    new Color(.00f, .00f, .00f, .00f)),
                 (.22f,  new Color(.04f, .10f, .45f, .50f)),
                 (.50f,  new Color(.15f, .42f, 1f,   1f)),
@@ -88,7 +88,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
                 wrapMode = TextureWrapMode.Clamp,
                 filterMode = FilterMode.Bilinear
             };
-            var p = new Color[256 * 8];
+            var pixels = new Color[256 * 8];
 
             for (var x = 0; x < 256; x++) {
                 var at = x / 255f;
@@ -96,11 +96,11 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
                 // about .251, so k ends at 2 and the colour lies 11% of the way from the .22 stop
                 // to the .50 stop.
                 var k = 1;
-                while (k < c.Length - 1 && at > c[k].Item1) k++;
-                var colour = Color.Lerp(c[k - 1].Item2, c[k].Item2, Mathf.InverseLerp(c[k - 1].Item1, c[k].Item1, at));
-                for (var y = 0; y < 8; y++) p[y * 256 + x] = colour;
+                while (k < stops.Length - 1 && at > stops[k].Item1) k++;
+                var colour = Color.Lerp(stops[k - 1].Item2, stops[k].Item2, Mathf.InverseLerp(stops[k - 1].Item1, stops[k].Item1, at));
+                for (var y = 0; y < 8; y++) pixels[y * 256 + x] = colour;
             }
-            ramp.SetPixels(p);
+            ramp.SetPixels(pixels);
             // No mipmaps, and the CPU copy is dropped, so the pixels cannot be read or set again.
             ramp.Apply(false, true);
             return ramp;
@@ -132,19 +132,19 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
             Init();
 
             foreach (var pr in prefab.GetComponentsInChildren<ParticleSystemRenderer>(true)) {
-                var m = pr.sharedMaterial;
-                if (!m) continue;
+                var material = pr.sharedMaterial;
+                if (!material) continue;
 
                 Material use = null;
                 var puffs = false;
 
                 // After the swap no material here bears a name in this list, so a second Upgrade
                 // on the same prefab leaves it alone and its puffs are not shrunk twice.
-                switch (m.name) {
+                switch (material.name) {
                     case "matHashiramaDust":
                     case "matHashiramaSmoke":
                     case "matHashiramaDarkSmoke":
-                        use = Dust(m);
+                        use = Dust(material);
                         puffs = true;
                         break;
                     case "matHashiramaGameFire":

@@ -21,7 +21,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
     // Dims an effect when it was not cast by one of the local players: particles, trails
     // and lines faded, lights lowered, solid materials swapped for a ghost material.
     public class OthersDim : MonoBehaviour {
-        public const string body = "QuaneniaHashiramaBody";
+        public const string bodyName = "QuaneniaHashiramaBody";
         /// <summary>
         /// Alpha is multiplied by this: 1 becomes .28, and .5 becomes .14.
         /// </summary>
@@ -75,7 +75,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
                 // With a root body, the match is by reference. Without one, a name such as
                 // "QuaneniaHashiramaBody(Clone)" counts by its prefix. With no local bodies at
                 // all, the effect counts as another player's.
-                if (rootBody ? body == rootBody : body.name.StartsWith(OthersDim.body)) return false;
+                if (rootBody ? body == rootBody : body.name.StartsWith(bodyName)) return false;
             }
             return true;
         }

@@ -143,13 +143,13 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 // f = 0 starts 2 m past the strike toward the body, f = 1 is the feet, and the
                 // steps between are even.
                 var from = Vector3.Lerp(strike + toward * 2f, feet, f);
-                Vector3 pass;
+                Vector3 ground;
                 // The 45 m limit is measured from the strike's height, not from the ray's start,
                 // so a drop far below the strike is rejected.
-                if (GroundUnder(from, 45f, out pass) && strike.y - pass.y < 45f)
+                if (GroundUnder(from, 45f, out ground) && strike.y - ground.y < 45f)
                 {
                     found = true;
-                    return pass;
+                    return ground;
                 }
             }
             found = false;

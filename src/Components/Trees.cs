@@ -37,10 +37,10 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // Never shortens the hold. Example: rise 0.14, age 1.0, seconds 2, so hold becomes at
             // least 2.86 and ends at age 3.0.
             holdTime = Mathf.Max(holdTime, age + seconds - riseTime);
-            DestroyOnTimer gone = GetComponent<DestroyOnTimer>();
+            DestroyOnTimer timer = GetComponent<DestroyOnTimer>();
             // Lifetime is the three phases plus a 0.6 s margin; with the defaults, 0.14 + 0.7 +
             // 0.45 + 0.6 = 1.89 s.
-            if (gone) gone.duration = riseTime + holdTime + sinkTime + 0.6f;
+            if (timer) timer.duration = riseTime + holdTime + sinkTime + 0.6f;
         }
 
         public void EndHold()
@@ -49,8 +49,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // the rise. Once sinking, nothing changes.
             if (age < riseTime + holdTime)
                 holdTime = Mathf.Max(0f, age - riseTime);
-            DestroyOnTimer gone = GetComponent<DestroyOnTimer>();
-            if (gone) gone.duration = riseTime + holdTime + sinkTime + 0.6f;
+            DestroyOnTimer timer = GetComponent<DestroyOnTimer>();
+            if (timer) timer.duration = riseTime + holdTime + sinkTime + 0.6f;
         }
 
         void Start()
@@ -62,9 +62,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (fx && fx.effectData != null && fx.effectData.genericFloat > 0f)
                 holdTime = fx.effectData.genericFloat;
 
-            OthersDim sizes = GetComponent<OthersDim>();
-            if (sizes && sizes.hold < 1f && sizes.Others)
-                holdTime = holdTime * sizes.hold;
+            OthersDim dim = GetComponent<OthersDim>();
+            if (dim && dim.hold < 1f && dim.Others)
+                holdTime = holdTime * dim.hold;
 
             wood = transform.Find("Wood");
             if (!wood) wood = transform; // no "Wood" child: the whole object rises
@@ -88,17 +88,17 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (spin)
                 wood.localRotation = Quaternion.Euler((seed - 0.5f) * 2f * lean, seed * 360f, (Mathf.Repeat(seed * 7.3f, 1f) - 0.5f) * 2f * lean) * wood.localRotation;
 
-            DestroyOnTimer gone = GetComponent<DestroyOnTimer>();
-            if (gone) gone.duration = riseTime + holdTime + sinkTime + 0.6f;
+            DestroyOnTimer timer = GetComponent<DestroyOnTimer>();
+            if (timer) timer.duration = riseTime + holdTime + sinkTime + 0.6f;
 
             // Posed at age 0 before the first frame, so the wood starts out of place instead of
             // showing at rest.
             Apply(0f);
 
             // A nonzero genericUInt registers this tree with the Forest Fire.
-            uint island = fx && fx.effectData != null ? fx.effectData.genericUInt : 0;
-            if (island != 0)
-                Bonds.ForestFire.Planted(this, island);
+            uint owner = fx && fx.effectData != null ? fx.effectData.genericUInt : 0;
+            if (owner != 0)
+                Bonds.ForestFire.Planted(this, owner);
         }
 
         void Update()
@@ -112,8 +112,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (!wood) return;
             // height comes from world-space bounds; dividing by the world y scale gives a local
             // offset. The 0.01 floor guards a zero scale.
-            float lifted = Mathf.Max(0.01f, transform.lossyScale.y);
-            float sink = height / lifted * (drop ? 3.5f : 1.05f);
+            float scaleY = Mathf.Max(0.01f, transform.lossyScale.y);
+            float sink = height / scaleY * (drop ? 3.5f : 1.05f);
             float dy;
             if (t < riseTime)
             {
@@ -132,7 +132,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             {
                 float k = Mathf.Clamp01((t - riseTime - holdTime) / sinkTime);
                 // Both kinds sink the same way, speeding up, down to 1.05 heights below rest.
-                dy = -height / lifted * 1.05f * k * k;
+                dy = -height / scaleY * 1.05f * k * k;
             }
             wood.localPosition = rest + Vector3.up * dy;
         }
@@ -223,8 +223,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 wooden.transform.localScale = Vector3.one;
 
                 // The instance's animators are switched off so the skeleton stays in its rest pose.
-                foreach (Animator ing in wooden.GetComponentsInChildren<Animator>(true))
-                    ing.enabled = false;
+                foreach (Animator animator in wooden.GetComponentsInChildren<Animator>(true))
+                    animator.enabled = false;
 
                 Transform root = wooden.transform;
                 Transform head = root.GetComponentsInChildren<Transform>(true)
@@ -234,7 +234,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
                 // owned marks meshes made here by baking; only those are destroyed, never shared
                 // meshes.
-                var meshes = new List<(Mesh mesh, Matrix4x4 toRoot, Material a, Material b, bool owned)>();
+                var meshes = new List<(Mesh mesh, Matrix4x4 toRoot, Material material, Material grain, bool owned)>();
                 foreach (SkinnedMeshRenderer skin in wooden.GetComponentsInChildren<SkinnedMeshRenderer>(true))
                 {
                     if (!skin.sharedMesh) continue;
@@ -261,7 +261,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
                 // Material slots come from the part with the most vertices.
                 var biggest = meshes.OrderByDescending((p) => p.mesh.vertexCount).First();
-                var shape = new DragonShape { material = biggest.a, grain = biggest.b };
+                var shape = new DragonShape { material = biggest.material, grain = biggest.grain };
 
                 var verts = new List<Vector3>();
                 var normals = new List<Vector3>();
@@ -275,20 +275,20 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                     // first shifts each part's triangle indices into the merged vertex list.
                     int first = verts.Count;
                     foreach (Vector3 p in mesh.vertices) verts.Add(part.toRoot.MultiplyPoint3x4(p));
-                    Vector3[] ns = mesh.normals;
+                    Vector3[] partNormals = mesh.normals;
                     for (int i = 0; i < mesh.vertexCount; i++)
-                        normals.Add(i < ns.Length ? part.toRoot.MultiplyVector(ns[i]).normalized : Vector3.up);
-                    Vector2[] us = mesh.uv;
-                    for (int i = 0; i < mesh.vertexCount; i++) uvs.Add(i < us.Length ? us[i] : Vector2.zero);
-                    Vector2[] us2 = mesh.uv2;
-                    second |= us2.Length != 0;
-                    for (int i = 0; i < mesh.vertexCount; i++) uv2s.Add(i < us2.Length ? us2[i] : Vector2.zero);
+                        normals.Add(i < partNormals.Length ? part.toRoot.MultiplyVector(partNormals[i]).normalized : Vector3.up);
+                    Vector2[] partUvs = mesh.uv;
+                    for (int i = 0; i < mesh.vertexCount; i++) uvs.Add(i < partUvs.Length ? partUvs[i] : Vector2.zero);
+                    Vector2[] partUv2s = mesh.uv2;
+                    second |= partUv2s.Length != 0;
+                    for (int i = 0; i < mesh.vertexCount; i++) uv2s.Add(i < partUv2s.Length ? partUv2s[i] : Vector2.zero);
                     foreach (int idx in mesh.triangles) indices.Add(idx + first);
                     if (part.owned) UnityEngine.Object.Destroy(mesh);
                 }
 
-                // The frame: `along` from the head bone toward the tail bone, `side` away from the
-                // jaw (or back, without one) and perpendicular to along, `up` their cross product.
+                // The frame: `along` from the head bone toward the tail bone, `up` away from the
+                // jaw (or back, without one) and perpendicular to along, `side` their cross product.
                 Vector3 from = root.InverseTransformPoint(head.position);
                 Vector3 along = (root.InverseTransformPoint(tail.position) - from).normalized;
                 Transform jaw = root.GetComponentsInChildren<Transform>(true)
@@ -296,9 +296,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 Vector3 offset = jaw ? Vector3.ProjectOnPlane(root.InverseTransformPoint(jaw.position) - from, along) : Vector3.zero;
                 // When the jaw offset is too small, back is used instead. If that runs along the
                 // body, the next line falls back to up.
-                Vector3 side = Vector3.ProjectOnPlane(offset.sqrMagnitude > 1e-5f ? -offset : Vector3.back, along).normalized;
-                if (side.sqrMagnitude < 0.01f) side = Vector3.ProjectOnPlane(Vector3.up, along).normalized;
-                Vector3 up = Vector3.Cross(side, along);
+                Vector3 up = Vector3.ProjectOnPlane(offset.sqrMagnitude > 1e-5f ? -offset : Vector3.back, along).normalized;
+                if (up.sqrMagnitude < 0.01f) up = Vector3.ProjectOnPlane(Vector3.up, along).normalized;
+                Vector3 side = Vector3.Cross(up, along);
 
                 int n = verts.Count;
                 shape.along = new float[n];
@@ -315,11 +315,11 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 {
                     Vector3 d = verts[i] - from;
                     shape.along[i] = Vector3.Dot(d, along) - nose;
-                    shape.side[i] = Vector3.Dot(d, up);
-                    shape.up[i] = Vector3.Dot(d, side);
+                    shape.side[i] = Vector3.Dot(d, side);
+                    shape.up[i] = Vector3.Dot(d, up);
                     shape.normalAlong[i] = Vector3.Dot(normals[i], along);
-                    shape.normalSide[i] = Vector3.Dot(normals[i], up);
-                    shape.normalUp[i] = Vector3.Dot(normals[i], side);
+                    shape.normalSide[i] = Vector3.Dot(normals[i], side);
+                    shape.normalUp[i] = Vector3.Dot(normals[i], up);
                     shape.length = Mathf.Max(shape.length, shape.along[i]);
                 }
                 shape.triangles = indices.ToArray();
@@ -358,7 +358,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         /// <summary>
         /// (n − 1) × 0.1; a path of 0 or 1 points has length 0.
         /// </summary>
-        public float Length { get { return Mathf.Max(0f, (at.Count - 1) * Components.DragonPath.step); } }
+        public float Length { get { return Mathf.Max(0f, (at.Count - 1) * step); } }
 
         public void Build(IList<Vector3> curve)
         {
@@ -377,10 +377,10 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 // Example: two 0.25 m segments give points at 0.1, 0.2, 0.3 and 0.4. The last
                 // curve point is kept only if it lands on a step. gap > 0 guards zero-length
                 // segments.
-                while (walked + gap >= Components.DragonPath.step && gap > 0f)
+                while (walked + gap >= step && gap > 0f)
                 {
-                    float keep = (Components.DragonPath.step - walked) / gap;
-                    here = Vector3.Lerp(here, there, keep);
+                    float fraction = (step - walked) / gap;
+                    here = Vector3.Lerp(here, there, fraction);
                     gap = Vector3.Distance(here, there);
                     walked = 0f;
                     at.Add(here);
@@ -418,16 +418,16 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 point = at[0] + way * s;
                 return;
             }
-            // Example: s 0.25 gives id 2.5, halfway between points 2 and 3.
-            float id = s / Components.DragonPath.step;
-            if (id >= last)
+            // Example: s 0.25 gives index 2.5, halfway between points 2 and 3.
+            float index = s / step;
+            if (index >= last)
             {
                 way = ahead[last];
-                point = at[last] + way * ((id - last) * Components.DragonPath.step);
+                point = at[last] + way * ((index - last) * step);
                 return;
             }
-            int a = (int)id;
-            float blend = id - a;
+            int a = (int)index;
+            float blend = index - a;
             point = Vector3.LerpUnclamped(at[a], at[a + 1], blend);
             // Renormalized because blending two unit directions shortens the result.
             way = Vector3.LerpUnclamped(ahead[a], ahead[a + 1], blend).normalized;
@@ -446,11 +446,11 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 Vector3 a = points[i];
                 Vector3 b = points[i + 1];
                 Vector3 after = points[Mathf.Min(i + 2, count - 1)];
-                for (int keep = 0; keep < between; keep++)
+                for (int j = 0; j < between; j++)
                 {
                     // k runs from 0 up to but not including 1. With between 4 that is 0, 0.25, 0.5
                     // and 0.75, giving (count − 1) × between + 1 points in all.
-                    float k = (float)keep / (float)between;
+                    float k = (float)j / between;
                     float k2 = k * k;
                     float k3 = k2 * k;
                     curve.Add(0.5f * (2f * a

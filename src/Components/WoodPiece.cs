@@ -26,15 +26,15 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
         private void Start()
         {
-            var data = GetComponent<EffectComponent>();
+            var effect = GetComponent<EffectComponent>();
             int take = 0;
-            if (data && data.effectData != null)
+            if (effect && effect.effectData != null)
             {
-                take = (int)data.effectData.genericUInt;
-                if (data.effectData.genericFloat > 0f) speed = data.effectData.genericFloat;
-                if (data.effectData.scale > 0f) scale = data.effectData.scale;
+                take = (int)effect.effectData.genericUInt;
+                if (effect.effectData.genericFloat > 0f) speed = effect.effectData.genericFloat;
+                if (effect.effectData.scale > 0f) scale = effect.effectData.scale;
             }
-            size = Vector3.one * (1.17f * scale);
+            size = Vector3.one * (HashiramaStaticValues.modelScale * scale);
             transform.localScale = size;
             start = transform.position;
             // The sink follows the piece's own down axis at spawn.
@@ -59,7 +59,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (sinking <= 0f) return;
             // Eased in; at the end it is 8.19 × scale deep and at 65% size.
             float s = sinking * sinking;
-            transform.position = start + down * (sinkDepth * 1.17f * scale * s);
+            transform.position = start + down * (sinkDepth * HashiramaStaticValues.modelScale * scale * s);
             transform.localScale = size * (1f - 0.35f * s);
         }
     }

@@ -29,7 +29,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         {
             var found = new List<Surface>();
             foreach (Vector3 way in ways)
-                if (Physics.Raycast(point, way, out RaycastHit hit, reach, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                if (Physics.Raycast(point, way, out RaycastHit hit, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
                     && hit.distance >= minimum)
                     found.Add(new Surface
                     {
@@ -40,9 +40,9 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // point and must lie within minimum to reach.
             for (int around = 0; around < 8; around++)
             {
-                Vector3 over = point + Quaternion.AngleAxis(around * 45f, Vector3.up) * Vector3.forward * 11f
+                Vector3 over = point + Quaternion.AngleAxis(around * 45f, Vector3.up) * Vector3.forward * HashiramaStaticValues.lashRing
                     + Vector3.up * 6f;
-                if (Physics.Raycast(over, Vector3.down, out RaycastHit hit, 30f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(over, Vector3.down, out RaycastHit hit, 30f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 {
                     float distance = Vector3.Distance(hit.point, point);
                     if (distance >= minimum && distance <= reach)
@@ -56,12 +56,12 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         public static List<Surface> Pick(Vector3 target, Vector3 him, int count, float minimum, float reach)
         {
             var all = Around(target, minimum, reach);
-            Vector3 around = him - target;
-            around.y = 0f;
+            Vector3 towardHim = him - target;
+            towardHim.y = 0f;
             // If he stands within 0.1 of the target on the flat, ahead is zero, every dot is 0,
             // and no surface survives.
-            around = around.sqrMagnitude > 0.01f ? around.normalized : Vector3.zero;
-            Vector3 ahead = -around;
+            towardHim = towardHim.sqrMagnitude > 0.01f ? towardHim.normalized : Vector3.zero;
+            Vector3 ahead = -towardHim;
             // Keeps surfaces at least 3 units past him toward the target and at least 6 from him.
             all.RemoveAll(s => Vector3.Dot(new Vector3(s.point.x - him.x, 0f, s.point.z - him.z), ahead) < 3f
                 || Vector3.Distance(s.point, him) < 6f);
