@@ -1,7 +1,6 @@
 using UnityEngine;
 using R2API;
 using HashiramaMod.Modules;
-using But = RoR2.BuffDef;
 
 namespace HashiramaMod.Survivors.Hashirama {
   /// <summary>
@@ -10,12 +9,12 @@ namespace HashiramaMod.Survivors.Hashirama {
   public static class HashiramaBuffs {
     // added buffs
 
-    public static But saviaBuff;
+    public static RoR2.BuffDef saviaBuff;
     public static readonly Color woodGreen = new Color(0.42f, 0.78f, 0.3f);
     public static readonly Color barkBrown = new Color(0.62f, 0.45f, 0.28f);
 
-    public static But domeBuff;
-    public static But cellsSpentBuff;
+    public static RoR2.BuffDef domeBuff;
+    public static RoR2.BuffDef cellsSpentBuff;
 
     public static void Init(AssetBundle assetBundle) {
       saviaBuff = Content.CreateAndAddBuff("HashiramaSavia",

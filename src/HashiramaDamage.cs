@@ -1,8 +1,5 @@
 using R2API;
 using RoR2;
-using Hit = RoR2.DamageInfo;
-using Access = R2API.DamageAPI;
-using Kind = R2API.DamageAPI.ModdedDamageType;
 
 namespace HashiramaMod.Survivors.Hashirama {
   /// <summary>
@@ -10,48 +7,48 @@ namespace HashiramaMod.Survivors.Hashirama {
   /// </summary>
   public static class HashiramaDamage {
     // Per-skill damage tags.
-    public static Kind wood;
-    public static Kind dragon;
-    public static Kind dragonSlam;
-    public static Kind trunk;
-    public static Kind forest;
-    public static Kind sage;
-    public static Kind torii;
-    public static Kind dome;
-    public static Kind arms;
-    public static Kind golem;
-    public static Kind spear;
-    public static Kind slam;
-    public static Kind buddha;
-    public static Kind bindings;
-    public static Kind pollen;
+    public static DamageAPI.ModdedDamageType wood;
+    public static DamageAPI.ModdedDamageType dragon;
+    public static DamageAPI.ModdedDamageType dragonSlam;
+    public static DamageAPI.ModdedDamageType trunk;
+    public static DamageAPI.ModdedDamageType forest;
+    public static DamageAPI.ModdedDamageType sage;
+    public static DamageAPI.ModdedDamageType torii;
+    public static DamageAPI.ModdedDamageType dome;
+    public static DamageAPI.ModdedDamageType arms;
+    public static DamageAPI.ModdedDamageType golem;
+    public static DamageAPI.ModdedDamageType spear;
+    public static DamageAPI.ModdedDamageType slam;
+    public static DamageAPI.ModdedDamageType buddha;
+    public static DamageAPI.ModdedDamageType bindings;
+    public static DamageAPI.ModdedDamageType pollen;
 
     public static void Init() {
-      bindings = Access.ReserveDamageType();
-      pollen = Access.ReserveDamageType();
-      wood = Access.ReserveDamageType();
-      dragon = Access.ReserveDamageType();
-      dragonSlam = Access.ReserveDamageType();
-      trunk = Access.ReserveDamageType();
-      forest = Access.ReserveDamageType();
-      sage = Access.ReserveDamageType();
-      torii = Access.ReserveDamageType();
-      dome = Access.ReserveDamageType();
-      arms = Access.ReserveDamageType();
-      golem = Access.ReserveDamageType();
-      spear = Access.ReserveDamageType();
-      slam = Access.ReserveDamageType();
-      buddha = Access.ReserveDamageType();
+      bindings = DamageAPI.ReserveDamageType();
+      pollen = DamageAPI.ReserveDamageType();
+      wood = DamageAPI.ReserveDamageType();
+      dragon = DamageAPI.ReserveDamageType();
+      dragonSlam = DamageAPI.ReserveDamageType();
+      trunk = DamageAPI.ReserveDamageType();
+      forest = DamageAPI.ReserveDamageType();
+      sage = DamageAPI.ReserveDamageType();
+      torii = DamageAPI.ReserveDamageType();
+      dome = DamageAPI.ReserveDamageType();
+      arms = DamageAPI.ReserveDamageType();
+      golem = DamageAPI.ReserveDamageType();
+      spear = DamageAPI.ReserveDamageType();
+      slam = DamageAPI.ReserveDamageType();
+      buddha = DamageAPI.ReserveDamageType();
     }
 
     /// <summary>
     /// A null DamageInfo counts as untagged.
     /// </summary>
-    public static bool Is(Hit damageInfo, Kind type)
-      => damageInfo != null && Access.HasModdedDamageType(damageInfo, type);
+    public static bool Is(DamageInfo damageInfo, DamageAPI.ModdedDamageType type)
+      => damageInfo != null && DamageAPI.HasModdedDamageType(damageInfo, type);
 
     /// <summary>Label of the skill that dealt the damage; null if not one of Hashirama's skills.</summary>
-    public static string Tag(Hit damageInfo) {
+    public static string Tag(DamageInfo damageInfo) {
       if (Is(damageInfo, bindings)) return "Wood Bindings";
       if (Is(damageInfo, pollen)) return "Flowering Tree World: pollen";
       if (Is(damageInfo, dragon)) return "Wood Dragon";

@@ -7,8 +7,6 @@ using HashiramaMod.Modules.Achievements;
 using Log = HashiramaMod.Log;
 using Content = HashiramaMod.Modules.Content;
 using Language = HashiramaMod.Modules.Language;
-using Server = RoR2.Achievements.BaseServerAchievement;
-using Unlockable = RoR2.UnlockableDef;
 
 namespace HashiramaMod.Survivors.Hashirama {
     /// <summary>False Son skin: defeat the False Son.</summary>
@@ -32,9 +30,9 @@ namespace HashiramaMod.Survivors.Hashirama {
             base.OnBodyRequirementBroken();
         }
 
-        static Unlockable unlockable;
+        static UnlockableDef unlockable;
 
-        public static Unlockable Unlockable(string skinNameToken, Sprite icon) {
+        public static UnlockableDef Unlockable(string skinNameToken, Sprite icon) {
             // This is cached like the mastery unlockable, so the def and its strings are created
             // only once.
             if (unlockable) return unlockable;
@@ -49,7 +47,7 @@ namespace HashiramaMod.Survivors.Hashirama {
             return unlockable;
         }
 
-        private class HashiramaFalseSonServerAchievement : Server {
+        private class HashiramaFalseSonServerAchievement : BaseServerAchievement {
             public override void OnInstall() {
                 base.OnInstall();
                 // The handler is added here and removed in OnUninstall. Without that pairing, the

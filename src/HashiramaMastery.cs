@@ -2,7 +2,6 @@ using R2API;
 using UnityEngine;
 using HashiramaMod.Modules;
 using HashiramaMod.Modules.Achievements;
-using Unlockable = RoR2.UnlockableDef;
 
 namespace HashiramaMod.Survivors.Hashirama {
     /// <summary>Mastery skin: beat the game or obliterate on Monsoon.</summary>
@@ -21,9 +20,9 @@ namespace HashiramaMod.Survivors.Hashirama {
         /// </summary>
         public override float RequiredDifficultyCoefficient => 3f;
 
-        static Unlockable unlockable;
+        static RoR2.UnlockableDef unlockable;
 
-        public static Unlockable Unlockable(string skinNameToken, Sprite icon) {
+        public static RoR2.UnlockableDef Unlockable(string skinNameToken, Sprite icon) {
             // This is cached, so later calls return the same def without registering it or its
             // strings again.
             if (unlockable) return unlockable;
