@@ -23,7 +23,7 @@ namespace HashiramaMod.Survivors.Hashirama
 
         public static ConfigEntry<KeyboardShortcut> key;
 
-        public static SkillDef sageFists;
+        public static SkillDef sageSwords;
 
         public static SkillDef torii;
 
@@ -35,7 +35,7 @@ namespace HashiramaMod.Survivors.Hashirama
 
         public static SkillDef spears;
 
-        public static SkillDef golemLeap;
+        public static SkillDef golemCharge;
 
         public static SkillDef buddha;
 
@@ -70,21 +70,21 @@ namespace HashiramaMod.Survivors.Hashirama
                 bodyName = bodyName,
                 formBuff = formBuff,
                 gaugeBuff = gaugeBuff,
-                gaugeMax = 100f,
-                enterThreshold = 25f,
-                drainPerSecond = 5f,
-                power = 1.72f,
-                phasePower = new float[2] { 1.72f, 1.73f },
+                gaugeMax = HashiramaStaticValues.gaugeMax,
+                enterThreshold = HashiramaStaticValues.enterThreshold,
+                drainPerSecond = HashiramaStaticValues.drainPerSecond,
+                power = HashiramaStaticValues.formPower,
+                phasePower = new float[2] { HashiramaStaticValues.formPower, HashiramaStaticValues.golemFormPower },
                 key = key,
-                primary = sageFists,
+                primary = sageSwords,
                 secondary = torii,
                 utility = dome,
                 special = thousandArms,
                 phaseOf = Stage,
                 phaseSkills = new SkillDef[2][]
                 {
-                    new SkillDef[4] { sageFists, torii, dome, thousandArms },
-                    new SkillDef[4] { golemFists, spears, golemLeap, buddha }
+                    new SkillDef[4] { sageSwords, torii, dome, thousandArms },
+                    new SkillDef[4] { golemFists, spears, golemCharge, buddha }
                 },
                 formRenderers = golemRenderers,
                 formSkinRenderers = delegate(CharacterBody body)
@@ -100,7 +100,7 @@ namespace HashiramaMod.Survivors.Hashirama
                 {
                     // The golem camera sits much farther back and higher to frame the larger
                     // model.
-                    return (Stage(body) == 1) ? new ValueTuple<Vector3, float>(new Vector3(0f, 1.2f, -21f), 4.6f) : new ValueTuple<Vector3, float>(new Vector3(0f, 0.2f, -11f), 1.7f);
+                    return (Stage(body) == 1) ? new ValueTuple<Vector3, float>(new Vector3(0f, 1.2f, HashiramaStaticValues.golemCameraDistance), 4.6f) : new ValueTuple<Vector3, float>(new Vector3(0f, 0.2f, -11f), 1.7f);
                 },
                 nameToken = "QUANENIA_HASHIRAMA_SAGE_NAME",
                 descriptionToken = "QUANENIA_HASHIRAMA_SAGE_DESCRIPTION",
@@ -135,14 +135,14 @@ namespace HashiramaMod.Survivors.Hashirama
         {
             // Stage 0 is Sage Mode and stage 1 is the Wood Golem. The golem is reached at mastery
             // level 20. This value indexes phaseSkills, phasePower and phaseIcons.
-            return (global::HashiramaMod.Forms.FormMastery.Level(body) >= 20) ? 1 : 0;
+            return (global::HashiramaMod.Forms.FormMastery.Level(body) >= HashiramaStaticValues.golemLevel) ? 1 : 0;
         }
 
         public static bool IsIn(CharacterBody body)
         {
             // Unity's bool conversion also rejects destroyed bodies. A null formBuff before Init
             // means never in form.
-            if ((bool)body && (bool)formBuff)
+            if (body && formBuff)
             {
                 return body.HasBuff(formBuff);
             }
@@ -153,7 +153,7 @@ namespace HashiramaMod.Survivors.Hashirama
         {
             // Unlike IsIn, this checks whether the form is shown rather than the buff, so it can
             // differ while entering or leaving.
-            if ((bool)body && FormController.Shown(body))
+            if (body && FormController.Shown(body))
             {
                 return Stage(body) == 1;
             }
@@ -162,7 +162,7 @@ namespace HashiramaMod.Survivors.Hashirama
 
         public static bool IsSage(CharacterBody body)
         {
-            if ((bool)body && FormController.Shown(body))
+            if (body && FormController.Shown(body))
             {
                 return Stage(body) == 0;
             }
@@ -171,10 +171,10 @@ namespace HashiramaMod.Survivors.Hashirama
 
         private static void OnCharacterDeath(DamageReport report)
         {
-            if (NetworkServer.active && (object)report != null && HashiramaSurvivor.IsHashirama(report.attackerBody))
+            if (NetworkServer.active && report != null && HashiramaSurvivor.IsHashirama(report.attackerBody))
             {
                 // Only the server feeds the gauge, so every client sees a single count.
-                FormGauge.Add(report.attackerBody, 2f);
+                FormGauge.Add(report.attackerBody, HashiramaStaticValues.gaugePerKill);
             }
         }
 
@@ -183,9 +183,9 @@ namespace HashiramaMod.Survivors.Hashirama
             FormGauge formGauge = FormGauge.Of(body);
             // The 0.01 tolerance treats a float drained to about zero as empty. The buff is
             // applied only when the form ran dry, and never on a dead body.
-            if ((bool)formGauge && formGauge.value <= 0.01f && (bool)body.healthComponent && body.healthComponent.alive && (bool)HashiramaBuffs.cellsSpentBuff)
+            if (formGauge && formGauge.value <= 0.01f && body.healthComponent && body.healthComponent.alive && HashiramaBuffs.cellsSpentBuff)
             {
-                body.AddTimedBuff(HashiramaBuffs.cellsSpentBuff, 6f);
+                body.AddTimedBuff(HashiramaBuffs.cellsSpentBuff, HashiramaStaticValues.cellsSpentDuration);
             }
         }
 
@@ -193,19 +193,19 @@ namespace HashiramaMod.Survivors.Hashirama
         {
             // Converts leftover gauge into Savia at half of one hundred times the amount, rounded
             // down. For example, 0.1337 of the gauge left gives 6.
-            Savia.Give(body, Mathf.FloorToInt(left * 100f / 2f));
+            Savia.Give(body, Mathf.FloorToInt(left * HashiramaStaticValues.gaugeMax / HashiramaStaticValues.leftoverPerSavia));
         }
 
         private static void OnVisuals(CharacterBody body, Transform model, bool on)
         {
-            FormLook component = ((bool)model ? model.GetComponent<FormLook>() : null);
-            if ((bool)component)
+            FormLook look = (model ? model.GetComponent<FormLook>() : null);
+            if (look)
             {
-                component.Show(on, Stage(body));
+                look.Show(on, Stage(body));
             }
             // The alive check skips the burst when the form ends on death. transmit false spawns
             // it locally on each peer.
-            if ((bool)body && (bool)body.healthComponent && body.healthComponent.alive && (bool)HashiramaAssets.formBurst)
+            if (body && body.healthComponent && body.healthComponent.alive && HashiramaAssets.formBurst)
             {
                 EffectManager.SpawnEffect(HashiramaAssets.formBurst, new EffectData
                 {
@@ -217,14 +217,14 @@ namespace HashiramaMod.Survivors.Hashirama
 
         private static void OnPhaseChanged(CharacterBody body, Transform model, int stage)
         {
-            FormLook component = ((bool)model ? model.GetComponent<FormLook>() : null);
-            if ((bool)component)
+            FormLook look = (model ? model.GetComponent<FormLook>() : null);
+            if (look)
             {
-                component.Show(on: true, stage);
+                look.Show(on: true, stage);
             }
             // The phase change always moves to the golem, so it always uses the golem burst scale.
             // This path has no alive check.
-            if ((bool)HashiramaAssets.formBurst)
+            if (HashiramaAssets.formBurst)
             {
                 EffectManager.SpawnEffect(HashiramaAssets.formBurst, new EffectData
                 {
@@ -232,8 +232,8 @@ namespace HashiramaMod.Survivors.Hashirama
                     scale = 3.5f
                 }, transmit: false);
             }
-            Util.PlaySound(HashiramaSounds.golemRise, ((Component)body).gameObject);
-            StormVoice.Say(((Component)body).gameObject, HashiramaVoiceLines.Golem, 1f, ooc: true);
+            Util.PlaySound(HashiramaSounds.golemRise, body.gameObject);
+            StormVoice.Say(body.gameObject, HashiramaVoiceLines.Golem, 1f, ooc: true);
         }
 
         private static void OnGetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
@@ -242,7 +242,7 @@ namespace HashiramaMod.Survivors.Hashirama
             {
                 // This uses the buff-based IsIn, so armor follows the server-side form state. The
                 // golem gets 60 armor and the sage gets 30.
-                args.armorAdd += ((Stage(sender) == 1) ? 60 : 30);
+                args.armorAdd += ((Stage(sender) == 1) ? HashiramaStaticValues.golemArmor : HashiramaStaticValues.sageArmor);
             }
         }
 
@@ -282,23 +282,23 @@ namespace HashiramaMod.Survivors.Hashirama
                     cancelSprintingOnActivation = false
                 });
             }
-            sageFists = Stepped("HashiramaSageSwords", "SAGE_PRIMARY", "texHashiramaSagePrimaryIcon", typeof(SagePrimary), 4);
-            torii = Jutsu("HashiramaToriiVolley", "SAGE_SECONDARY", "texHashiramaSageSecondaryIcon", typeof(ToriiVolley), 8f, "Weapon", InterruptPriority.Skill);
-            dome = Jutsu("HashiramaWoodDome", "SAGE_UTILITY", "texHashiramaSageUtilityIcon", typeof(WoodDome), 9f, "Weapon", InterruptPriority.PrioritySkill);
-            thousandArms = Jutsu("HashiramaFlowerWorld", "SAGE_SPECIAL", "texHashiramaSageSpecialIcon", typeof(FlowerWorld), 12f, "Weapon", InterruptPriority.PrioritySkill);
+            sageSwords = Stepped("HashiramaSageSwords", "SAGE_PRIMARY", "texHashiramaSagePrimaryIcon", typeof(SagePrimary), 4);
+            torii = Jutsu("HashiramaToriiVolley", "SAGE_SECONDARY", "texHashiramaSageSecondaryIcon", typeof(ToriiVolley), HashiramaStaticValues.toriiCooldown, "Weapon", InterruptPriority.Skill);
+            dome = Jutsu("HashiramaWoodDome", "SAGE_UTILITY", "texHashiramaSageUtilityIcon", typeof(WoodDome), HashiramaStaticValues.domeCooldown, "Weapon", InterruptPriority.PrioritySkill);
+            thousandArms = Jutsu("HashiramaFlowerWorld", "SAGE_SPECIAL", "texHashiramaSageSpecialIcon", typeof(FlowerWorld), HashiramaStaticValues.flowerCooldown, "Weapon", InterruptPriority.PrioritySkill);
             golemFists = Stepped("HashiramaGolemFists", "GOLEM_PRIMARY", "texHashiramaGolemPrimaryIcon", typeof(GolemPrimary), 4);
-            spears = Jutsu("HashiramaGolemSpears", "GOLEM_SECONDARY", "texHashiramaGolemSecondaryIcon", typeof(GolemSpears), 6f, "Weapon", InterruptPriority.Skill);
+            spears = Jutsu("HashiramaGolemSpears", "GOLEM_SECONDARY", "texHashiramaGolemSecondaryIcon", typeof(GolemSpears), HashiramaStaticValues.spearCooldown, "Weapon", InterruptPriority.Skill);
             // The charge runs on the Body machine so it replaces movement instead of sharing the
             // Weapon machine with attacks.
-            golemLeap = Jutsu("HashiramaGolemCharge", "GOLEM_UTILITY", "texHashiramaGolemUtilityIcon", typeof(GolemCharge), 7f, "Body", InterruptPriority.PrioritySkill);
-            buddha = Jutsu("HashiramaTopBuddha", "GOLEM_SPECIAL", "texHashiramaGolemSpecialIcon", typeof(TopBuddha), 18f, "Weapon", InterruptPriority.PrioritySkill);
+            golemCharge = Jutsu("HashiramaGolemCharge", "GOLEM_UTILITY", "texHashiramaGolemUtilityIcon", typeof(GolemCharge), HashiramaStaticValues.chargeCooldown, "Body", InterruptPriority.PrioritySkill);
+            buddha = Jutsu("HashiramaTopBuddha", "GOLEM_SPECIAL", "texHashiramaGolemSpecialIcon", typeof(TopBuddha), HashiramaStaticValues.buddhaCooldown, "Weapon", InterruptPriority.PrioritySkill);
         }
 
         private static void AddStates()
         {
             // Every state these skills can enter must be registered, including follow-up states
             // such as the swings and the dome burst. The array size must match the entries.
-            Type[] array = new Type[14]
+            Type[] states = new Type[14]
             {
                 typeof(FormEnter),
                 typeof(FormExit),
@@ -315,7 +315,7 @@ namespace HashiramaMod.Survivors.Hashirama
                 typeof(GolemCharge),
                 typeof(TopBuddha)
             };
-            foreach (Type type in array)
+            foreach (Type type in states)
             {
                 global::HashiramaMod.Modules.Content.AddEntityState(type);
             }

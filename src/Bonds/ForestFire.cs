@@ -254,8 +254,8 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
                 looked = true;
                 // Read straight out of the trail, so it is always the same effect as the elites' fire.
                 var trail = LegacyResourcesAPI.Load<GameObject>("Prefabs/FireTrail");
-                var damage = trail ? trail.GetComponent<DamageTrail>() : null;
-                flamePrefab = damage ? damage.segmentPrefab : null;
+                var damageTrail = trail ? trail.GetComponent<DamageTrail>() : null;
+                flamePrefab = damageTrail ? damageTrail.segmentPrefab : null;
                 if (!flamePrefab)
                 {
                     Log.Warning("ForestFire: the blazing elites' fire (Prefabs/FireTrail's segment) wasn't found: the forest burns without flames");
@@ -329,9 +329,9 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
             {
                 // Example: a trunk 10 m tall gets flames of size 3.2 (3.5 clamped) at the foot and
                 // 2.6 (2.8 clamped) at 4 m up.
-                float along = any ? Mathf.Clamp(span.size.y, 2f, 14f) : 5f;
-                AddFlame(transform.position, Mathf.Clamp(along * 0.35f, 1.6f, 3.2f));
-                AddFlame(transform.position + Vector3.up * along * 0.4f, Mathf.Clamp(along * 0.28f, 1.3f, 2.6f));
+                float trunkHeight = any ? Mathf.Clamp(span.size.y, 2f, 14f) : 5f;
+                AddFlame(transform.position, Mathf.Clamp(trunkHeight * 0.35f, 1.6f, 3.2f));
+                AddFlame(transform.position + Vector3.up * trunkHeight * 0.4f, Mathf.Clamp(trunkHeight * 0.28f, 1.3f, 2.6f));
             }
             // An orange point light low on the trunk.
             if (glow)
@@ -351,7 +351,7 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
         private Light light;
         private float age;
         private const float emberPower = 0.14f;
-        public float duration = 5f;
+        public float duration = ForestFire.burnTime;
         /// <summary>When the fire reaches this tree: everything waits that long, so the wave travels.</summary>
         public float delay;
         public bool flames = true;

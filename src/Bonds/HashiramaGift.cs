@@ -27,16 +27,16 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
         private static void OnServerDamageDealt(DamageReport report)
         {
             CharacterBody victim = report?.victimBody;   // report can be null on some paths
-            CharacterBody ally = report?.attackerBody;
+            CharacterBody attacker = report?.attackerBody;
             // Damage-over-time ticks and self-hits never raise an arm.
-            if (!victim || !KizunaKit.Alive(ally) || ally == victim || report.damageInfo == null
+            if (!victim || !KizunaKit.Alive(attacker) || attacker == victim || report.damageInfo == null
                 || KizunaKit.IsDot(report.damageInfo))
             {
                 return;      // only direct hits between two live bodies
             }
             // Hits between bodies on the same team are ignored.
-            if (ally.teamComponent && victim.teamComponent
-                    && ally.teamComponent.teamIndex == victim.teamComponent.teamIndex)
+            if (attacker.teamComponent && victim.teamComponent
+                    && attacker.teamComponent.teamIndex == victim.teamComponent.teamIndex)
             {
                 return;
             }
@@ -51,7 +51,7 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
                     {
                         return;
                     }
-                    Crush(hashirama, victim, ally);
+                    Crush(hashirama, victim, attacker);
                     return;
                 }
             }

@@ -152,17 +152,16 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
             foreach (var enemy in KizunaKit.Enemies(sasuke, signal.point, 15f))
             {
                 if (!KizunaKit.Rooted(enemy)) continue;
-                var victim = enemy;
                 // Each rooted enemy's strike is 0.1 s later than the previous one: 0, 0.1, 0.2
                 // seconds, and so on. Enemies that are not rooted do not use a slot.
                 Later.Do(0.1f * later++, () =>
                 {
                     // The strike runs later, so Sasuke or the enemy may be gone by then. Both are
                     // checked again before it lands.
-                    if (!sasuke || !KizunaKit.Alive(victim)) return;
+                    if (!sasuke || !KizunaKit.Alive(enemy)) return;
                     if (bolt) EffectManager.SpawnEffect(bolt,
-                        new EffectData { origin = victim.corePosition, start = victim.corePosition + Vector3.up * 16f }, true);
-                    KizunaKit.Strike(sasuke, victim, 3f, Vector3.down * 300f, DamageType.Generic);
+                        new EffectData { origin = enemy.corePosition, start = enemy.corePosition + Vector3.up * 16f }, true);
+                    KizunaKit.Strike(sasuke, enemy, 3f, Vector3.down * 300f, DamageType.Generic);
                 });
             }
             // The thread is only drawn if at least one rooted enemy was found.
@@ -234,37 +233,37 @@ namespace HashiramaMod.Survivors.Hashirama.Bonds
             new Dictionary<CharacterBody, (float window, float amount)>();
         private static void OnOrbStruck(Kizuna.Signal signal)
         {
-            var nagato = signal.source;
-            if (!nagato || !KizunaKit.Alive(nagato)) return;
-            var hash = Near(nagato, nagato.corePosition, 30f);
+            var naruto = signal.source;
+            if (!naruto || !KizunaKit.Alive(naruto)) return;
+            var hash = Near(naruto, naruto.corePosition, 30f);
             if (!hash) return;
             // The cap works in whole seconds of fixed time, not a sliding window. Strikes just
             // before and just after a second boundary count against different budgets, so up to
             // about twice the cap can land within one real second.
-            var frame = Mathf.Floor(Time.fixedTime);
-            asura.TryGetValue(nagato, out var count);
-            if (count.window != frame) count = (frame, 0f);
+            var second = Mathf.Floor(Time.fixedTime);
+            asura.TryGetValue(naruto, out var budget);
+            if (budget.window != second) budget = (second, 0f);
             // The check comes before the add, so the budget can reach the cap but not start past
             // it. At 0.005 per strike against 0.03, that is about six heals per second (6 × 0.005
             // = 0.03; six float adds fall just short of 0.03, hence the small margin).
-            if (count.amount >= 0.03f - 1e-4f) return;
-            asura[nagato] = (frame, count.amount + 0.005f);
-            nagato.healthComponent.Heal(nagato.healthComponent.fullHealth * 0.005f, default, true);
-            Kizuna.Thread(hash, nagato);
+            if (budget.amount >= 0.03f - 1e-4f) return;
+            asura[naruto] = (second, budget.amount + 0.005f);
+            naruto.healthComponent.Heal(naruto.healthComponent.fullHealth * 0.005f, default, true);
+            Kizuna.Thread(hash, naruto);
         }
 
         // The six-paths ogi gives Hashirama sap.
         private static void OnOgi(Kizuna.Signal signal)
         {
-            var nagato = signal.source;
-            if (!nagato) return;
-            foreach (var hash in KizunaKit.PartnersNear(nagato, "HashiramaBody", nagato.corePosition, 40f))
+            var naruto = signal.source;
+            if (!naruto) return;
+            foreach (var hash in KizunaKit.PartnersNear(naruto, "HashiramaBody", naruto.corePosition, 40f))
             {
                 Savia.Give(hash, 15);
                 if (HashiramaAssets.leafBurst)
                     EffectManager.SpawnEffect(HashiramaAssets.leafBurst, new EffectData
                     { origin = hash.corePosition + Vector3.up, scale = 3f }, true);
-                Kizuna.Thread(nagato, hash);
+                Kizuna.Thread(naruto, hash);
             }
         }
 

@@ -28,20 +28,20 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             float seconds = 0f;
             // A dragon hit also hands the victim to DragonHaul. Forest binds bosses for 1.5 s and
             // others for 3 s.
-            if (HashiramaDamage.Is(info, HashiramaDamage.dragon)) { seconds = 1.5f; DragonHaul.Bite(report); }
+            if (HashiramaDamage.Is(info, HashiramaDamage.dragon)) { seconds = HashiramaStaticValues.dragonRoot; DragonHaul.Bite(report); }
             else if (HashiramaDamage.Is(info, HashiramaDamage.dragonSlam)) seconds = 1.5f;
-            else if (HashiramaDamage.Is(info, HashiramaDamage.trunk)) seconds = 1.5f;
-            else if (HashiramaDamage.Is(info, HashiramaDamage.forest)) seconds = report.victimBody.isBoss ? 1.5f : 3f;
+            else if (HashiramaDamage.Is(info, HashiramaDamage.trunk)) seconds = HashiramaStaticValues.rootsBind;
+            else if (HashiramaDamage.Is(info, HashiramaDamage.forest)) seconds = report.victimBody.isBoss ? 1.5f : HashiramaStaticValues.forestBind;
             else if (HashiramaDamage.Is(info, HashiramaDamage.torii))
             {
                 seconds = 2f;
                 // Torii and bindings also pin for 2 s; that pin time does not go through BindTime.
-                if (report.victim && report.victim.alive) WoodPin.Pin(report.victimBody, 2f);
+                if (report.victim && report.victim.alive) WoodPin.Pin(report.victimBody, HashiramaStaticValues.bindPin);
             }
             else if (HashiramaDamage.Is(info, HashiramaDamage.bindings))
             {
                 seconds = 2f;
-                if (report.victim && report.victim.alive) WoodPin.Pin(report.victimBody, 2f);
+                if (report.victim && report.victim.alive) WoodPin.Pin(report.victimBody, HashiramaStaticValues.bindPin);
             }
             // Damage types not listed leave zero and do nothing; dead victims get no entangle.
             if (seconds <= 0f || !report.victim || !report.victim.alive) return;
@@ -113,8 +113,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 // Flyers are held max(0.5, radius) above ground and rise at no more than 2 when
                 // below it. Radius 1 with the core 3 up gives 2 × 12 = 24 down.
                 float held = flyer ? Mathf.Max(0.5f, body.radius) : 0f;
-                float wants = body.corePosition.y - (ground.y + held);
-                rigid.velocity = Vector3.down * Mathf.Clamp(wants * 12f, -2f, pullSpeed);
+                float aboveHold = body.corePosition.y - (ground.y + held);
+                rigid.velocity = Vector3.down * Mathf.Clamp(aboveHold * 12f, -2f, pullSpeed);
             }
         }
     }
@@ -150,7 +150,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 haul.rush = rush;
                 haul.owner = report.attackerBody;
                 // Damage and crit come from the first bite of a haul.
-                haul.damage = 2f * report.attackerBody.damage;
+                haul.damage = HashiramaStaticValues.dragonSlamDamage * report.attackerBody.damage;
                 haul.crit = report.damageInfo.crit;
             }
             haul.Take(body);
@@ -176,7 +176,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             bool moves = one.motor
                 || one.rigid && !one.rigid.isKinematic && victim.GetComponent<RigidbodyMotor>();
             // Side by side at the head; the first sits in the middle.
-            one.carried = rush && moves && held < 3 && !victim.isBoss && !victim.isChampion;
+            one.carried = rush && moves && held < HashiramaStaticValues.dragonCarry && !victim.isBoss && !victim.isChampion;
             // First 0, second +1.3, third −1.3 across, all 0.6 under the head.
             one.offset = new Vector3(held == 1 ? maxFall : held == 2 ? -maxFall : 0f, -0.6f, 0f);
             bitten.Add(one);
@@ -235,12 +235,12 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             foreach (Bitten one in bitten)
             {
                 if (!one.carried) continue;
-                Vector3 where = head + across * one.offset.x + Vector3.up * one.offset.y - one.body.corePosition;
+                Vector3 toSlot = head + across * one.offset.x + Vector3.up * one.offset.y - one.body.corePosition;
                 // A body more than 14 from its slot is dropped from carrying for good.
-                if (where.sqrMagnitude > lost * lost) { one.carried = false; continue; }
+                if (toSlot.sqrMagnitude > lost * lost) { one.carried = false; continue; }
                 // Closes the gap over two fixed steps, capped at 81: with 0.02 s steps a 1-unit
                 // gap gives 25.
-                Move(one, Vector3.ClampMagnitude(where / (Time.fixedDeltaTime * 2f), 81f));
+                Move(one, Vector3.ClampMagnitude(toSlot / (Time.fixedDeltaTime * 2f), 81f));
             }
         }
 
@@ -262,17 +262,17 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             if (one.motor)
             {
                 if (one.motor.isGrounded) return true;
-                one.motor.velocity = Vector3.down * 60f;
+                one.motor.velocity = Vector3.down * HashiramaStaticValues.dragonSlamSpeed;
                 return false;
             }
             // Rigidbody-moved: look for the floor within this step's fall.
-            float reach = Mathf.Max(0.6f, one.body.radius) + 60f * Time.fixedDeltaTime;
-            if (Physics.Raycast(one.body.corePosition, Vector3.down, reach, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
+            float reach = Mathf.Max(0.6f, one.body.radius) + HashiramaStaticValues.dragonSlamSpeed * Time.fixedDeltaTime;
+            if (Physics.Raycast(one.body.corePosition, Vector3.down, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             {
                 one.rigid.velocity = Vector3.zero;
                 return true;
             }
-            one.rigid.velocity = Vector3.down * 60f;
+            one.rigid.velocity = Vector3.down * HashiramaStaticValues.dragonSlamSpeed;
             return false;
         }
 
@@ -281,21 +281,21 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // A set, so a body both bitten and near the center is hit once.
             var hit = new HashSet<HealthComponent>();
             Vector3 center = Vector3.zero;
-            int many = 0;
+            int carriedCount = 0;
             foreach (Bitten one in bitten)
             {
                 hit.Add(one.body.healthComponent);
                 // Carried bodies slam at their average feet; uncarried ones each get a size-1
                 // burst where they stand.
-                if (one.carried) { center += one.body.footPosition; many++; }
+                if (one.carried) { center += one.body.footPosition; carriedCount++; }
                 else Burst(Targets.Ground(one.body.footPosition, 12f), 1f);
             }
-            if (many > 0)
+            if (carriedCount > 0)
             {
-                center = Targets.Ground(center / many, 12f);
+                center = Targets.Ground(center / carriedCount, 12f);
                 Burst(center, 1.5f);
                 // Also hits what Targets.Near returns within 6 of that spot.
-                foreach (HurtBox hurt in Targets.Near(Targets.TeamOf(owner), center, 6f, false))
+                foreach (HurtBox hurt in Targets.Near(Targets.TeamOf(owner), center, HashiramaStaticValues.dragonSlamRadius, false))
                     hit.Add(hurt.healthComponent);
             }
             foreach (HealthComponent victim in hit)
@@ -304,7 +304,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 var info = new DamageInfo
                 {
                     attacker = owner.gameObject, inflictor = owner.gameObject,
-                    damage = damage, crit = crit, procCoefficient = 0.5f,
+                    damage = damage, crit = crit, procCoefficient = HashiramaStaticValues.dragonSlamProc,
                     position = victim.body.corePosition, force = Vector3.zero,
                     damageColorIndex = DamageColorIndex.Default,
                     damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic, DamageSource.Secondary),
@@ -322,13 +322,13 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
         private void Burst(Vector3 ground, float size)
         {
-            Vector3 fitting = rush ? rush.Way : owner.transform.forward;
-            fitting.y = 0f;
-            fitting = fitting.sqrMagnitude > 0.001f ? fitting.normalized : Vector3.forward;
+            Vector3 facing = rush ? rush.Way : owner.transform.forward;
+            facing.y = 0f;
+            facing = facing.sqrMagnitude > 0.001f ? facing.normalized : Vector3.forward;
             if (HashiramaAssets.spikesEffect)
                 EffectManager.SpawnEffect(HashiramaAssets.spikesEffect, new EffectData
                 {
-                    origin = ground, rotation = Util.QuaternionSafeLookRotation(fitting), scale = size
+                    origin = ground, rotation = Util.QuaternionSafeLookRotation(facing), scale = size
                 }, true);
             if (HashiramaAssets.dust)
                 EffectManager.SpawnEffect(HashiramaAssets.dust, new EffectData

@@ -26,8 +26,8 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         /// <summary>
         /// Per body: the whole second being tallied and the share of max HP already healed in it.
         /// </summary>
-        private static readonly Dictionary<CharacterBody, (float, float)> healedThisSecond =
-            new Dictionary<CharacterBody, (float, float)>();
+        private static readonly Dictionary<CharacterBody, (float second, float healed)> healedThisSecond =
+            new Dictionary<CharacterBody, (float second, float healed)>();
         /// <summary>
         /// Per body: the fraction of a Savia stack left over from earlier overheals, kept below
         /// one.
@@ -67,7 +67,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
 
             float now = Time.fixedTime;
             var key = (body, report.victim);
-            if (lastHit.TryGetValue(key, out float when) && now - when < 0.5f)
+            if (lastHit.TryGetValue(key, out float when) && now - when < HashiramaStaticValues.healEnemyInterval)
                 return;
             lastHit[key] = now;
 
@@ -76,7 +76,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 HealOnHit(body, now);
 
             // Every counted hit fills the form gauge.
-            FormGauge.Add(body, 0.7f);
+            FormGauge.Add(body, HashiramaStaticValues.gaugePerHit);
 
             // Pruned only once the table grows past 400 entries; expired pairs and destroyed
             // bodies are dropped.
@@ -95,17 +95,17 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // The budget restarts at each whole second of fixed time. With a scale of 1: room
             // 0.04, each hit 0.006, so six hits give 0.036 and the seventh gives the last 0.004.
             float second = Mathf.Floor(now);
-            healedThisSecond.TryGetValue(body, out (float, float) budget);
-            if (budget.Item1 != second)
+            healedThisSecond.TryGetValue(body, out (float second, float healed) budget);
+            if (budget.second != second)
                 budget = (second, 0f);
 
             float scale = HashiramaKizuna.HealScale(body);
 
-            float room = 0.04f * scale - budget.Item2;
+            float room = HashiramaStaticValues.healPerSecondMax * scale - budget.healed;
             if (room <= 0f)
                 return;
-            float give = Mathf.Min(0.006f * scale, room);
-            healedThisSecond[body] = (second, budget.Item2 + give);
+            float give = Mathf.Min(HashiramaStaticValues.healPerHit * scale, room);
+            healedThisSecond[body] = (second, budget.healed + give);
             // nonRegen is true, so for this hero the heal passes through OnHeal and on-hit healing
             // past full also becomes Savia.
             self.Heal(self.fullHealth * give, default, true);
@@ -164,22 +164,22 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             partial.TryGetValue(body, out float fraction);
             // Measured in stacks. Example: full 500, overheal 12, that is 2.4 stacks; 2 are added
             // and 0.4 is kept.
-            fraction += overhealed / full / 0.01f;
+            fraction += overhealed / full / HashiramaStaticValues.saviaPerHealth;
             int whole = Mathf.FloorToInt(fraction);
             partial[body] = fraction - whole;
 
             // Whole stacks past 200 are lost; only the fraction was kept above.
             for (int i = 0; i < whole && i < 200; i++)
-                body.AddTimedBuff(HashiramaBuffs.saviaBuff, 20f);
+                body.AddTimedBuff(HashiramaBuffs.saviaBuff, HashiramaStaticValues.saviaLifetime);
         }
 
         private static void Prune(float now)
         {
-            var list = new List<(CharacterBody, HealthComponent)>();
+            var expired = new List<(CharacterBody, HealthComponent)>();
             foreach (var kv in lastHit)
-                if (!kv.Key.Item1 || !kv.Key.Item2 || now - kv.Value >= 0.5f)
-                    list.Add(kv.Key);
-            foreach (var key in list) lastHit.Remove(key);
+                if (!kv.Key.Item1 || !kv.Key.Item2 || now - kv.Value >= HashiramaStaticValues.healEnemyInterval)
+                    expired.Add(kv.Key);
+            foreach (var key in expired) lastHit.Remove(key);
         }
 
         // ---- the stacks ---------------------------------------------------------------------
@@ -197,7 +197,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
         {
             if (!NetworkServer.active || !body) return;
             for (int i = 0; i < count && i < 200; i++)
-                body.AddTimedBuff(HashiramaBuffs.saviaBuff, 20f);
+                body.AddTimedBuff(HashiramaBuffs.saviaBuff, HashiramaStaticValues.saviaLifetime);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace HashiramaMod.Tests
             Assert.IsType<FormEnter>(BodyMachine(him).state);
             Play.Frames(him, 60);
             Assert.True(HashiramaForms.IsSage(him));
-            Assert.Same(HashiramaForms.sageFists, him.skillLocator.primary.skillDef);
+            Assert.Same(HashiramaForms.sageSwords, him.skillLocator.primary.skillDef);
             Assert.Same(HashiramaForms.thousandArms, him.skillLocator.special.skillDef);
             Assert.Equal(20f + 30f, him.armor);
             Assert.Equal(12f * 1.72f, him.damage, 3);
@@ -65,7 +65,7 @@ namespace HashiramaMod.Tests
             Assert.Equal(0f, FormGauge.Read(him));
             Assert.Equal(Mathf.FloorToInt(left * 0.5f), him.GetBuffCount(HashiramaBuffs.saviaBuff));
             Assert.Equal(0, him.GetBuffCount(HashiramaBuffs.cellsSpentBuff));
-            Assert.NotSame(HashiramaForms.sageFists, him.skillLocator.primary.skillDef);
+            Assert.NotSame(HashiramaForms.sageSwords, him.skillLocator.primary.skillDef);
             Assert.Equal(20f, him.armor);
         }
 
@@ -79,7 +79,7 @@ namespace HashiramaMod.Tests
             Play.Frames(him, 60);
             Assert.True(HashiramaForms.IsGolem(him));
             Assert.Same(HashiramaForms.golemFists, him.skillLocator.primary.skillDef);
-            Assert.Same(HashiramaForms.golemLeap, him.skillLocator.utility.skillDef);
+            Assert.Same(HashiramaForms.golemCharge, him.skillLocator.utility.skillDef);
             Assert.Equal(him.baseArmor + 60f, him.armor);
 
             Play.Frames(him, 60 * 5);
