@@ -157,16 +157,16 @@ namespace HashiramaMod.Survivors.Hashirama
             base.InitializeCharacter();
             // This must happen before AdditionalBodySetup, because the hitbox sizes divide by the
             // model's scale at that point.
-            characterModelObject.transform.localScale = Vector3.one * 1.17f; // a little bigger, more imposing
+            characterModelObject.transform.localScale = Vector3.one * HashiramaStaticValues.modelScale; // a little bigger, more imposing
 
             // The display shows the character at the same size as in the world.
             if (displayPrefab)
-                displayPrefab.transform.localScale = Vector3.one * 1.17f;
+                displayPrefab.transform.localScale = Vector3.one * HashiramaStaticValues.modelScale;
 
             AimAnimator aimAnimator = characterModelObject.GetComponent<AimAnimator>();
             if (aimAnimator) aimAnimator.enableAimWeight = true;
 
-            StormVoice.Init(new string[] { "Hashirama_Voices.bnk", "Hashirama_Sfx.bnk" });
+            StormVoice.Init(new string[] { HashiramaVoiceLines.resource, HashiramaSfx.resource });
 
             HashiramaDamage.Init();
             HashiramaStates.Init();
@@ -211,9 +211,9 @@ namespace HashiramaMod.Survivors.Hashirama
                 displayPrefab.AddComponent<Components.HashiramaLobbyVoice>();
 
             // Both the body and the display load his sound banks.
-            foreach (GameObject g in new GameObject[] { bodyPrefab, displayPrefab })
-                if (g)
-                    g.AddComponent<RoR2.WwiseUtils.SoundbankLoader>().soundbankStrings = HashiramaSounds.soundbanks;
+            foreach (GameObject prefab in new GameObject[] { bodyPrefab, displayPrefab })
+                if (prefab)
+                    prefab.AddComponent<RoR2.WwiseUtils.SoundbankLoader>().soundbankStrings = HashiramaSounds.soundbanks;
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace HashiramaMod.Survivors.Hashirama
         /// </summary>
         private void AddHitboxes()
         {
-            const float reach = 6f;
+            const float reach = HashiramaStaticValues.swingReach;
             Prefabs.SetupHitBoxGroup(characterModelObject, "WoodGroup", new Transform[]
             {
                 CreateHitboxTransform("WoodHitbox", new Vector3(0f, 1.2f, reach * 0.5f), new Vector3(reach * 1.4f, 3.6f, reach))
@@ -233,7 +233,7 @@ namespace HashiramaMod.Survivors.Hashirama
             {
                 CreateHitboxTransform("AirHitbox", new Vector3(0f, 0.6f, reach * 0.4f), new Vector3(reach * 1.3f, 5f, reach))
             });
-            const float golemReach = 13f;
+            const float golemReach = HashiramaStaticValues.golemReach;
             Prefabs.SetupHitBoxGroup(characterModelObject, "GolemGroup", new Transform[]
             {
                 CreateHitboxTransform("GolemHitbox", new Vector3(0f, 3f, golemReach * 0.4f), new Vector3(golemReach * 1.8f, 9f, golemReach * 1.2f))
@@ -319,7 +319,7 @@ namespace HashiramaMod.Survivors.Hashirama
                     activationStateMachineName = "Weapon",
                     interruptPriority = InterruptPriority.Skill,
 
-                    baseRechargeInterval = 6f,
+                    baseRechargeInterval = HashiramaStaticValues.dragonCooldown,
                     baseMaxStock = 1,
                     rechargeStock = 1,
                     requiredStock = 1,
@@ -348,7 +348,7 @@ namespace HashiramaMod.Survivors.Hashirama
                     activationStateMachineName = "Body",
                     interruptPriority = InterruptPriority.PrioritySkill,
 
-                    baseRechargeInterval = 6f,
+                    baseRechargeInterval = HashiramaStaticValues.launchCooldown,
                     baseMaxStock = 1,
                     rechargeStock = 1,
                     requiredStock = 1,
@@ -376,7 +376,7 @@ namespace HashiramaMod.Survivors.Hashirama
                     activationStateMachineName = "Weapon",
                     interruptPriority = InterruptPriority.PrioritySkill,
 
-                    baseRechargeInterval = 14f,
+                    baseRechargeInterval = HashiramaStaticValues.forestCooldown,
                     baseMaxStock = 1,
                     rechargeStock = 1,
                     requiredStock = 1,

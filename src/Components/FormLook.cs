@@ -78,13 +78,13 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 foreach (var group in new[] { HashiramaSkins.aliveParts, HashiramaSkins.edoParts, HashiramaSkins.hokageParts })
                 foreach (var name in group)
                 {
-                    var t = children.FindChild(name);
+                    var part = children.FindChild(name);
                     // Only parts that are active are hidden and recorded, so restoring never shows
                     // a part the current skin keeps hidden.
-                    if (t && t.gameObject.activeSelf)
+                    if (part && part.gameObject.activeSelf)
                     {
-                        t.gameObject.SetActive(false);
-                        hiddenParts.Add(t.gameObject);
+                        part.gameObject.SetActive(false);
+                        hiddenParts.Add(part.gameObject);
                     }
                 }
             }
@@ -133,10 +133,10 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                 return;
             }
 
-            var info = model.baseRendererInfos;
-            for (int i = 0; i < info.Length; i++)
+            var rendererInfos = model.baseRendererInfos;
+            for (int i = 0; i < rendererInfos.Length; i++)
             {
-                var renderer = info[i].renderer;
+                var renderer = rendererInfos[i].renderer;
                 if (!renderer || System.Array.IndexOf(eyes, renderer.name) < 0)
                     continue;
 
@@ -145,7 +145,7 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                     // Saved only once, so a repeated switch-on never records a sage copy as the
                     // plain material.
                     if (!plainEyes.ContainsKey(i))
-                        plainEyes[i] = info[i].defaultMaterial;
+                        plainEyes[i] = rendererInfos[i].defaultMaterial;
 
                     var eyeTexture = renderer.name == "HashiramaEdoEye" ? HashiramaAssets.edoSageEye : HashiramaAssets.sageEye;
                     // If the texture or plain material is missing, that eye keeps its current
@@ -159,20 +159,20 @@ namespace HashiramaMod.Survivors.Hashirama.Components
                         lit.mainTexture = eyeTexture;
                         if (lit.HasProperty("_EmTex"))
                             lit.SetTexture("_EmTex", eyeTexture);
-                        info[i].defaultMaterial = lit;
+                        rendererInfos[i].defaultMaterial = lit;
                     }
                 }
                 else if (plainEyes.TryGetValue(i, out var plain))
                 {
-                    var worn = info[i].defaultMaterial;
-                    info[i].defaultMaterial = plain;
+                    var worn = rendererInfos[i].defaultMaterial;
+                    rendererInfos[i].defaultMaterial = plain;
                     // Only the sage copy is destroyed, never the remembered plain material.
                     if (worn && worn != plain)
                         Destroy(worn);
                 }
             }
 
-            model.baseRendererInfos = info;
+            model.baseRendererInfos = rendererInfos;
         }
 
         private void Aura(bool on)
@@ -231,10 +231,10 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // The aura hides while the model is invisible or cloaked.
             if (aura && model)
             {
-                bool onStage = model.visibility != RoR2.CharacterModel.VisibilityLevel.Invisible
+                bool visible = model.visibility != RoR2.CharacterModel.VisibilityLevel.Invisible
                                && model.visibility != RoR2.CharacterModel.VisibilityLevel.Cloaked;
-                if (aura.activeSelf != onStage)
-                    aura.SetActive(onStage);
+                if (aura.activeSelf != visible)
+                    aura.SetActive(visible);
             }
         }
 

@@ -40,14 +40,14 @@ namespace HashiramaMod.Survivors.Hashirama.Components{
             }
 
             var now = Time.time;
-            var onHealth = health.combinedHealth;
+            var currentHealth = health.combinedHealth;
             // Measured frame to frame: with 500 full health, a drop of 75 or more within one frame
             // counts, but two smaller hits in separate frames do not.
-            if (lastHealth - onHealth >= heavyHit * health.fullCombinedHealth && now - lastHurt > hurtCooldown) {
+            if (lastHealth - currentHealth >= heavyHit * health.fullCombinedHealth && now - lastHurt > hurtCooldown) {
                 lastHurt = now;
                 StormVoice.Say(gameObject, HashiramaVoiceLines.Hurt, 1f, false);
             }
-            lastHealth = onHealth;
+            lastHealth = currentHealth;
         }
     }
 

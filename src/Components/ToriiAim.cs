@@ -62,22 +62,22 @@ namespace HashiramaMod.Survivors.Hashirama.Components
             // Without an input bank the aim runs from the body's core along its facing.
             Ray aim = input ? input.GetAimRay() : new Ray(body.corePosition, body.transform.forward);
             TeamIndex team = body.teamComponent ? body.teamComponent.teamIndex : TeamIndex.Player;
-            List<CharacterBody> pick = SkillStates.ToriiVolley.Pick(body.gameObject, team, aim);
+            List<CharacterBody> targets = SkillStates.ToriiVolley.Pick(body.gameObject, team, aim);
 
-            for (int i = 0; i < pick.Count; i++)
+            for (int i = 0; i < targets.Count; i++)
             {
                 // Markers are created as needed and reused. The surplus is switched off by Hide,
                 // not destroyed.
                 if (i >= marks.Count)
                     marks.Add(new Indicator(gameObject, indicatorPrefab));
 
-                CharacterBody t = pick[i];
-                Transform anchor = t.mainHurtBox ? t.mainHurtBox.transform : t.coreTransform;
+                CharacterBody target = targets[i];
+                Transform anchor = target.mainHurtBox ? target.mainHurtBox.transform : target.coreTransform;
                 if (marks[i].targetTransform != anchor)
                     marks[i].targetTransform = anchor;
                 marks[i].active = true;
             }
-            Hide(pick.Count);
+            Hide(targets.Count);
         }
 
         void Hide(int from)
