@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using RoR2;
 using RoR2.Audio;
 using RoR2.ContentManagement;
@@ -98,9 +99,20 @@ namespace HashiramaMod.Modules
 
         public string identifier => HashiramaPlugin.GUID;
 
-        public ContentPack GetContentPack()
+        public IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args)
         {
-            return contentPack;
+            yield break;
+        }
+
+        public IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args)
+        {
+            ContentPack.Copy(contentPack, args.output);
+            yield break;
+        }
+
+        public IEnumerator FinalizeAsync(FinalizeAsyncArgs args)
+        {
+            yield break;
         }
     }
 }

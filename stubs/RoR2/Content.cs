@@ -1,6 +1,7 @@
 // Stand-in for the game (Risk of Rain 2): content defs (survivors, buffs, unlockables, effects, network sounds),
 // the catalogs, and RoR2.ContentManagement's content packs, which the host loads once.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using RoR2.Audio;
@@ -22,7 +23,24 @@ namespace RoR2.ContentManagement
     {
         string identifier { get; }
 
-        ContentPack GetContentPack();
+        IEnumerator LoadStaticContentAsync(LoadStaticContentAsyncArgs args);
+
+        IEnumerator GenerateContentPackAsync(GetContentPackAsyncArgs args);
+
+        IEnumerator FinalizeAsync(FinalizeAsyncArgs args);
+    }
+
+    public class LoadStaticContentAsyncArgs
+    {
+    }
+
+    public class GetContentPackAsyncArgs
+    {
+        public ContentPack output;
+    }
+
+    public class FinalizeAsyncArgs
+    {
     }
 
     public class ContentPack
@@ -38,6 +56,18 @@ namespace RoR2.ContentManagement
         public List<UnlockableDef> unlockableDefs = new List<UnlockableDef>();
         public List<EffectDef> effectDefs = new List<EffectDef>();
         public List<NetworkSoundEventDef> networkSoundEventDefs = new List<NetworkSoundEventDef>();
+
+        public static void Copy(ContentPack src, ContentPack dest)
+        {
+            dest.identifier = src.identifier;
+            foreach (var field in typeof(ContentPack).GetFields())
+            {
+                if (field.FieldType.IsGenericType)
+                {
+                    field.SetValue(dest, Activator.CreateInstance(field.FieldType, field.GetValue(src)));
+                }
+            }
+        }
     }
 
     public static class ContentManager
@@ -55,15 +85,10 @@ namespace RoR2.ContentManagement
             loadedContentPacks.Add(GameAssets.BaseContent());
             foreach (IContentPackProvider provider in providers)
             {
-                ContentPack pack = provider.GetContentPack();
-                if (pack != null)
-                {
-                    if (pack.identifier == null)
-                    {
-                        pack.identifier = provider.identifier;
-                    }
-                    loadedContentPacks.Add(pack);
-                }
+                Run(provider.LoadStaticContentAsync(new LoadStaticContentAsyncArgs()));
+                var args = new GetContentPackAsyncArgs { output = new ContentPack { identifier = provider.identifier } };
+                Run(provider.GenerateContentPackAsync(args));
+                loadedContentPacks.Add(args.output);
             }
 
             List<T> All<T>(Func<ContentPack, List<T>> field) => loadedContentPacks.SelectMany(p => field(p) ?? new List<T>()).Where(x => x != null).Distinct().ToList();
@@ -80,7 +105,19 @@ namespace RoR2.ContentManagement
             NetworkSoundEventCatalog.SetNetworkSoundEventDefs(All(p => p.networkSoundEventDefs));
             AchievementManager.CollectAchievementDefs();
 
+            foreach (IContentPackProvider provider in providers)
+            {
+                Run(provider.FinalizeAsync(new FinalizeAsyncArgs()));
+            }
             RoR2Application.onLoad?.Invoke();
+        }
+
+        // The game steps each provider's coroutine to its end, one after another.
+        private static void Run(IEnumerator steps)
+        {
+            while (steps.MoveNext())
+            {
+            }
         }
     }
 }
