@@ -43,7 +43,7 @@ namespace HashiramaMod.Survivors.Hashirama
                 hashiramaBodyIndex = BodyCatalog.FindBodyIndex(instance.bodyName);
             // The bool cast is Unity's null check, so a destroyed body counts as absent rather
             // than throwing.
-            return (bool)body && body.bodyIndex != BodyIndex.None && body.bodyIndex == hashiramaBodyIndex;
+            return body && body.bodyIndex != BodyIndex.None && body.bodyIndex == hashiramaBodyIndex;
         }
 
         /// <summary>
